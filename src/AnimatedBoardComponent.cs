@@ -1,0 +1,13 @@
+using DarkTonic.MasterAudio;
+using SWS;
+using UiForBoard;
+using UnityEngine;
+
+
+/// <summary>
+/// Has no members, so attaching it adds no behaviour to a GameObject.
+/// </summary>
+public class AnimatedBoardComponent : MonoBehaviour
+{
+
+}

@@ -1,0 +1,6 @@
+using UnityEngine;
+using Match3;
+
+public class ConfirmDismissTutorial : UIWindow<ConfirmDismissTutorial>
+{
+}

@@ -1,0 +1,165 @@
+using Match3;
+using System.Collections.Generic;
+using System.Linq;
+using UnityEngine;
+
+public class DroppableTargetUI : MonoBehaviour 
+{
+    public DroppableTargetElement _TemplateElement;
+
+    public GameObject _Targets1Parent;
+    public GameObject _Targets2Parent;
+    public GameObject _Targets3Parent;
+
+    public List<DroppableTargetElement> _Targets1;
+    public List<DroppableTargetElement> _Targets2;
+    public List<DroppableTargetElement> _Targets3;
+
+    private List<DroppableTargetElement> _targetElements = new List<DroppableTargetElement>();
+    private DropLevelModeInfo _dropLevelModeInfo;
+    private int[] _targets;
+    private bool _hasMoshling;
+
+    /// <summary>
+    /// Layouts exist only for 1 to 3 targets; any other count returns null.
+    /// </summary>
+    private List<DroppableTargetElement> GetTargets(int count)
+    {
+        switch(count)
+        {
+            case 1:
+                return _Targets1;
+            case 2:
+                return _Targets2;
+            case 3:
+                return _Targets3;
+            default:
+                return null;
+        }
+    }
+
+    private GameObject GetTargetParent(int count)
+    {
+        switch (count)
+        {
+            case 1:
+                return _Targets1Parent;
+            case 2:
+                return _Targets2Parent;
+            case 3:
+                return _Targets3Parent;
+            default:
+                return null;
+        }
+    }
+
+    /// <summary>
+    /// Clears old elements first so repeated setup does not accumulate entries.
+    /// </summary>
+    public void Setup(DropLevelModeInfo dropLevelModeInfo, Moshling moshling)
+    {
+        Cleanup();
+        _hasMoshling = (moshling != null);
+        _Targets1Parent.SetActive(false);
+        _Targets2Parent.SetActive(false);
+        _Targets3Parent.SetActive(false);
+
+        int[] targetItems = dropLevelModeInfo.ItemTargets;
+
+        // Works on a copy so decrementing for the moshling does not alter the level's own targets.
+        _targets = (int[])targetItems.Clone();
+        
+        bool moshlingTarget = false;
+        if(_hasMoshling)
+        {
+            // The first target's count includes the moshling, so one is removed and shown as its
+            // own element; e.g. targets {3,2} with a moshling give {2,2} plus a moshling slot,
+            // three elements.
+            _targets[0]--;
+            moshlingTarget = true;
+        }
+
+        // Only positive targets get an element, plus one for the moshling.
+        int droppableTarget = _targets.Count(t => t > 0);
+        if (moshlingTarget) droppableTarget++;
+
+        var targetList = GetTargets(droppableTarget);
+        GameObject targetParent = GetTargetParent(droppableTarget);
+
+        targetParent.SetActive(true);
+
+        int index = 0;
+        foreach (int target in _targets)
+        {
+            if (target <= 0)
+                continue;
+
+            // Elements are filled in order using a running index, so the index is also used to
+            // look up the droppable type.
+            DroppableTargetElement element = targetList[index];
+            _targetElements.Add(element);
+
+            element.Setup(_targets[index], GemUtils.GemSpriteName(
+                DropModeGemSpawner.GetDroppableType(index),
+                GemColor.NOT_APPLICABLE,
+                UnityEngine.Random.value));
+            
+            index++;
+        }
+
+        if(_hasMoshling)
+        {
+            DroppableTargetElement moshlingElement = targetList[index];
+            _targetElements.Add(moshlingElement);
+
+            // The moshling slot always counts as a target of one.
+            _targets[index] = 1;
+            moshlingElement.SetupForMoshling(_targets[index], moshling.AssetName);
+        }
+
+        targetParent.SetActive(true);
+    }
+
+    public void Cleanup()
+    {
+        _targetElements.Clear();
+        
+        _Targets1Parent.SetActive(false);
+        _Targets2Parent.SetActive(false);
+        _Targets3Parent.SetActive(false);
+    }
+
+    /// <summary>
+    /// With a moshling, the display only shows everything complete once the total remaining across
+    /// all targets hits zero; the moshling then reads 1/1.
+    /// </summary>
+    public void DroppableRemainingChanged(DropLevelModeInfo dropLevelModeInfo)
+    {
+        int[] dropsAchieved = dropLevelModeInfo.ItemsDropped;
+        if(_hasMoshling)
+        {
+            var totalRemaining = dropsAchieved.Select((t, i) => dropLevelModeInfo.ItemTargets[i] - dropLevelModeInfo.ItemsDropped[i]).Sum();
+
+            if (totalRemaining == 0)
+            {
+                var newList = new List<int>();
+                for (var i = 0; i < _targetElements.Count - 1; i++)
+                {
+                    newList.Add(_targets[i]);
+                }
+                newList.Add(1);
+                dropsAchieved = newList.ToArray();
+            }
+        }
+
+        for(int i = 0 ; i < _targetElements.Count ; i ++)
+        {
+            // Skips elements without matching drop or target data.
+            if(i >= dropsAchieved.Length ||
+               i >= _targets.Length)
+               continue;
+
+            _targetElements[i].UpdateValue(dropsAchieved[i], _targets[i]);
+        }
+    }
+}
