@@ -1,6 +1,5 @@
 using System;
 using System.Linq;
-using ArrayExtensions;
 using CommonTypes;
 
 /// <summary>

@@ -1,5 +1,4 @@
 using CommonTypes;
-using EscapeEngine.Config;
 using Match3;
 using System.Collections.Generic;
 
@@ -19,6 +18,11 @@ public class HomeLevelModeInfo : LevelModeInfo
         BlockingGemInfo = blockingGemInfo;
         BlockingTileInfo = blockingTileInfo;
         IsMultiColor = isMultiColor;
+        // The moshling stands on the path cell it has reached.
+        if (pathPositions != null && pathIndex >= 0 && pathIndex < pathPositions.Count)
+        {
+            MoshlingPosition = pathPositions[pathIndex];
+        }
     }
 
 

@@ -17,7 +17,7 @@ public class RecordedBoardState : IEquatable<RecordedBoardState>
 		// Rows are the outer loop, so positions are stored row by row.
 		for (int y = boardState.MinVisibleBounds.y; y <= boardState.MaxVisibleBounds.y; y++)
 		{
-			for (int x = boardState.MinVisibleBounds.x; x < boardState.MaxVisibleBounds.x; x++)
+			for (int x = boardState.MinVisibleBounds.x; x <= boardState.MaxVisibleBounds.x; x++)
 			{
 				var boardPositionState = new BoardPositionState() { _BoardPositionX = x, _BoardPositionY = y };
 

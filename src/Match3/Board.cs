@@ -1,5 +1,4 @@
 using CommonTypes;
-using Match3.Recording;
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -316,7 +315,7 @@ namespace Match3
                 _eventHub.EmitEvent(new GemSpawnedEvent(selectedTile.Gem, selectedTile.Position, GemSpawnedEvent.CauseOfSpawn.SpecialGem));
             }
 
-            _eventHub.EndFrame(animations: 2);
+            _eventHub.EndFrame(null, 2);
         }
 
         private void ProgressGlumpsNow()
@@ -418,7 +417,7 @@ namespace Match3
                 if (gemOnTile == null || GemUtils.IsGlumpGem(gemOnTile.Type) == false)
                 {
                     // First, calculate a random weight
-                    var randomWeight = _glumpSpawnWeights.Values.Sum() * (float)new System.Random().NextDouble();
+                    var randomWeight = _glumpSpawnWeights.Values.Sum() * _random.GetNextFloat();
 
                     float sum = 0;
                     // Get the kvp that matches that random weight
@@ -710,7 +709,12 @@ namespace Match3
 
         public void StartHeroMode(int turnsRemaining)
         {
-            SingletonBehaviour<GameVisuals>.Instance._GameHUD._Limiter.SetupForHeroMode(turnsRemaining);
+            // The HUD is absent when the model runs without views (tests, replays, the server).
+            var gameVisuals = SingletonBehaviour<GameVisuals>.Instance;
+            if (gameVisuals != null && gameVisuals._GameHUD != null && gameVisuals._GameHUD._Limiter != null)
+            {
+                gameVisuals._GameHUD._Limiter.SetupForHeroMode(turnsRemaining);
+            }
             var heroModeController = new HeroModeController(BoardState, _eventHub, _gemFactory, _gemSpawner, _random);
             heroModeController.Activate(turnsRemaining);
         }
@@ -778,7 +782,7 @@ namespace Match3
             var newHomeGem = _gemFactory.CreateGem(GemType.HOME_TARGET);
             _boardState.HomeVictoryGem = (HomeVictoryGem)newHomeGem;
             RespawnMoshling(newHomeGem);
-            _eventHub.EndFrame(animations: 2);
+            _eventHub.EndFrame(null, 2);
         }
 
         public void RespawnDigVictoryAfterSludging()
@@ -789,7 +793,7 @@ namespace Match3
             ResolveBoardWithoutEndingTurn();
             var newHomeGem = _gemFactory.CreateGem(GemType.DIG_VICTORY);
             RespawnMoshling(newHomeGem);
-            _eventHub.EndFrame(animations: 2);
+            _eventHub.EndFrame(null, 2);
         }
 
         public void RespawnJellybenoAfterSludging()
@@ -799,7 +803,7 @@ namespace Match3
             DestroyContinuoutCreepFromTile(tile);
             ResolveBoardWithoutEndingTurn();
             RespawnJellybeno();
-            _eventHub.EndFrame(animations: 2);
+            _eventHub.EndFrame(null, 2);
         }
 
         public void RespawnDroppableAfterSludging()
@@ -808,7 +812,7 @@ namespace Match3
             var tile = _boardState.GetTileAt(_boardState.DestroyedDroppablePosition);
             DestroyContinuoutCreepFromTile(tile);
             RespawnDroppable();
-            _eventHub.EndFrame(animations: 2);
+            _eventHub.EndFrame(null, 2);
         }
 
         /// <summary>
@@ -951,7 +955,7 @@ namespace Match3
 
                 _eventHub.EmitEvent(new GemReplacedEvent(removedGem, tile.Gem, GemReplacedEvent.CauseOfReplacement.Boost, tile.Position, true));
             }
-            _eventHub.EndFrame(animations: 2);
+            _eventHub.EndFrame(null, 2);
         }
 
         public void SpawnExtraSuperGems(int superGemsToSpawn)
@@ -975,7 +979,7 @@ namespace Match3
                 // tiles than requested, fewer nukes are spawned.
                 availableTiles.Remove(availableTiles[newGemPosition]);
             }
-            _eventHub.EndFrame(animations: 2);
+            _eventHub.EndFrame(null, 2);
         }
 
         /// <summary>

@@ -271,7 +271,7 @@ namespace Match3
 
                         // With spawn info the old gem is swapped for the spawned one without a
                         // removed event, leaving the removal to whatever event produced the spawn.
-                        eventHub.EmitEvent(new GemReplacedEvent(orig, spawnInfo.Gem, GemReplacedEvent.CauseOfReplacement.SpecialGemAction, spawnInfo.TargetTile.Position, moveSpawnInfoToOrigPosition: true));
+                        eventHub.EmitEvent(new GemReplacedEvent(orig, spawnInfo.Gem, GemReplacedEvent.CauseOfReplacement.SpecialGemAction, spawnInfo.TargetTile.Position, showVisually: true));
                     }
                     else
                     {

@@ -42,7 +42,8 @@ namespace Match3
         public enum ReasonForReshuffle
         {
             NO_VALID_MOVES,
-            SHUFFLE_BOOST
+            SHUFFLE_BOOST,
+            REBALANCE
 		}
 
 		public ReasonForReshuffle ShuffleReason { get; private set; }

@@ -1,6 +1,5 @@
 using System.Linq;
 using CommonTypes;
-using EscapeEngine.Config;
 
 namespace Match3
 {

@@ -2,9 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 
-using Match3.Recording;
-using Match3.Recording.ReplayTesting;
-using Match3.CommandHandling.Commands;
 
 using Opencoding.CommandHandlerSystem;
 

@@ -1,5 +1,4 @@
 using System;
-using Match3.GemPowerup;
 using CommonTypes;
 
 namespace Match3 {
@@ -40,10 +39,10 @@ namespace Match3 {
         // Indexed by the Direction value cast to int, so the arrays must stay sized from
         // DirectionValues to cover all four directions.
         var tilesTemp = new Tile[directions.Length];
-        tilesTemp[(int)CommonTypes.Direction.Up] = gem.Tile.Up;
-        tilesTemp[(int)CommonTypes.Direction.Down] = gem.Tile.Down;
-        tilesTemp[(int)CommonTypes.Direction.Left] = gem.Tile.Left;
-        tilesTemp[(int)CommonTypes.Direction.Right] = gem.Tile.Right;
+        tilesTemp[(int)CommonTypes.Direction.UP] = gem.Tile.Up;
+        tilesTemp[(int)CommonTypes.Direction.DOWN] = gem.Tile.Down;
+        tilesTemp[(int)CommonTypes.Direction.LEFT] = gem.Tile.Left;
+        tilesTemp[(int)CommonTypes.Direction.RIGHT] = gem.Tile.Right;
 
         for (var i = 0; i < tilesTemp.Length; i++) {
           // A missing tile or an empty tile both record NONE and a null ref.
@@ -103,36 +102,36 @@ namespace Match3 {
     }
 
     public GemType GemTypeUp {
-      get { return _adjacentGemTypes[(int)CommonTypes.Direction.Up]; }
-      private set { _adjacentGemTypes[(int)CommonTypes.Direction.Up] = value; }
+      get { return _adjacentGemTypes[(int)CommonTypes.Direction.UP]; }
+      private set { _adjacentGemTypes[(int)CommonTypes.Direction.UP] = value; }
     }
     public GemType GemTypeDown {
-      get { return _adjacentGemTypes[(int)CommonTypes.Direction.Down]; }
-      private set { _adjacentGemTypes[(int)CommonTypes.Direction.Down] = value; }
+      get { return _adjacentGemTypes[(int)CommonTypes.Direction.DOWN]; }
+      private set { _adjacentGemTypes[(int)CommonTypes.Direction.DOWN] = value; }
     }
     public GemType GemTypeLeft {
-      get { return _adjacentGemTypes[(int)CommonTypes.Direction.Left]; }
-      private set { _adjacentGemTypes[(int)CommonTypes.Direction.Left] = value; }
+      get { return _adjacentGemTypes[(int)CommonTypes.Direction.LEFT]; }
+      private set { _adjacentGemTypes[(int)CommonTypes.Direction.LEFT] = value; }
     }
     public GemType GemTypeRight {
-      get { return _adjacentGemTypes[(int)CommonTypes.Direction.Right]; }
-      private set { _adjacentGemTypes[(int)CommonTypes.Direction.Right] = value; }
+      get { return _adjacentGemTypes[(int)CommonTypes.Direction.RIGHT]; }
+      private set { _adjacentGemTypes[(int)CommonTypes.Direction.RIGHT] = value; }
     }
     public GemRef GemRefUp {
-      get { return _adjacentGemRefs[(int)CommonTypes.Direction.Up]; }
-      private set { _adjacentGemRefs[(int)CommonTypes.Direction.Up] = value; }
+      get { return _adjacentGemRefs[(int)CommonTypes.Direction.UP]; }
+      private set { _adjacentGemRefs[(int)CommonTypes.Direction.UP] = value; }
     }
     public GemRef GemRefDown {
-      get { return _adjacentGemRefs[(int)CommonTypes.Direction.Down]; }
-      private set { _adjacentGemRefs[(int)CommonTypes.Direction.Down] = value; }
+      get { return _adjacentGemRefs[(int)CommonTypes.Direction.DOWN]; }
+      private set { _adjacentGemRefs[(int)CommonTypes.Direction.DOWN] = value; }
     }
     public GemRef GemRefLeft {
-      get { return _adjacentGemRefs[(int)CommonTypes.Direction.Left]; }
-      private set { _adjacentGemRefs[(int)CommonTypes.Direction.Left] = value; }
+      get { return _adjacentGemRefs[(int)CommonTypes.Direction.LEFT]; }
+      private set { _adjacentGemRefs[(int)CommonTypes.Direction.LEFT] = value; }
     }
     public GemRef GemRefRight {
-      get { return _adjacentGemRefs[(int)CommonTypes.Direction.Right]; }
-      private set { _adjacentGemRefs[(int)CommonTypes.Direction.Right] = value; }
+      get { return _adjacentGemRefs[(int)CommonTypes.Direction.RIGHT]; }
+      private set { _adjacentGemRefs[(int)CommonTypes.Direction.RIGHT] = value; }
     }
 
     public override string ToString() {

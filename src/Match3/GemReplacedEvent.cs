@@ -24,6 +24,7 @@ namespace Match3
 			RemovedGem = new GemRef(removed);
 			ReplacementGem = new GemRef(replacement);
 			RemovedGemType = removed.Type;
+			RemovedGemColor = removed.Color;
 			ReplacementGemInfo = new GemInfo(replacement);
 			Cause = causeOfRemoval;
 			Position = position;

@@ -1,4 +1,4 @@
-using Match3.CommonTypes;
+using CommonTypes;
 
 #if ENABLE_MOSHI
 using Moshi;

@@ -1,5 +1,4 @@
 using CommonTypes;
-using EscapeEngine.Config;
 using System.Collections.Generic;
 
 namespace Match3

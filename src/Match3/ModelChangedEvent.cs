@@ -1,6 +1,5 @@
 namespace Match3
 {
-	using Match3.Customer;
 
 	#if ENABLE_MOSHI
 	using Moshi;

@@ -4,8 +4,7 @@ namespace Match3
 	using System.Threading;
 	using System.Collections.Generic;
 
-	using Match3.CommonTypes;
-	using Match3.Customer;
+	using CommonTypes;
 
 	#if ENABLE_MOSHI
 	using Moshi;
@@ -249,7 +248,7 @@ namespace Match3
 
 		public void ReshuffleBoard()
 		{
-			EnqueueAction(() => _game.Board.ReshuffleBoard(giveFreeStuff:true));
+			EnqueueAction(() => _game.Board.ReshuffleBoard(wasABoost: true));
 		}
 
 		#region Token Power-ups

@@ -1,4 +1,3 @@
-using EscapeEngine.Config;
 
 namespace Match3
 {

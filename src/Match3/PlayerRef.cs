@@ -1,5 +1,4 @@
 using System;
-using EscapeEngine.Config;
 
 namespace Match3
 {

@@ -67,16 +67,23 @@ namespace Match3
 					// Only the moved-in gem's new position is checked. The swap the other way is
 					// covered when the neighbour tile takes its own turn.
 					allMatches.AddRange( MatchFinder.GetAllMatchesAt( _boardState, testTile.Position ) );
+					HashSet< Gem > resultMatch = null;
 					if( allMatches.Count != 0 )
 					{
-						HashSet< Gem > resultMatch = new HashSet<Gem>( allMatches.SelectMany( x=>x.Select(y=>y.Gem) ).ToList() );
-						// Score is the number of distinct gems across all runs found for this
-						// swap.
-						_possibleMatches.Add( new PossibleMatchInfo( myGem,  resultMatch, direction, resultMatch.Count ) );
+						resultMatch = new HashSet<Gem>( allMatches.SelectMany( x=>x.Select(y=>y.Gem) ).ToList() );
 					}
 
 					tile.Gem = myGem;
 					testTile.Gem = testGem;
+
+					// Recorded after the gems are back, so MoveableGem holds the gem's own position
+					// (callers swap it with the neighbour in Direction).
+					if( resultMatch != null )
+					{
+						// Score is the number of distinct gems across all runs found for this
+						// swap.
+						_possibleMatches.Add( new PossibleMatchInfo( myGem,  resultMatch, direction, resultMatch.Count ) );
+					}
 				}
 			}
 		}

@@ -1,5 +1,4 @@
 using CommonTypes;
-using EscapeEngine.Config;
 
 namespace Match3
 {

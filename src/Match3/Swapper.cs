@@ -156,11 +156,11 @@ namespace Match3
                     CommonTypes.Direction direction;
                     if (Mathf.Abs(deltaX) > Mathf.Abs(deltaY))
                     {
-                        direction = (deltaX > 0) ? CommonTypes.Direction.WEST : CommonTypes.Direction.EAST;
+                        direction = (deltaX > 0) ? CommonTypes.Direction.LEFT : CommonTypes.Direction.RIGHT;
                     }
                     else
                     {
-                        direction = (deltaY > 0) ? CommonTypes.Direction.NORTH : CommonTypes.Direction.SOUTH;
+                        direction = (deltaY > 0) ? CommonTypes.Direction.UP : CommonTypes.Direction.DOWN;
                     }
 
                     if (gemAtPosition.IsOnBoard)

@@ -1,0 +1,31 @@
+// Stand-in for the Opencoding log history's LogHandler (library not available here).
+using System;
+using System.Collections.Generic;
+
+namespace Opencoding.LogHistory {
+
+    /// <summary>
+    /// Passes each log message to the registered callbacks. The engine's log feeds it through
+    /// HandleLog(message, stackTrace, logType); callbacks take (string, string, LogType) like the
+    /// engine's log callback.
+    /// </summary>
+    public static class LogHandler {
+        static readonly List<Delegate> _callbacks = new List<Delegate>();
+
+        public static void RegisterLogCallback(Delegate callback) {
+            lock (_callbacks) {
+                _callbacks.Add(callback);
+            }
+        }
+
+        public static void HandleLog(string message, string stackTrace, object logType) {
+            Delegate[] callbacks;
+            lock (_callbacks) {
+                callbacks = _callbacks.ToArray();
+            }
+            foreach (Delegate callback in callbacks) {
+                callback.DynamicInvoke(message, stackTrace, logType);
+            }
+        }
+    }
+}

@@ -1,0 +1,87 @@
+// Stand-in for the game's scene files: for each scene name the game loads, the root objects and the component class names they carry.
+using System;
+using System.Collections.Generic;
+using System.Text.RegularExpressions;
+using UnityEngine;
+
+namespace Player {
+
+    static class Scenes {
+        class Root {
+            public string Name;
+            public string Tag;
+            public string[] Components;
+            public Root(string name, params string[] components) { Name = name; Components = components; }
+        }
+
+        static Root R(string name, params string[] components) { return new Root(name, components); }
+        static Root Tagged(string tag, string name, params string[] components) { return new Root(name, components) { Tag = tag }; }
+
+        // Build order: index 0 is the boot scene.
+        static readonly List<KeyValuePair<string, Root[]>> Table = new List<KeyValuePair<string, Root[]>> {
+            Scene("Bootstrap", R("BootstrapController", "BootstrapController")),
+            Scene("MainMenu", R("MainMenuUI_Root", "MainMenuUI_Root"), R("SceneDependencies", "SceneDependencies")),
+            Scene("WindowStack", R("WindowStackController", "WindowStackController")),
+            Scene("GameObjectPoolContainer", R("GameObjectPoolContainer", "GameObjectPoolContainer")),
+            Scene("Game", Tagged("MainCamera", "Main Camera", "Camera"), R("Match3Controller", "Match3Controller"),
+                R("SceneDependencies", "SceneDependencies"), R("MoshlingCollectionRoot", "MoshlingCollectionRoot")),
+            Scene("Editor", Tagged("MainCamera", "Main Camera", "Camera"), R("Match3Controller", "Match3Controller"),
+                R("SceneDependencies", "SceneDependencies")),
+            Scene("WorldMap_Landscape", R("WorldMap", "WorldMap"), R("MapUIRoot", "MapUIRoot"),
+                R("SceneDependencies", "SceneDependencies"), R("MoshlingCollectionRoot", "MoshlingCollectionRoot")),
+            Scene("WorldMap_Portrait", R("WorldMap", "WorldMap"), R("MapUIRoot", "MapUIRoot"),
+                R("SceneDependencies", "SceneDependencies"), R("MoshlingCollectionRoot", "MoshlingCollectionRoot")),
+            // QA and developer scenes.
+            Scene("QAReplayLauncher", R("QAReplayLauncher", "QAReplayLauncher")),
+            Scene("AnalyticsLauncher", R("AnalyticsLauncher", "AnalyticsLauncher")),
+            Scene("SmokeTestRunner", R("SmokeTestRunner", "SmokeTestRunner")),
+            Scene("StressTestRunner", R("StressTestRunner", "StressTestRunner")),
+            Scene("DisabledSmokeTestRunner", R("DisabledSmokeTestRunner", "DisabledSmokeTestRunner")),
+            Scene("BoostAnimationTest", R("BoostAnimationTest", "BoostAnimationTest")),
+            Scene("GemAnimationTest", R("GemAnimationTest", "GemAnimationTest")),
+            Scene("DooberTest", R("DooberTest", "DooberTest")),
+            Scene("MoshlingCollection_Startup", R("MoshlingCollection_Startup", "MoshlingCollection_Startup"),
+                R("MoshlingCollectionRoot", "MoshlingCollectionRoot")),
+        };
+
+        // Area scenes ("Area1", "Area2", ...): the map area, its camera and UI.
+        static readonly Regex AreaName = new Regex(@"^Area\d+$");
+
+        static Root[] AreaRoots() {
+            return new[] {
+                R("MapArea", "MapArea"),
+                Tagged("MainCamera", "MapCamera", "Camera", "MapCamera"),
+                R("MapUIRoot", "MapUIRoot"),
+                R("SceneDependencies", "SceneDependencies"),
+                R("MoshlingCollectionRoot", "MoshlingCollectionRoot"),
+            };
+        }
+
+        static KeyValuePair<string, Root[]> Scene(string name, params Root[] roots) { return new KeyValuePair<string, Root[]>(name, roots); }
+
+        public const string First = "Bootstrap";
+
+        public static List<string> BuildOrder() {
+            List<string> names = new List<string>();
+            foreach (KeyValuePair<string, Root[]> s in Table) names.Add(s.Key);
+            return names;
+        }
+
+        static Root[] Find(string name) {
+            foreach (KeyValuePair<string, Root[]> s in Table) if (s.Key == name) return s.Value;
+            return AreaName.IsMatch(name ?? "") ? AreaRoots() : null;
+        }
+
+        public static bool Exists(string name) { return Find(name) != null; }
+
+        public static bool Load(string name) {
+            Root[] roots = Find(name);
+            if (roots == null) return false;
+            foreach (Root r in roots) {
+                GameObject go = PlayerHost.CreateSceneRoot(r.Name, r.Components);
+                if (r.Tag != null) go.tag = r.Tag;
+            }
+            return true;
+        }
+    }
+}
