@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Linq;
 using Match3;
 using UnityEngine;
-using Debug = UnityEngine.Debug;
 
 [Dependency(typeof(PlayerData))]
 [Dependency(typeof(LoginManager))]

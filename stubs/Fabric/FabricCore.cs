@@ -1,2 +1,2 @@
 // Stand-in for the Fabric audio middleware's Fabric.Core namespace (not available here): imported by the game, no type used.
-namespace Fabric.Core { }
+namespace Fabric.Core { internal static class FabricCoreNamespace { } }

@@ -43,8 +43,10 @@ namespace Player {
             Console.WriteLine("[Player] data folder " + PlayerHost.PersistentDataPath);
             Console.WriteLine("[Player] streaming assets " + PlayerHost.StreamingAssetsPath);
 
-            // TODO(game server): start the game server stand-in (stubs/GameServer) on a free loopback port here and
-            // point the game at it through the setting ServicesConfig reads; not referenced yet.
+            // The game server stand-in on a free loopback port; ServicesConfig reads its address from GAME_SERVER_URL.
+            using GameServer server = GameServer.Start(Path.Combine(PlayerHost.PersistentDataPath, "server"));
+            Environment.SetEnvironmentVariable("GAME_SERVER_URL", server.BaseUrl);
+            Console.WriteLine("[Player] game server " + server.BaseUrl);
 
             Thread reader = new Thread(ReadStdin) { IsBackground = true, Name = "stdin" };
             reader.Start();

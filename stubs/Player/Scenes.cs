@@ -20,17 +20,16 @@ namespace Player {
         // Build order: index 0 is the boot scene.
         static readonly List<KeyValuePair<string, Root[]>> Table = new List<KeyValuePair<string, Root[]>> {
             Scene("Bootstrap", R("BootstrapController", "BootstrapController")),
-            Scene("MainMenu", R("MainMenuUI_Root", "MainMenuUI_Root"), R("SceneDependencies", "SceneDependencies")),
+            Scene("MainMenu", R("SceneDependencies", "SceneDependencies"), R("MainMenuUI_Root", "MainMenuUI_Root")),
             Scene("WindowStack", R("WindowStackController", "WindowStackController")),
             Scene("GameObjectPoolContainer", R("GameObjectPoolContainer", "GameObjectPoolContainer")),
-            Scene("Game", Tagged("MainCamera", "Main Camera", "Camera"), R("Match3Controller", "Match3Controller"),
-                R("SceneDependencies", "SceneDependencies"), R("MoshlingCollectionRoot", "MoshlingCollectionRoot")),
-            Scene("Editor", Tagged("MainCamera", "Main Camera", "Camera"), R("Match3Controller", "Match3Controller"),
-                R("SceneDependencies", "SceneDependencies")),
-            Scene("WorldMap_Landscape", R("WorldMap", "WorldMap"), R("MapUIRoot", "MapUIRoot"),
-                R("SceneDependencies", "SceneDependencies"), R("MoshlingCollectionRoot", "MoshlingCollectionRoot")),
-            Scene("WorldMap_Portrait", R("WorldMap", "WorldMap"), R("MapUIRoot", "MapUIRoot"),
-                R("SceneDependencies", "SceneDependencies"), R("MoshlingCollectionRoot", "MoshlingCollectionRoot")),
+            Scene("Game", R("SceneDependencies", "SceneDependencies"), Tagged("MainCamera", "Main Camera", "Camera"), R("Match3Controller", "Match3Controller"),
+                R("MoshlingCollectionRoot", "MoshlingCollectionRoot")),
+            Scene("Editor", R("SceneDependencies", "SceneDependencies"), Tagged("MainCamera", "Main Camera", "Camera"), R("Match3Controller", "Match3Controller")),
+            Scene("WorldMap_Landscape", R("SceneDependencies", "SceneDependencies"), R("WorldMap", "WorldMap"), R("MapUIRoot", "MapUIRoot"),
+                R("MoshlingCollectionRoot", "MoshlingCollectionRoot")),
+            Scene("WorldMap_Portrait", R("SceneDependencies", "SceneDependencies"), R("WorldMap", "WorldMap"), R("MapUIRoot", "MapUIRoot"),
+                R("MoshlingCollectionRoot", "MoshlingCollectionRoot")),
             // QA and developer scenes.
             Scene("QAReplayLauncher", R("QAReplayLauncher", "QAReplayLauncher")),
             Scene("AnalyticsLauncher", R("AnalyticsLauncher", "AnalyticsLauncher")),
@@ -49,10 +48,10 @@ namespace Player {
 
         static Root[] AreaRoots() {
             return new[] {
+                R("SceneDependencies", "SceneDependencies"),
                 R("MapArea", "MapArea"),
                 Tagged("MainCamera", "MapCamera", "Camera", "MapCamera"),
                 R("MapUIRoot", "MapUIRoot"),
-                R("SceneDependencies", "SceneDependencies"),
                 R("MoshlingCollectionRoot", "MoshlingCollectionRoot"),
             };
         }

@@ -4,8 +4,6 @@ using System;
 namespace UnityEngine {
 
     public static class Debug {
-        // Colour tags used by the game's log calls (LogFormat(format, Debug.Color.cyan, args)); printed as a tag.
-        public enum Color { white, black, red, green, blue, cyan, magenta, yellow, orange, lime, grey }
 
         public static bool isDebugBuild { get { return true; } }
         public static bool developerConsoleVisible { get; set; }
@@ -26,7 +24,6 @@ namespace UnityEngine {
 
         public static void Log(object message) { Write(LogType.Log, Str(message), null); }
         public static void Log(object message, Object context) { Log(message); }
-        public static void Log(object message, Color color) { Log(message); }
         public static void LogWarning(object message) { Write(LogType.Warning, Str(message), null); }
         public static void LogWarning(object message, Object context) { LogWarning(message); }
         public static void LogError(object message) { Write(LogType.Error, Str(message), null); }
@@ -46,12 +43,9 @@ namespace UnityEngine {
         }
 
         public static void LogFormat(string format, params object[] args) { Log(Format(format, args)); }
-        public static void LogFormat(string format, Color color, params object[] args) { Log(Format(format, args)); }
         public static void LogFormat(Object context, string format, params object[] args) { Log(Format(format, args)); }
         public static void LogWarningFormat(string format, params object[] args) { LogWarning(Format(format, args)); }
-        public static void LogWarningFormat(string format, Color color, params object[] args) { LogWarning(Format(format, args)); }
         public static void LogErrorFormat(string format, params object[] args) { LogError(Format(format, args)); }
-        public static void LogErrorFormat(string format, Color color, params object[] args) { LogError(Format(format, args)); }
 
         public static void DrawLine(Vector3 start, Vector3 end) { }
         public static void DrawLine(Vector3 start, Vector3 end, UnityEngine.Color color) { }
