@@ -1,5 +1,4 @@
 using UnityEngine;
-using HurryUp.Utils;
 
 /// <summary>
 /// Waits for AUDIO_Master so the shared groups exist before the menu sounds load.

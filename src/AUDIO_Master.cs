@@ -9,7 +9,6 @@ using System.Collections.Generic;
 using UnityEngine;
 
 using Fabric;
-using HurryUp.Utils;
 
 public class AUDIO_Master : DependableSingleton<AUDIO_Master>
 {

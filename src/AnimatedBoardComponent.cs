@@ -1,6 +1,5 @@
 using DarkTonic.MasterAudio;
 using SWS;
-using UiForBoard;
 using UnityEngine;
 
 

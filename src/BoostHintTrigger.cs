@@ -32,7 +32,7 @@ public abstract class BoostHintTrigger
         
         // A new draw on every call, so a trigger that keeps qualifying gets repeated chances until
         // it shows.
-        float randomValue = Random.Range(0f, 1f);
+        float randomValue = UnityEngine.Random.Range(0f, 1f);
         
         if (randomValue > _probability) return;
 

@@ -68,12 +68,12 @@ public class BossTargetsUI : MonoBehaviour
         foreach (KeyValuePair<int, int> kvp in harvestTargets)
         {
             string gemIconSpriteName = GemUtils.GetHarvestGemIconSpriteName(kvp.Key);
-            _playerTargetElements[i].Setup(harvestTargets[kvp.Key], gemIconSpriteName);
+            _playerTargetElements[i].Setup(kvp.Key, harvestTargets[kvp.Key]);
             // Gems with a target of zero get no visible icon, although their element still holds
             // an index slot.
             _playerTargetElements[i].gameObject.SetActive(harvestTargets[kvp.Key] > 0);
 
-            _bossTargetElements[i].Setup(harvestTargets[kvp.Key], gemIconSpriteName);
+            _bossTargetElements[i].Setup(kvp.Key, harvestTargets[kvp.Key]);
             _bossTargetElements[i].gameObject.SetActive(harvestTargets[kvp.Key] > 0);
             i++;
         }
@@ -93,7 +93,7 @@ public class BossTargetsUI : MonoBehaviour
         int i = 0;
         foreach (KeyValuePair<int, int> kvp in harvestTargets)
         {
-            targetElements[i].UpdateValue(kvp.Value);
+            targetElements[i].SetValue(kvp.Value);
             i++;
         }
     }

@@ -135,7 +135,7 @@ public class BurnieFlyOverAnimator : MonoBehaviour
 		SingletonBehaviour<SoundManager>.Instance.PlaySound (SoundManager.SoundType.BOOST_BURNIE_EXPLOSION);
 		// Depending on the spawner, the lock is applied as either a tile rebuild or a gem rebuild
 		// at the target position.
-		if (_spawner == LockTileEvent.Spawner.TILE)
+		if (_spawner == LockTileEvent.Spawner.GLUMP_SPAWNER)
 		{
 			TileView tileView = _boardView.GetTileViewForPosition(_targetGemPosition);
 			tileView.VisualiseTileRebuild(_lockCount);

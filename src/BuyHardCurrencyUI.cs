@@ -7,6 +7,7 @@ using System.Collections.Generic;
 /// game while open and puts back the previous time scale when it closes or a purchase succeeds.
 /// </summary>
 [ScenePrefabAttribute]
+[Dependency(typeof(IAPManager))]
 public class BuyHardCurrencyUI : UIWindow<BuyHardCurrencyUI>
 {
 

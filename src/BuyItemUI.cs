@@ -7,6 +7,7 @@ using System;
 /// open.
 /// </summary>
 [ScenePrefabAttribute]
+[Dependency(typeof(IAPPurchaseData))]
 public class BuyItemUI : UIWindow<BuyItemUI>
 {
 	public GameObject _BuyButton;

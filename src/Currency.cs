@@ -42,11 +42,6 @@ public abstract class Currency
 		get { return _savedAmount.Value + _temporaryBonus; }
 	}
 
-	public int TemporaryBonus
-	{
-		get { return _temporaryBonus; }
-	}
-
 	public void Add(int amount, string reason, string transactionId = null, Vector3? dooberStart = null)
 	{
 		if (amount <= 0)

@@ -63,6 +63,7 @@ public class DebugOutputConnection : IDisposable
         
         // Reading blocks, so it runs on its own thread; the Thread is not stored in _thread.
         Thread thread = new Thread(Read);
+        thread.IsBackground = true;
         thread.Start();
 	}
 	
@@ -136,6 +137,15 @@ public class DebugOutputConnection : IDisposable
 	/// Reads requests from the server.
 	/// </summary>
 	private void Read()
+	{
+		// On .NET an exception escaping a thread ends the whole process, so the end of the stream
+		// (client gone, or Dispose) ends this reader thread and the connection.
+		try { ReadMessages(); }
+		catch (IOException) { Disconnected = true; }
+		catch (ObjectDisposedException) { Disconnected = true; }
+	}
+
+	private void ReadMessages()
 	{
 		string messageType;
 		

@@ -26,6 +26,7 @@ public class DebugOutputServer : DependableSingleton<DebugOutputServer> {
 
         _port = 1234;
         _thread = new Thread(ThreadStart);
+        _thread.IsBackground = true;
         _thread.Start();
         Ready();
     }
@@ -56,12 +57,12 @@ public class DebugOutputServer : DependableSingleton<DebugOutputServer> {
 
     void ThreadStart() {
         _socket = new Socket(AddressFamily.InterNetwork, SocketType.Stream, ProtocolType.Tcp);
-        // Only local tools can connect, on the fixed port set in Awake.
-        _socket.Bind(new IPEndPoint(IPAddress.Loopback, _port));
-        _socket.Listen(int.MaxValue);
         // Closing the socket or aborting the thread in Shutdown ends the blocking Accept with one
-        // of these exceptions, which quietly ends the loop.
+        // of these exceptions, which quietly ends the loop; a port already in use ends it too.
         try {
+            // Only local tools can connect, on the fixed port set in Awake.
+            _socket.Bind(new IPEndPoint(IPAddress.Loopback, _port));
+            _socket.Listen(int.MaxValue);
             while(true) {
                 var socket = _socket.Accept();
                 lock (_connections) {
@@ -164,7 +165,8 @@ public class DebugOutputServer : DependableSingleton<DebugOutputServer> {
         }
 
         if (_socket != null) { _socket.Close(); }
-        if (_thread != null) { _thread.Abort(); }
+        // .NET has no Thread.Abort; closing the socket above already ends the accept loop.
+        if (_thread != null) { _thread.Join(1000); }
 
         _socket = null;
         _thread = null;

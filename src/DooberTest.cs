@@ -33,10 +33,10 @@ public class DooberTest : MonoBehaviour
 			switch(dooberType)
 			{
 				case DooberType.BEAN:
-					Doober.ShowBeanDoober(startPos, endPos);
+					Doober.ShowBeanDoober(startPos, endPos, null);
 					break;
 				case DooberType.GEM:
-					Doober.ShowGemDoober(startPos, endPos);
+					Doober.ShowGemDoober(startPos, endPos, null);
 					break;
 			}//switch
 		}//if

@@ -1,4 +1,4 @@
-using Match3.MapServerProgress;
+using static Match3.MapServerProgress;
 using System.Collections.Generic;
 using System.Linq;
 using UnityEngine;
@@ -308,7 +308,7 @@ public class EndOfAreaNode : MonoBehaviour
 
             SingletonBehaviour<SoundManager>.Instance.PlaySound(SoundManager.SoundType.MAP_NODE_TOUCH);
             // The world map scene is chosen by the device's current orientation.
-            string levelName = SelfInstantiatingSingleton<DeviceManager>.Instance.Orientation == DeviceManager.DeviceOrientation.Portrait ?
+            string levelName = SelfInstantiatingSingleton<DeviceManager>.Instance.Orientation == DeviceManager.OrientationType.PORTRAIT ?
                 "WorldMap_Portrait" : "WorldMap_Landscape";
 
             SelfInstantiatingSingletonBehaviour<SceneLoader>.Instance.DownloadAndLoadScene(levelName, true, 

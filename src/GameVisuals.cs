@@ -1,4 +1,3 @@
-using LevelDescription = DigitalOpus.MB.Core.MBSerializable.GameData.LevelDescription;
 using System;
 using System.Collections.Generic;
 using Match3;

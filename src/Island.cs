@@ -3,11 +3,8 @@ using UnityEngine;
 using System;
 using System.Collections;
 using System.Collections.Generic;
-using Match3.Scripts.Progress;
-using Match3.MapServerProgress;
-using Lanterix.Utils;
+using static Match3.MapServerProgress;
 using QAAutomation.Helpers.FakeInput;
-using Taste;
 
 /// <summary>
 /// Represents an Island on the World Map which can be opened to reveal a playable area

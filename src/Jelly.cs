@@ -1,5 +1,4 @@
 using Match3;
-using Mothership;
 using System;
 using System.Collections;
 using System.Collections.Generic;
@@ -544,7 +543,7 @@ public class Jelly : MonoBehaviour
 		}
 	}
 
-	public void PlayActionAnimation(ActionAnimationType actionAnimation, Action animationVisuallyComplete, PlayActionExtraReason extraReason = PlayActionExtraReason.IGNORE)
+	public void PlayActionAnimation(ActionAnimationType actionAnimation, Action animationVisuallyComplete = null, PlayActionExtraReason extraReason = PlayActionExtraReason.IGNORE)
 	{
 		// EXPLODE, CLEAR_LINE, BUBBLE_EXPLODE and FIREWORKS can never be cut off. ATTENTION_SHINE
 		// is also dropped while any other action animation is running.

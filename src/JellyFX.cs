@@ -117,7 +117,7 @@ public class JellyFX : MonoBehaviour
     /// called again on it. The clipping mask is reapplied on every call, even when no effect was
     /// started.
     /// </summary>
-    public void PlayFX(FXType fxType, bool pulse)
+    public void PlayFX(FXType fxType, bool pulse = false)
     {
         ParticleSystem particleSystem = GetOrCreateParticleSystemForFXType(fxType);
 

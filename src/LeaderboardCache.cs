@@ -1,5 +1,5 @@
 using System.Collections.Generic;
-using Match3.MapServerProgress;
+using static Match3.MapServerProgress;
 
 public class LeaderboardCache {
 

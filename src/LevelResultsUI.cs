@@ -143,7 +143,7 @@ public class LevelResultsUI : UIWindow<LevelResultsUI>
 			_FullStars[i].gameObject.SetActive(i < _stars);
 		}
 		// Title and leaderboard are set only for plain levels.
-		if (_levelNode.NodeType == LevelNodeType.LEVEL)
+		if (_levelNode.NodeType == LevelNode.LevelNodeType.LEVEL)
 		{
 			_LevelTitle.FormatFromLocaKey(_levelNode.DisplayLevelName);
 			_leaderboardUI.ShowForLevel(_levelNode.UniqueLevelName, UserLoggedInToFaceBook);

@@ -124,7 +124,7 @@ public class LevelResultsUI_old : UIWindow<LevelResultsUI_old>
 
         // Only regular levels get a title and leaderboard; other node types keep whatever the
         // title label last showed.
-        if (_levelNode.NodeType == LevelNode.Type.Regular)
+        if (_levelNode.NodeType == LevelNode.LevelNodeType.LEVEL)
         {
             _LevelTitle.FormatFromLocaKey(_levelNode.DisplayLevelName);
             // The second argument is a callback for after a Facebook login, which reloads the

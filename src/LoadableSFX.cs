@@ -1,7 +1,6 @@
 using UnityEngine;
 
 using Fabric;
-using HurryUp.Utils;
 
 [
 Dependency( typeof( AUDIO_Master ) )

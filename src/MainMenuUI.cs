@@ -1,7 +1,5 @@
 using System;
 using System.Linq;
-using BackEnd;
-using BackEnd.RestServices;
 using Fabric;
 using UnityEngine;
 

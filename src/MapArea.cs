@@ -7,6 +7,9 @@ using System.Linq;
 
 public class MapArea : SingletonBehaviour<MapArea>
 {
+	// Area numbers as the scene names give them ("Area1" is 1), in the order of the map sound presets.
+	public enum MapAreaId { forest = 1, beach, candyCaves, lalalane, crashSite, sleepyHarbour, funfair, moshtropolis }
+	
 	private List<MapLevelNode>	_pathNodes;
 	private List<MapLevelNode>	_branchNodes;
 	private List<MapLevelNode>	_allNodes;
@@ -607,7 +610,7 @@ public class MapArea : SingletonBehaviour<MapArea>
 			{
 				_endOfAreaNode.SetState(EndOfAreaNode.State.UnlockedSeen);
 			}
-			else if(_endOfAreaNode.Type == EndOfAreaNode.NodeType.Area)
+			else if(_endOfAreaNode.Type == EndOfAreaNode.CompletionType.Automatic)
 			{
 				_endOfAreaNode.SetState(EndOfAreaNode.State.UnlockedUnseen);
 			}
@@ -695,7 +698,7 @@ public class MapArea : SingletonBehaviour<MapArea>
 			_playerMapToken.transform.position = previousNodeMapTokenPosition;
 			
 			Action moveCompleteAction;
-			if(_endOfAreaNode.Type == EndOfAreaNode.NodeType.Area)
+			if(_endOfAreaNode.Type == EndOfAreaNode.CompletionType.Automatic)
 			{
 				// Completing the area through the gate counts as a score on the gate ID.
 				SingletonBehaviour<PlayerData>.Instance.RegisterNewScore(new Stage(_endOfAreaNode.GateDescriptionID, 1, 0), true);

@@ -438,7 +438,7 @@ public class MapCamera : SingletonBehaviour<MapCamera>, GameSingleTouchableInter
 	}
 
 	// Gets the camera to focus on a large object.  Will move the camera as little as possible to see all of it.
-	public void LookAtLargeObject(Bounds bounds, bool instant, bool canBeInterrupted)
+	public void LookAtLargeObject(Bounds bounds, bool instant, bool canBeInterrupted = false)
 	{
 		// Account for the top bar with this logic.  This is a little hacky, but I expect this only to apply to base maps.
 		bool objectTooHigh = transform.position.y - Height/2 > bounds.min.y;

@@ -43,7 +43,7 @@ public class MapLevelLandscapePopup : SingletonBehaviour<MapLevelLandscapePopup>
 
         _levelNode = LevelDescriptionUtils.ConstructCorrectLevelDescription(levelId);
         // Other node types leave the label and leaderboard as the previous Setup left them.
-        if(_levelNode.NodeType == LevelNodeType.Level)
+        if(_levelNode.NodeType == LevelNode.LevelNodeType.LEVEL)
         {
             LevelDescription levelDescription = (LevelDescription)_levelNode;
             // Boss battles always use the key "GAME_MODE_TITLE_BOSS", whatever their mode.

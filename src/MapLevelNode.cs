@@ -444,7 +444,7 @@ public class MapLevelNode : MonoBehaviour
 			return;
 		}
 
-		if( LevelNode.NodeType == LevelNode.eNodeType.LEVEL_DESCRIPTION )
+		if( LevelNode.NodeType == LevelNode.LevelNodeType.LEVEL )
 		{
 			if( CurrentState != State.Unavailable )
 			{
@@ -532,7 +532,7 @@ public class MapLevelNode : MonoBehaviour
 		{
 			CurrentState = State.Unavailable;
 		}
-		else if( levelNodeDescription.NodeType == LevelNode.eNodeType.LEVEL_DESCRIPTION )
+		else if( levelNodeDescription.NodeType == LevelNode.LevelNodeType.LEVEL )
 		{
 			HasMoshling = levelNodeDescription.LevelMode == LevelDescription.LevelModeType.Dig || levelNodeDescription.LevelMode == LevelDescription.LevelModeType.Drop;
 		}
@@ -626,7 +626,7 @@ public class MapLevelNode : MonoBehaviour
 	{
 		yield return new WaitForSeconds( delay );
 		
-		if( LevelNode.NodeType == LevelNode.eNodeType.LEVEL_DESCRIPTION && _unlockParticles != null )
+		if( LevelNode.NodeType == LevelNode.LevelNodeType.LEVEL && _unlockParticles != null )
 		{
 			_unlockParticles.startColor = MapLevelNode.GetParticleColorForGameMode(( (LevelDescription)LevelNode ).LevelMode);
 		}

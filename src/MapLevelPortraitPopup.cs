@@ -93,7 +93,7 @@ public class MapLevelPortraitPopup : UIWindow<MapLevelPortraitPopup>
 
 		// Only nodes of type LEVEL get a mode label and a leaderboard, and the rest keep the
 		// previous label.
-		if(_levelNode.NodeType == LevelNodeType.LEVEL)
+		if(_levelNode.NodeType == LevelNode.LevelNodeType.LEVEL)
 		{
 			var levelDescription = (LevelDescription)_levelNode;
 

@@ -77,7 +77,7 @@ public class MapNodeHighlight : MonoBehaviour
     /// </summary>
     /// <param name="target">Target.</param>
     /// <param name="immediate">If the highlight should fade in or show immediately.</param>
-    public void ShowHighlight(Vector2 target, bool immediate)
+    public void ShowHighlight(Vector2 target, bool immediate = false)
     {
         Vector3 pos = (Vector2)target + _offset;
         // Only x and y follow the node; the z already set on this object is kept.
@@ -112,7 +112,7 @@ public class MapNodeHighlight : MonoBehaviour
     /// Hides the highlight.
     /// </summary>
     /// <param name="immediate">If set to <c>true</c> immediate.</param>
-    public void HideHighlight(bool immediate)
+    public void HideHighlight(bool immediate = false)
     {
         if (immediate)
         {

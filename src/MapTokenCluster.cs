@@ -38,7 +38,7 @@ public class MapTokenCluster : MonoBehaviour
 		}
 	}
 	
-	public void AddPlayerTokenAtPosition(PlayerMapToken playerMapToken, int index, bool updatePosition)
+	public void AddPlayerTokenAtPosition(PlayerMapToken playerMapToken, int index = 0, bool updatePosition = true)
 	{
 		if (index >= _animationTransforms.Count)
 		{

@@ -174,7 +174,7 @@ public class Match3Controller : DependableSingleton<Match3Controller>
         else
         {
             controller = new TouchableGameComponent();
-            levelDescription = LevelDescriptionUtils.ConstructCorrectLevelDescription("001");
+            levelDescription = (global::LevelDescription)LevelDescriptionUtils.ConstructCorrectLevelDescription("001");
         }
 
         SetLevelAndControllerComponent( levelDescription, controller );

@@ -4,7 +4,6 @@ using System.Collections.Generic;
 using System.Linq;
 
 using Match3;
-using Match3.GameActions;
 using CommonTypes;
 
 using Recording;

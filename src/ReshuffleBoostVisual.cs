@@ -22,7 +22,7 @@ public class ReshuffleBoostVisual : BoostVisual
    {
       this._texturedPlane       = this.GetComponentInChildren<TexturedPlane>();
  
-      if(DeviceManager.Instance.Orientation == DeviceManager.DeviceOrientation.Portrait)
+      if(DeviceManager.Instance.Orientation == DeviceManager.OrientationType.PORTRAIT)
       {
          Vector3 adjustedPos = this.transform.localPosition + this._portraitStartingAdjustment;
          this.transform.localPosition = adjustedPos;

@@ -1,4 +1,3 @@
-using Match3.Game.ScoreHud.States;
 
 public class ScoreBoxHUDUI : UnityEngine.MonoBehaviour
 {

@@ -1,6 +1,4 @@
 using UnityEngine;
-using Match3.Game.ScoreHud.States;
-using Match3.Game.Gui;
 
 /// <summary>
 /// Floating score that grows from its base scale to three times over one second while its alpha

@@ -3,7 +3,6 @@ using System.Collections;
 using System.Collections.Generic;
 using System.Linq;
 using SchizoWeb;
-using HurryUp.Utils;
 using UnityEngine;
 
 public class Score

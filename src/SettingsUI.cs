@@ -1,7 +1,5 @@
 using UnityEngine;
 using System;
-using Mime.Friends;
-using Match3.Game;
 using Match3;
 
 public class SettingsUI : UIWindow<SettingsUI>

@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using HurryUp.Utils;
 using Opencoding.Console;
 using Saving;
 using SchizoWeb;

@@ -1,6 +1,5 @@
 using UnityEngine;
 
-using Match3.Game.ScoreHud.States;
 
 public class StarMeterHUDUI : MonoBehaviour
 {

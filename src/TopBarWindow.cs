@@ -352,7 +352,7 @@ public class TopBarWindow : UIWindow<TopBarWindow> {
     /// The tween works through the BarPosition property by name, so renaming that property breaks
     /// both Show and Hide. The time-scale-independent update lets it move while the game is paused.
     /// </summary>
-    public void Show(Action completeAction) {
+    public void Show(Action completeAction = null) {
         if (_RootToHide != null) {
             if (!gameObject.activeSelf) {
                 gameObject.SetActive(true);

@@ -220,6 +220,23 @@ public class TutorialManager : DependableSingleton<TutorialManager>, Saving.IReg
         }
     }
  
+    /// <summary>
+    /// Marks every loaded tutorial complete (for replays and automated runs), committing once.
+    /// </summary>
+    public void CompleteAllTutorials()
+    {
+        if (Tutorials == null)
+        {
+            return;
+        }
+        var tutorialsCompleted = _tutorialsCompleted.Value;
+        foreach (var tutorial in Tutorials)
+        {
+            tutorialsCompleted.Add(GetSaveKey(tutorial.Level, tutorial.DataTrigger));
+        }
+        SaveManager.Instance.Commit();
+    }
+ 
     public void GameProgressOccurred()
     {
         if (PlayerData.Instance == null)

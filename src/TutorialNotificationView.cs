@@ -10,7 +10,7 @@ public abstract class TutorialStageView
     {
         // Unlocking only happens for a real boost type. Awarding needs both the unlock and a
         // positive count, so a count on its own grants nothing.
-        if (tutorialStageData.BoostToUnlock != TutorialStageData.BoostType.None)
+        if (tutorialStageData.BoostToUnlock != Match3.BoostType.NONE)
         {
             SingletonBehaviour<TutorialManager>.Instance.BoostUnlocked(tutorialStageData.BoostToUnlock);
 
@@ -388,7 +388,7 @@ public abstract class TutorialStageView
     public static Camera GetOriginalCameraFor(TutorialStageData tutorialStage)
     {
         Camera originalCamera;
-        if (tutorialStage.AnchorCamera == TutorialStageData.ConversionCamera.IN_FRONT_CAMERA)
+        if (tutorialStage.AnchorCamera == TutorialStageData.ConversionCamera.INFRONT_CAMERA)
             originalCamera = SingletonBehaviour<GameVisuals>.Instance._InFrontCamera;
         else if (tutorialStage.AnchorCamera == TutorialStageData.ConversionCamera.BEHIND_CAMERA)
             originalCamera = SingletonBehaviour<GameVisuals>.Instance._BehindCamera;

@@ -3,7 +3,7 @@ using System.Collections.Generic;
 using UnityEngine;
 using System;
 using System.Linq;
-using Match3.MapServerProgress;
+using static Match3.MapServerProgress;
 using Match3;
 using Opencoding.CommandHandlerSystem;
 

@@ -1357,7 +1357,7 @@ namespace Match3
 
         protected override void ProcessLockedTileUpdateEvent(LockedTileUpdateEvent lockedTileUpdateEvent, Action completeCallback)
         {
-            if (lockedTileUpdateEvent.SpawnerType == LockedTileUpdateEvent.TileSpawnerType.GEM_SPAWNER)
+            if (lockedTileUpdateEvent.SpawnerType == LockedTileUpdateEvent.Spawner.GLUMP_SPAWNER)
             {
                 TileView tileView = GetTileViewForPosition(lockedTileUpdateEvent.GemPosition);
                 tileView.VisualiseTileParticleRebuild(lockedTileUpdateEvent.LockCount);

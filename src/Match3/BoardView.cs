@@ -1405,7 +1405,7 @@ namespace Match3
 				_activeTweens.Add( goTween );
 				return;
 			}
-			else if ( gemSpawnedEvent.CauseOfGemSpawn == GemSpawnedEvent.CauseOfSpawn.Fall )
+			else if ( gemSpawnedEvent.CauseOfGemSpawn == GemSpawnedEvent.CauseOfSpawn.SpawnTile )
 			{
 				// Falling spawns start one row above their cell, which assumes Vector2Int.Up
 				// decreases grid y, and then move down into place.
@@ -1492,7 +1492,7 @@ namespace Match3
 					SwapBackInvalidSwap( gemSwapEvent, swapCompletedCallback );
 				};
 			}
-			else if ( gemSwapEvent.SwapType == GemSwapEvent.GemSwapType.NORMAL_SWAP )
+			else if ( gemSwapEvent.SwapType == GemSwapEvent.GemSwapType.VALID_SWAP )
             {
                 if(gemSwapEvent.MainGemInfo.Type == GemType.HOME_TARGET)
                 {
@@ -1983,6 +1983,10 @@ namespace Match3
         protected abstract void ProcessClearBoardEvent(ClearBoardEvent clearBoardEvent, System.Action completeCallback);
 
 	    public abstract void RemoveGem( GemRef gemRef );
+
+	    public abstract Vector2Int GetModelPositionFromWorldPosition(UnityEngine.Vector3 worldSpacePosition);
+
+	    public abstract Vector2Int GetModelPositionFromScreenPosition(UnityEngine.Vector3 screenSpacePosition);
 
 	    public abstract GemView CreateGemViewForGem(GemInfo gemInfo, CommonTypes.Vector2Int gemPosition, bool removeOldReferencesFirst = false);
 

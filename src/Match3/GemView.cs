@@ -801,7 +801,7 @@ namespace Match3
 			
 			if(_jelly != null)
 			{
-				_jelly.PlayActionAnimation(down ? Jelly.ActionAnimationType.PICKUP_DOWN : Jelly.ActionAnimationType.PICKUP_UP);
+				_jelly.PlayActionAnimation(down ? Jelly.ActionAnimationType.TOUCH_DOWN : Jelly.ActionAnimationType.TOUCH_UP);
 			}
 		}
 		

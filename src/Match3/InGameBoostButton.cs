@@ -45,7 +45,7 @@ namespace Match3
             // tap is recorded with the HINT source.
             if( SingletonBehaviour<BoostManager>.Instance.GetBoostByType(_boostActivationType) == null)
             {
-                BoostManager.BoostSource source = IsHint ? BoostManager.BoostSource.HINT : BoostManager.BoostSource.PLAYER;
+                BoostManager.BoostSource source = IsHint ? BoostManager.BoostSource.hint : BoostManager.BoostSource.game;
 				_boostManager.ApplyInGameBoost( _boostActivationType ,source);
 			}
             else if(((Boost)SingletonBehaviour<BoostManager>.Instance.GetBoostByType(_boostActivationType)).WillBoostButtonCancel())

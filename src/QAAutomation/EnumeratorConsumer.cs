@@ -242,7 +242,7 @@ namespace QAAutomation
 			return new WaitForEndOfFrame();
 		}
 
-		public object DoNow(EnumeratorConsumable consumable,object[] parameters=null)
+		public object DoNow(EnumeratorConsumable consumable,params object[] parameters)
 		{
 			// Only one interrupt may be pending while older interrupted work exists.
 			if(interupt && interupted.Count>0)

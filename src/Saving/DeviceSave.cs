@@ -31,11 +31,6 @@ namespace Saving
 			_path = path;
 		}
 
-		public string FilePath
-		{
-			get { return _path; }
-		}
-
 		protected override bool KeepsMobileOnlyBlobs
 		{
 			get { return true; }

@@ -46,11 +46,6 @@ namespace Saving
 			return RegisterBlobAllPlatforms(key, saveable);
 		}
 
-		public bool IsRegistered(string key)
-		{
-			return _saveables.ContainsKey(key);
-		}
-
 		protected string GetJsonFromSaveables()
 		{
 			// Data loaded for slots nobody registered (yet) is written back unchanged, so a slot

@@ -5,20 +5,20 @@ using System.Collections.Generic;
 namespace Opencoding.LogHistory {
 
     /// <summary>
-    /// Passes each log message to the registered callbacks. The engine's log feeds it through
-    /// HandleLog(message, stackTrace, logType); callbacks take (string, string, LogType) like the
-    /// engine's log callback.
+    /// Passes each engine log message to the registered callbacks, which take (string, string, LogType)
+    /// like the engine's log callback.
     /// </summary>
     public static class LogHandler {
         static readonly List<Delegate> _callbacks = new List<Delegate>();
 
         public static void RegisterLogCallback(Delegate callback) {
             lock (_callbacks) {
+                if (_callbacks.Count == 0) UnityEngine.Application.logMessageReceived += HandleLog;
                 _callbacks.Add(callback);
             }
         }
 
-        public static void HandleLog(string message, string stackTrace, object logType) {
+        static void HandleLog(string message, string stackTrace, UnityEngine.LogType logType) {
             Delegate[] callbacks;
             lock (_callbacks) {
                 callbacks = _callbacks.ToArray();

@@ -19,10 +19,12 @@ namespace Player {
             string dataDir = null;
             bool fast = false;
             int frameLimit = -1;
+            string firstScene = Scenes.First;
             for (int i = 0; i < args.Length; i++) {
                 switch (args[i]) {
                     case "--data": dataDir = args[++i]; break;
                     case "--fast": fast = true; break;
+                    case "--scene": firstScene = args[++i]; break;
                     case "--frames": frameLimit = int.Parse(args[++i], CultureInfo.InvariantCulture); break;
                     case "--screen": {
                         string[] wh = args[++i].Split('x');
@@ -30,7 +32,7 @@ namespace Player {
                         break;
                     }
                     default:
-                        Console.Error.WriteLine("usage: Player [--data <dir>] [--fast] [--frames N] [--screen WxH]");
+                        Console.Error.WriteLine("usage: Player [--data <dir>] [--fast] [--frames N] [--screen WxH] [--scene <first scene>]");
                         return 2;
                 }
             }
@@ -54,7 +56,7 @@ namespace Player {
             Commands commands = new Commands();
             Stopwatch clock = Stopwatch.StartNew();
             long framesRun = 0;
-            PlayerHost.LoadScene(Scenes.First);
+            PlayerHost.LoadScene(firstScene);
             while (true) {
                 if (PlayerHost.QuitRequested) break;
                 if (frameLimit >= 0 && framesRun >= frameLimit) break;

@@ -43,13 +43,13 @@ namespace Player {
                 R("MoshlingCollectionRoot", "MoshlingCollectionRoot")),
         };
 
-        // Area scenes ("Area1", "Area2", ...): the map area, its camera and UI.
+        // Area scenes ("Area1", "Area2", ...): the map area (named like the scene), its camera and UI.
         static readonly Regex AreaName = new Regex(@"^Area\d+$");
 
-        static Root[] AreaRoots() {
+        static Root[] AreaRoots(string name) {
             return new[] {
                 R("SceneDependencies", "SceneDependencies"),
-                R("MapArea", "MapArea"),
+                R(name, "MapArea"), // the game reads the area from this object's name
                 Tagged("MainCamera", "MapCamera", "Camera", "MapCamera"),
                 R("MapUIRoot", "MapUIRoot"),
                 R("MoshlingCollectionRoot", "MoshlingCollectionRoot"),
@@ -68,7 +68,7 @@ namespace Player {
 
         static Root[] Find(string name) {
             foreach (KeyValuePair<string, Root[]> s in Table) if (s.Key == name) return s.Value;
-            return AreaName.IsMatch(name ?? "") ? AreaRoots() : null;
+            return AreaName.IsMatch(name ?? "") ? AreaRoots(name) : null;
         }
 
         public static bool Exists(string name) { return Find(name) != null; }

@@ -23,6 +23,7 @@ namespace UnityEngine {
 
     public sealed class GUIStyle {
         public string name { get; set; } = "";
+        public static implicit operator GUIStyle(string name) { return new GUIStyle { name = name }; }
         public GUIStyleState normal { get; set; } = new GUIStyleState();
         public GUIStyleState hover { get; set; } = new GUIStyleState();
         public GUIStyleState active { get; set; } = new GUIStyleState();

@@ -169,8 +169,16 @@ namespace QAAutomation.Helpers
 			// Down and up fall on different frames so the game sees a press and a release as two
 			// events.
 			touchEvents.TouchDown(0, position);
+			// NGUI's camera is the player here: the button gets the messages it would send to the
+			// widget under the finger.
+			button.SendMessage("OnPress", true, SendMessageOptions.DontRequireReceiver);
 			yield return new WaitForEndOfFrame();
 			touchEvents.TouchUp(0, position);
+			if (button != null)
+			{
+				button.SendMessage("OnPress", false, SendMessageOptions.DontRequireReceiver);
+				button.SendMessage("OnClick", SendMessageOptions.DontRequireReceiver);
+			}
 
 			// The disappear timeout counts from the release, not from the press.
 			Stopwatch watch = new Stopwatch();
