@@ -141,7 +141,7 @@ public class BoostSelectionUI : UIWindow<BoostSelectionUI>
 			_pauseButtonPositioned = null;
 		}
 
-		if (useTransition)
+		if (_useTransition)
 		{
 			SetupTransition(_TransitionInAnim, OpenWindowActions);
 		}

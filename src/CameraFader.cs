@@ -30,9 +30,15 @@ public class CameraFader : UIWindowStackEffect<CameraFader>
         ApplyFadeLevel();
     }
 
-    public void FadeOut(FadeComplete onFadedOut, Color colour, float seconds)
+    /// <summary>
+    /// A null colour fades to the colour of the last fade (black at first).
+    /// </summary>
+    public void FadeOut(FadeComplete onFadedOut, Color? colour, float seconds)
     {
-        _colour = colour;
+        if (colour.HasValue)
+        {
+            _colour = colour.Value;
+        }
         StartFade(FadeDirection.FadeOut, 1f, seconds, onFadedOut);
     }
 

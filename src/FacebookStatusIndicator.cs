@@ -22,7 +22,7 @@ public class FacebookStatusIndicator : MonoBehaviour
 
 	private void Update()
 	{
-		if (SingletonBehaviour<SyncManager>.Instance.CurrentSyncStatus == SyncManager.SyncStatus.Idle)
+		if (SingletonBehaviour<SyncManager>.Instance.CurrentSyncStatus == SyncManager.SyncStatus.SYNC_ACTIVE)
 		{
 			_SpinnerSprite.transform.Rotate(Vector3.back, 40 * Time.deltaTime);
 		}

@@ -74,7 +74,7 @@ public class FriendListPaginated : MultiFriendSelectorFriendList
 		Vector3 entriesLeftPosition = new Vector3(newFriendXPosition, 0, 0);
 
 		// The first page is filled in place with no tween; only the previous and next pages slide.
-		if(pageShowMethod == PaginatedViewModel.PageShowMethod.INITIAL)
+		if(pageShowMethod == PaginatedViewModel.PageShowMethod.INSTANT)
 		{
 			_activeEntries.SetActive(true);
 			_activeEntries.GetComponent<FriendListPaginatedEntries>().PopulateEntries(_viewModel.Friends);

@@ -443,7 +443,7 @@ public class GameVisuals : DependableSingleton<GameVisuals>
 		var tween = Go.to(_GameBG.transform, 2, new GoTweenConfig().vector3Prop("localScale", to).setEaseType( GoEaseType.QuadInOut ));
 		_runningTweens.Add(tween);
 
-		if(DeviceManager.Instance.Orientation == UIUtilities.Orientation.LANDSCAPE)
+		if(DeviceManager.Instance.Orientation == DeviceManager.OrientationType.LANDSCAPE)
 		{
 			// In landscape the positioner also pans by half of (-200, offset) while the zoom runs.
 			Vector3 pos = _GameBGPositioner.transform.localPosition + (dest / 2.0f);

@@ -53,7 +53,7 @@ public class PaginatedViewModel
         int totalToRetrieve = Mathf.Clamp(_model.Friends.Count - startingIndex, 0, _maxEntriesToShow);
 
         // Assumes the source Friends is a List, since GetRange is a List method.
-        _visibleFriends = _model.Friends.GetRange(startingIndex, totalToRetrieve);
+        _visibleFriends = new List<MultiFriendSelectorFriendModel>(_model.Friends).GetRange(startingIndex, totalToRetrieve);
         FriendListChangedAction(showMethod);
     }
 

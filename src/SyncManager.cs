@@ -391,7 +391,7 @@ public class SyncManager : DependableSingleton<SyncManager>
     /// </summary>
     private void FixupEndAreaData(Dictionary<string, Stage> stagesToUpdateOnBackend)
     {
-        string[] areaNames = SingletonBehaviour<MapProgressController>.Instance.AreaOrderData.AreaNames;
+        List<string> areaNames = SingletonBehaviour<MapProgressController>.Instance.AreaOrderData.AreaNames;
 
         foreach(string currentArea in areaNames)
         {
@@ -440,19 +440,18 @@ public class SyncManager : DependableSingleton<SyncManager>
                 
                 if(payload.TryGetValue("diamonds", out amountObj))
                 {
-                    // Assumes the parser returns the amounts as boxed ints. A long or double value
-                    // makes this unboxing throw.
-                    diamondAmount += (int)amountObj;
+                    // The JSON parser gives whole numbers as long, so the amounts are converted.
+                    diamondAmount += Convert.ToInt32(amountObj);
                 }
 
                 if(payload.TryGetValue("lives", out amountObj))
                 {
-                    livesAwardAmount += (int)amountObj;
+                    livesAwardAmount += Convert.ToInt32(amountObj);
                 }
 
                 if(payload.TryGetValue("jellybeans", out amountObj))
                 {
-                    jellybeanAmount += (int)amountObj;
+                    jellybeanAmount += Convert.ToInt32(amountObj);
                 }
             }
         }
@@ -541,8 +540,8 @@ public class SyncManager : DependableSingleton<SyncManager>
             foreach(Dictionary<string, object> entry in (List<object>)data["stages"])
             {
                 string levelId = (string)entry["stage"];
-                int levelScore = (int)entry["score"];
-                int levelStars = (int)entry["stars"];
+                int levelScore = Convert.ToInt32(entry["score"]);
+                int levelStars = Convert.ToInt32(entry["stars"]);
                 
                 Stage backendStage = new Stage(levelId, levelScore, levelStars);
                 stagesFromBackend.Add(levelId, backendStage);

@@ -19,9 +19,10 @@ namespace Player {
 
         // Build order: index 0 is the boot scene.
         static readonly List<KeyValuePair<string, Root[]>> Table = new List<KeyValuePair<string, Root[]>> {
-            Scene("Bootstrap", R("BootstrapController", "BootstrapController")),
+            Scene("Bootstrap", R("BootstrapController", "BootstrapController"), R("FocusManager", "FocusManager")),
             Scene("MainMenu", R("SceneDependencies", "SceneDependencies"), R("MainMenuUI_Root", "MainMenuUI_Root")),
-            Scene("WindowStack", R("WindowStackController", "WindowStackController")),
+            Scene("WindowStack", R("WindowStackController", "WindowStackController"), R("ClickCatcher", "ClickCatcher"),
+                R("CameraFader", "CameraFader"), R("NGUITouchFallThrough", "NGUITouchFallThrough")),
             Scene("GameObjectPoolContainer", R("GameObjectPoolContainer", "GameObjectPoolContainer")),
             Scene("Game", R("SceneDependencies", "SceneDependencies"), Tagged("MainCamera", "Main Camera", "Camera"), R("Match3Controller", "Match3Controller"),
                 R("MoshlingCollectionRoot", "MoshlingCollectionRoot")),
