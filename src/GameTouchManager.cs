@@ -27,7 +27,6 @@ public class GameTouchManager : DependableSingleton<GameTouchManager>
 	protected override void Awake()
 	{
 		base.Awake();
-		DontDestroyOnLoad(gameObject);
 		Ready();
 	}
 

@@ -22,7 +22,7 @@ namespace Match3
 		public event Action GameReadyToStartCallback = delegate { };
 		public event Action<ModelChangedEvent> ModelChangedEventViewed = delegate { };
 
-		public BoardView BoardView { get; private set; }
+		public AnimatedBoardView BoardView { get; private set; }
 
 		public GameView(GameObject root, LevelDescription levelDescription, BoardEventSystem boardEventSystem)
 		{
@@ -146,11 +146,7 @@ namespace Match3
 		/// </summary>
 		public void BoardScrollComplete()
 		{
-			AnimatedBoardView animatedBoardView = BoardView as AnimatedBoardView;
-			if (animatedBoardView != null)
-			{
-				animatedBoardView.ForceBoardClippingUpdate();
-			}
+			BoardView.ForceBoardClippingUpdate();
 		}
 
 		/// <summary>

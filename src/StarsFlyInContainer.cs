@@ -1,0 +1,43 @@
+using System;
+using System.Collections;
+using System.Collections.Generic;
+using UnityEngine;
+
+/// <summary>
+/// The results screen's stars: they fly in one after another, as many as were earned, and each
+/// landing is reported with its index (0 first).
+/// </summary>
+public class StarsFlyInContainer : MonoBehaviour
+{
+	public List<GameObject> _Stars = new List<GameObject>();
+	public float _DelayBetweenStars = 0.4f;
+
+	public void Setup(int stars, Action<int> starLanded)
+	{
+		StopAllCoroutines();
+		foreach (GameObject star in _Stars)
+		{
+			if (star != null)
+			{
+				star.SetActive(false);
+			}
+		}
+		StartCoroutine(FlyIn(stars, starLanded));
+	}
+
+	private IEnumerator FlyIn(int stars, Action<int> starLanded)
+	{
+		for (int i = 0; i < stars; i++)
+		{
+			yield return new WaitForSeconds(_DelayBetweenStars);
+			if (i < _Stars.Count && _Stars[i] != null)
+			{
+				_Stars[i].SetActive(true);
+			}
+			if (starLanded != null)
+			{
+				starLanded(i);
+			}
+		}
+	}
+}
