@@ -132,19 +132,19 @@ public class BoostHintHUDUI : MonoBehaviour
         switch (uiElementType)
         {
             case BoostHint.UIElementType.TeleportBoostButton:
-                SingletonBehaviour<InGameBoostHolder>.Instance._TeleportButton.ShowHighlight(duration);
+                ((Match3.InGameBoostButton)SingletonBehaviour<InGameBoostHolder>.Instance._TeleportButton).ShowHighlight(duration);
                 break;
             case BoostHint.UIElementType.HammerBoostButton:
-                SingletonBehaviour<InGameBoostHolder>.Instance._HammerButton.ShowHighlight(duration);
+                ((Match3.InGameBoostButton)SingletonBehaviour<InGameBoostHolder>.Instance._HammerButton).ShowHighlight(duration);
                 break;
             case BoostHint.UIElementType.ShuffleBoostButton:
-                SingletonBehaviour<InGameBoostHolder>.Instance._ShuffleButton.ShowHighlight(duration);
+                ((Match3.InGameBoostButton)SingletonBehaviour<InGameBoostHolder>.Instance._ShuffleButton).ShowHighlight(duration);
                 break;
             case BoostHint.UIElementType.ShieldBoostButton:
-                SingletonBehaviour<InGameBoostHolder>.Instance._ShieldButton.ShowHighlight(duration);
+                ((Match3.InGameBoostButton)SingletonBehaviour<InGameBoostHolder>.Instance._ShieldButton).ShowHighlight(duration);
                 break;
             case BoostHint.UIElementType.LockTileButton:
-                SingletonBehaviour<InGameBoostHolder>.Instance._LockTileButton.ShowHighlight(duration);
+                ((Match3.InGameBoostButton)SingletonBehaviour<InGameBoostHolder>.Instance._LockTileButton).ShowHighlight(duration);
                 break;
             case BoostHint.UIElementType.TargetBox:
                 SingletonBehaviour<GameVisuals>.Instance._GameHUD._TargetBox.ShowHintHighlight(duration);

@@ -66,7 +66,7 @@ public class TweakiOSLoader : TweakDataLoader
 	protected override IEnumerator ASyncAdditivelyLoadABData (string gameVersion)
 	{
 		// Earlier overrides are discarded; this file is the only source.
-		ABData = new Dictionary<String, Object>();
+		ABData = new Dictionary<String, object>();
 
 		String abFile = FileSystemUtils.BuildPlatformSpecificPath(TweakSystem.Instance.ABDataFile(gameVersion));
 

@@ -1665,7 +1665,7 @@ namespace Match3
 							GameObject.Destroy(helmetGO);
 						}
 
-						var soundType = gemType == GemType.GLUMP ? SoundManager.SoundType.GLUMP_DEATH : SoundManager.SoundType.GLUMP_HIT;
+						var soundType = gemType == GemType.GLUMP ? SoundManager.SoundType.GLUMP_DEATH : SoundManager.SoundType.HELMET_HIT_OFF;
 						SingletonBehaviour<SoundManager>.Instance.PlaySound(soundType);
 						_jelly._jellyFX.PlayFX(JellyFX.FXType.GLUMP_HIT, true);
 					}
