@@ -182,6 +182,9 @@ public sealed class GameServer : IDisposable {
                 reply = Route(request.HttpMethod, path, query, headers, cookie, body);
                 Persist();
             }
+            Console.WriteLine("[GameServer] " + request.HttpMethod + " " + request.Url.PathAndQuery + " -> " + reply.Status);
+            {
+            }
         } catch (Exception e) {
             reply = new Reply(500, new JsonObject { ["error"] = e.Message }.ToJsonString());
         }
