@@ -67,6 +67,8 @@ namespace Player {
                     if (!commands.Busy && _stdinClosed && _lines.Count == 0 && frameLimit < 0) break;
                     if (PlayerHost.QuitRequested) break;
                 }
+                // Without real-time pacing the network answers between two frames, as it would look at full speed.
+                while (fast && PlayerHost.PendingNetwork > 0) Thread.Sleep(1);
                 commands.BeforeFrame();
                 PlayerHost.RunFrame();
                 framesRun++;

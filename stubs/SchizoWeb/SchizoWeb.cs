@@ -70,6 +70,7 @@ namespace SchizoWeb {
 
         private async Task<Response> SendAsync(CancellationToken cancel) {
             var response = new Response();
+            UnityEngine.PlayerHost.NetworkBegin();
             try {
                 var request = new HttpRequestMessage(new System.Net.Http.HttpMethod(_method), _uri);
                 if (_method != "GET" || _body.Length > 0) {
@@ -99,6 +100,8 @@ namespace SchizoWeb {
                 response.Exception = new TimeoutException("Request timed out: " + _method + " " + _uri);
             } catch (Exception e) {
                 response.Exception = e;
+            } finally {
+                UnityEngine.PlayerHost.NetworkEnd();
             }
             return response;
         }

@@ -21,6 +21,10 @@ namespace UnityEngine {
         const BindingFlags AllInstance = BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly;
 
         internal static void Reset() {
+            // Every object goes the way Unity's quit takes it (OnDisable, OnDestroy), so the game's singletons let go of it.
+            foreach (GameObject go in _objects.ToArray()) {
+                if (!go._destroyed && go.transform._parent == null) DestroyNow(go);
+            }
             _objects.Clear();
             _behaviours.Clear();
             _pendingStart.Clear();

@@ -23,6 +23,13 @@ namespace UnityEngine {
 
         public static bool QuitRequested { get; set; }
 
+        static int _pendingNetwork;
+
+        /// <summary>HTTP requests under way (WWW and the game's web client); the fast player waits for them between frames.</summary>
+        public static int PendingNetwork { get { return System.Threading.Volatile.Read(ref _pendingNetwork); } }
+        public static void NetworkBegin() { System.Threading.Interlocked.Increment(ref _pendingNetwork); }
+        public static void NetworkEnd() { System.Threading.Interlocked.Decrement(ref _pendingNetwork); }
+
         // Paths ---------------------------------------------------------------------------------
 
         /// <summary>The checkout's root (folder holding Game.slnx): found from the current directory or this assembly, or set.</summary>

@@ -55,6 +55,7 @@ namespace UnityEngine {
         }
 
         async Task Fetch(string url, byte[] postData, Dictionary<string, string> headers) {
+            PlayerHost.NetworkBegin();
             try {
                 using (HttpRequestMessage req = new HttpRequestMessage(postData != null ? HttpMethod.Post : HttpMethod.Get, url)) {
                     string contentType = null;
@@ -83,6 +84,7 @@ namespace UnityEngine {
                 _error = inner.Message;
             }
             _isDone = true;
+            PlayerHost.NetworkEnd();
         }
 
         public bool isDone { get { return _isDone; } }
