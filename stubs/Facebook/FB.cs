@@ -41,7 +41,7 @@ public static class FB {
         IsInitialized = true;
         Debug.Log("[Facebook stand-in] FB.Init complete");
         if (onInitComplete != null) {
-            FacebookCallbacks.Post(() => onInitComplete());
+            SdkCallbacks.Post(() => onInitComplete());
         }
     }
 
@@ -122,7 +122,7 @@ public static class FB {
 
     static void Answer(FacebookDelegate callback, FBResult result) {
         if (callback != null) {
-            FacebookCallbacks.Post(() => callback(result));
+            SdkCallbacks.Post(() => callback(result));
         }
     }
 }

@@ -24,7 +24,7 @@ public static class EtceteraBinding {
     /// <summary>No push service here: registration fails (on a later frame).</summary>
     public static void registerForRemoteNotifcations(P31RemoteNotificationType types) {
         Debug.Log("[Etcetera stand-in] registerForRemoteNotifcations " + types + ": no push service on this device");
-        PluginCallbacks.Post(() => EtceteraManager.RaiseRemoteRegistrationFailed("push notifications are not available on this device"));
+        SdkCallbacks.Post(() => EtceteraManager.RaiseRemoteRegistrationFailed("push notifications are not available on this device"));
     }
 }
 

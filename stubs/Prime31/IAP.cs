@@ -60,7 +60,7 @@ public static class IAP {
         List<IAPProduct> products = known.Where(p => productIdentifiers != null && productIdentifiers.Contains(p.productId)).ToList();
         Debug.Log("[IAP stand-in] requestProductData: " + products.Count + " of " + (productIdentifiers == null ? 0 : productIdentifiers.Length) + " products known");
         if (completionHandler != null) {
-            PluginCallbacks.Post(() => completionHandler(products));
+            SdkCallbacks.Post(() => completionHandler(products));
         }
     }
 
@@ -69,7 +69,7 @@ public static class IAP {
         if (productId != null && _paidNext.TryGetValue(productId, out purchase)) {
             _paidNext.Remove(productId);
             Debug.Log("[IAP stand-in] purchase of " + productId + " paid (set by a test), order " + purchase.orderId);
-            PluginCallbacks.Post(() => {
+            SdkCallbacks.Post(() => {
                 GoogleIABManager.RaisePurchaseSucceeded(purchase);
                 if (completionHandler != null) {
                     completionHandler(true, FailReason.NONE, null);
@@ -80,7 +80,7 @@ public static class IAP {
         const string message = "Billing unavailable: the purchase was not paid";
         Debug.Log("[IAP stand-in] purchase of " + productId + " failed: " + message);
         if (completionHandler != null) {
-            PluginCallbacks.Post(() => completionHandler(false, FailReason.BILLING_UNAVAILABLE, message));
+            SdkCallbacks.Post(() => completionHandler(false, FailReason.BILLING_UNAVAILABLE, message));
         }
     }
 

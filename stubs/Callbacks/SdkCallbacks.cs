@@ -1,15 +1,15 @@
-// Stand-in for the Facebook Unity SDK's callback object (SDK not available here): runs SDK answers on a later frame.
+// Stand-in for the hidden game object through which the device SDKs (Facebook, Prime31) answer: runs their answers on a later frame.
 using System;
 using System.Collections.Generic;
 using UnityEngine;
 
 /// <summary>
-/// The SDK answers through a hidden game object; here each posted answer runs in that object's
-/// next Update, so callers never get their callback inside the call that asked for it.
+/// The SDKs answer through a hidden game object; here each posted answer runs in that object's
+/// next Update, never inside the call that asked for it.
 /// </summary>
-internal class FacebookCallbacks : MonoBehaviour {
-    const string ObjectName = "FacebookStandInCallbacks";
-    static FacebookCallbacks _instance;
+internal class SdkCallbacks : MonoBehaviour {
+    const string ObjectName = "SdkStandInCallbacks";
+    static SdkCallbacks _instance;
     static readonly Queue<Action> _pending = new Queue<Action>();
 
     internal static void Post(Action answer) {
@@ -17,7 +17,7 @@ internal class FacebookCallbacks : MonoBehaviour {
         if (_instance == null || GameObject.Find(ObjectName) == null) {
             GameObject go = new GameObject(ObjectName);
             DontDestroyOnLoad(go);
-            _instance = go.AddComponent<FacebookCallbacks>();
+            _instance = go.AddComponent<SdkCallbacks>();
         }
     }
 
