@@ -1,10 +1,12 @@
 using UnityEngine;
 
 /// <summary>
-/// Runs a scene's automated tests one after another: once the debug output server is up (tools
-/// read the run through it), StartTest(0) runs, and each TestComplete starts the next test on the
-/// following Update. After the last test the run is reported finished and the application quits.
-/// The runner's object survives the scene loads the tests make.
+/// Runs a scene's automated tests one after another. The runner's scene is a QA entry scene, so the
+/// runner first boots the game as the device does (build scene 0, which ends in the main menu);
+/// once the main menu is up and the debug output server is too (tools read the run through it),
+/// StartTest(0) runs, and each TestComplete starts the next test on the following Update. After
+/// the last test the run is reported finished and the application quits. The runner's object
+/// survives the scene loads the tests make.
 /// </summary>
 public abstract class AutomatedTestRunner : MonoBehaviour
 {
@@ -17,6 +19,7 @@ public abstract class AutomatedTestRunner : MonoBehaviour
     int _currentTest = -1;
     bool _startNextTest = false;
     bool _allTestsDone = false;
+    bool _booted = false;
     Application.LogCallback _logCallback;
 
     protected abstract int TestCount { get; }
@@ -49,7 +52,17 @@ public abstract class AutomatedTestRunner : MonoBehaviour
         {
             AutomationLogger.TestSuiteStarted(GetType().Name);
         }
-        DependableSingleton<DebugOutputServer>.Load(() => _startNextTest = true);
+        Application.LoadLevel(0);
+    }
+
+    void OnLevelWasLoaded(int level)
+    {
+        // The boot hands over to the main menu once the game's singletons are up.
+        if (_currentTest < 0 && !_booted && Application.loadedLevelName == "MainMenu")
+        {
+            _booted = true;
+            DependableSingleton<DebugOutputServer>.Load(() => _startNextTest = true);
+        }
     }
 
     protected virtual void Update()

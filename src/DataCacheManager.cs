@@ -20,6 +20,7 @@ public class DataCacheManager : DependableSingleton<DataCacheManager> {
 	protected override void OnDestroy() {
 		_dataCache.Clear();
 		_dataCache = null;
+		base.OnDestroy();
 	}
 	
     public void ReloadData() {

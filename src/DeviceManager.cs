@@ -49,7 +49,7 @@ public class DeviceManager : SelfInstantiatingSingleton<DeviceManager>, ISelfIns
 
 	public string GetPlatformString()
 	{
-		return "ios";
+		return Application.platform == RuntimePlatform.Android ? "android" : "ios";
 	}
 
 	public string GetAppStoreURL()

@@ -159,6 +159,36 @@ public class EndOfAreaNode : MonoBehaviour
         private set;
     }
 
+    /// <summary>
+    /// An end node for a map built from the area data: its gate, the node before it, its sprites,
+    /// click and visible bounds and a token cluster.
+    /// </summary>
+    public static EndOfAreaNode Create(Transform parent, string gateDescriptionID, MapLevelNode previousNode, Vector3 localPosition)
+    {
+        GameObject go = new GameObject(gateDescriptionID);
+        go.SetActive(false);
+        go.transform.parent = parent;
+        go.transform.localPosition = localPosition;
+        go.AddComponent<Animation>();
+        EndOfAreaNode node = go.AddComponent<EndOfAreaNode>();
+        node._visibleBounds = go.AddComponent<BoxCollider>();
+        node._gateDescriptionID = gateDescriptionID;
+        node._previousNode = previousNode;
+        node._maxPlayerTokensToShow = 4;
+        node._mapTokenCluster = MapTokenCluster.Create(go.transform, node._maxPlayerTokensToShow + 1);
+        node._unlockParticlesPrefab = new GameObject("_unlockParticlesPrefab");
+        node._unlockParticlesPrefab.transform.parent = go.transform;
+        node._unlockParticlesPrefab.SetActive(false);
+        foreach (string sprite in new[] { "_lockedSprite", "_starKeySprite" })
+        {
+            tk2dSprite child = new GameObject(sprite).AddComponent<tk2dSprite>();
+            child.transform.parent = go.transform;
+            if (sprite == "_lockedSprite") node._lockedSprite = child; else node._starKeySprite = child;
+        }
+        go.SetActive(true);
+        return node;
+    }
+
     private void Awake()
     {
         _unlockAnimation = animation;

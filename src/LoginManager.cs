@@ -75,6 +75,15 @@ public class LoginManager : DependableSingleton<LoginManager>
 
 	public void InitialiseFacebook()
 	{
+		// The friends, their progress and leaderboards cached on disk for the last signed-in
+		// Facebook user show until a new sync replaces them (also offline).
+		SingletonBehaviour<SaveManager>.Instance.WaitForFirstLoad(() =>
+		{
+			if (SingletonBehaviour<PlayerData>.Instance.HasFacebookUserId)
+			{
+				SingletonBehaviour<DataCacheManager>.Instance.ReloadData();
+			}
+		});
 		if (_facebookInitialised)
 		{
 			OnInitialisationComplete();

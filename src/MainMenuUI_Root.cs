@@ -1,6 +1,9 @@
 using UnityEngine;
 
 [ScenePrefab]
+[Dependency(typeof(SoundManager))]
+[Dependency(typeof(AUDIO_MainMenu))]
+[Dependency(typeof(LoginVisualFlow))]
 public class MainMenuUI_Root : DependableSingleton<MainMenuUI_Root>
 {
 	#region Variables

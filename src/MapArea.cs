@@ -5,6 +5,10 @@ using System;
 using GA;
 using System.Linq;
 
+[Dependency(typeof(SoundManager))]
+[Dependency(typeof(AUDIO_Map))]
+[Dependency(typeof(GameTouchManager))]
+[Dependency(typeof(TopBarWindow))]
 public class MapArea : SingletonBehaviour<MapArea>
 {
 	// Area numbers as the scene names give them ("Area1" is 1), in the order of the map sound presets.
@@ -52,11 +56,47 @@ public class MapArea : SingletonBehaviour<MapArea>
 		}
 		
 		base.Awake();
+		if(GetComponentInChildren<MapLevelNode>() == null)
+		{
+			BuildFromAreaData();
+		}
 		_endOfAreaNode = GetComponentInChildren<EndOfAreaNode>();
 		SingletonBehaviour<MapProgressController>.Instance.CurrentlyShownMapArea = AreaName;
 		
 		// Everything that needs other singletons waits until the scene dependencies are ready.
 		SingletonBehaviour<SceneDependencies>.Instance.WhenDependenciesReady(WhenDependenciesAreReady);
+	}
+	
+	/// <summary>
+	/// A scene without its designer's nodes gets them from the area's map data: a node per level
+	/// one unit apart up the path, linked to its previous level, the end node after the last one,
+	/// and one sector boundary around them all.
+	/// </summary>
+	private void BuildFromAreaData()
+	{
+		MapAreaData data = SingletonBehaviour<MapProgressController>.Instance.GetMapAreaData(AreaName);
+		Dictionary<string, MapLevelNode> nodes = new Dictionary<string, MapLevelNode>();
+		float y = 0f;
+		foreach(string id in data.AllNodes.Where(id => id != data.EndNode))
+		{
+			nodes[id] = MapLevelNode.Create(transform, id, new Vector3(0f, y++, 0f));
+		}
+		MapLevelNode previous;
+		foreach(KeyValuePair<string, MapLevelNode> item in nodes)
+		{
+			if(nodes.TryGetValue(data.GetPreLoadPreviousLevelForLevelID(item.Key), out previous))
+			{
+				item.Value._PreviousNode = previous;
+			}
+		}
+		nodes.TryGetValue(data.GetPreLoadPreviousLevelForLevelID(data.EndNode), out previous);
+		EndOfAreaNode.Create(transform, data.EndNode, previous, new Vector3(0f, y, 0f));
+		
+		BoxCollider bounds = new GameObject("SectorBoundary").AddComponent<BoxCollider>();
+		bounds.transform.parent = transform;
+		bounds.transform.localPosition = new Vector3(0f, y / 2f, 0f);
+		bounds.size = new Vector3(4f, y + 2f, 1f);
+		_sectorBoundaries.Add(bounds);
 	}
 	
 	/// <summary>

@@ -22,6 +22,19 @@ public class MapCommonElements : SingletonBehaviour<MapCommonElements>
     [SerializeField] private GameObject _playerMapTokenPrefab;
     #endregion
 
+    protected override void Awake()
+    {
+        base.Awake();
+        // A prefab without its highlights wired gets one, as the round robin needs at least one.
+        if (_mapNodeHighlights == null || _mapNodeHighlights.Length == 0)
+        {
+            GameObject highlight = new GameObject("MapNodeHighlight");
+            highlight.transform.parent = transform;
+            highlight.AddComponent<MeshRenderer>();
+            _mapNodeHighlights = new[] { highlight.AddComponent<MapNodeHighlight>() };
+        }
+    }
+
     #region Public Properties
 
     // Camera that should be used when being in the map

@@ -103,6 +103,31 @@ public class MapLevelNode : MonoBehaviour
 	}
 
 	/// <summary>
+	/// A node for a map built from the area data: collider, level number, three stars and a token
+	/// cluster.
+	/// </summary>
+	public static MapLevelNode Create( Transform parent, string levelId, Vector3 localPosition )
+	{
+		GameObject go = new GameObject( levelId );
+		go.transform.parent = parent;
+		go.transform.localPosition = localPosition;
+		go.AddComponent<BoxCollider>();
+		MapLevelNode node = go.AddComponent<MapLevelNode>();
+		node._UniqueLevelName = levelId;
+		node._LevelNumber = new GameObject( "_LevelNumber" ).AddComponent<UILabel>();
+		node._LevelNumber.transform.parent = go.transform;
+		for( int i = 1; i <= 3; i++ )
+		{
+			GameObject star = new GameObject( "Star" + i );
+			star.transform.parent = go.transform;
+			star.SetActive( false );
+			node._Stars.Add( star );
+		}
+		MapTokenCluster.Create( go.transform, node._MaxPlayerTokensToShow );
+		return node;
+	}
+
+	/// <summary>
 	/// Record the gummy's layout so each refresh can reset it.
 	/// </summary>
 	void Awake()

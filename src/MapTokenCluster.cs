@@ -10,6 +10,27 @@ public class MapTokenCluster : MonoBehaviour
 	
 	private bool			_expanded;
 	
+	/// <summary>
+	/// A cluster for a map built from data: one slot transform per token, side by side.
+	/// </summary>
+	public static MapTokenCluster Create(Transform parent, int slots)
+	{
+		GameObject go = new GameObject("MapTokenCluster");
+		go.transform.parent = parent;
+		go.transform.localPosition = Vector3.zero;
+		go.AddComponent<Animation>();
+		MapTokenCluster cluster = go.AddComponent<MapTokenCluster>();
+		cluster._animationTransforms = new List<Transform>();
+		for (int i = 0; i < slots; i++)
+		{
+			Transform slot = new GameObject("Slot" + i).transform;
+			slot.parent = go.transform;
+			slot.localPosition = new Vector3(0.2f * i, 0f, -1f);
+			cluster._animationTransforms.Add(slot);
+		}
+		return cluster;
+	}
+	
 	void Awake()
 	{
 		UIEventListener.Get(gameObject).onClick += Clicked;

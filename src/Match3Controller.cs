@@ -23,6 +23,9 @@ using GA;
 [Dependency(typeof(BoardViewSetup))]
 [ScenePrefab]
 [Dependency(typeof(GameVisuals))]
+[Dependency(typeof(Match3.BoostManager))]
+[Dependency(typeof(GameTouchManager))]
+[Dependency(typeof(TopBarWindow))]
 public class Match3Controller : DependableSingleton<Match3Controller>
 {
     #region Actions

@@ -4,8 +4,8 @@ using System.Linq;
 using UnityEngine;
 
 /// <summary>
-/// One per scene. It loads what the scene needs: every [Dependency] of the DependableSingletons
-/// placed in the scene, plus the singleton classes named in _Dependencies, and runs the queued
+/// One per scene. It loads what the scene needs: every [Dependency] of the behaviours placed in
+/// the scene, plus the singleton classes named in _Dependencies, and runs the queued
 /// WhenDependenciesReady actions once all of them are ready (at once for later callers). Scene
 /// objects subscribe from their Awake; loading starts in Start, once the whole scene is awake.
 /// Dispose releases the singleton references the scene took.
@@ -51,10 +51,7 @@ public class SceneDependencies : SingletonBehaviour<SceneDependencies>, IDisposa
         }
         foreach (MonoBehaviour behaviour in FindObjectsOfType<MonoBehaviour>())
         {
-            if (DependableSingleton.SingletonBaseOf(behaviour.GetType()) != null)
-            {
-                dependencies.AddRange(DependableSingleton.DependenciesOf(behaviour.GetType()));
-            }
+            dependencies.AddRange(DependableSingleton.DependenciesOf(behaviour.GetType()));
         }
         dependencies = dependencies.Distinct().ToList();
 

@@ -16,6 +16,12 @@ public class SimpleLoadingScreen : MonoBehaviour
   protected virtual void Awake()
   {
     this._timeOfLastLoadEvent = DateUtils.DateTimeToUnixTime(DateTime.Now);
+    // A prefab without its tip count set counts the loaded tips, so the redraw below can end.
+    if (this._numberOfRandomStrings == 0)
+    {
+      while (SelfInstantiatingSingleton<LocalisationController>.Instance.LocalisedStrings.ContainsKey(string.Format("LOADING_SCREEN_RANDOM_TEXT_{0:00}", (object) this._numberOfRandomStrings)))
+        ++this._numberOfRandomStrings;
+    }
   }
 
   private void Update()

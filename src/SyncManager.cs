@@ -56,6 +56,7 @@ public class SyncManager : DependableSingleton<SyncManager>
 
     protected override void OnDestroy()
     {
+        base.OnDestroy();
     }
 
     public void PerformSync()

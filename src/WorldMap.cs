@@ -11,6 +11,10 @@ using Opencoding.CommandHandlerSystem;
 /// Controls the world map scene.
 /// Sets up the camera and puts the player and friends progress on the correct positions.
 /// </summary>
+[Dependency(typeof(SoundManager))]
+[Dependency(typeof(AUDIO_WorldMap))]
+[Dependency(typeof(GameTouchManager))]
+[Dependency(typeof(TopBarWindow))]
 public class WorldMap : SingletonBehaviour<WorldMap>
 {
     [SerializeField]

@@ -33,7 +33,6 @@ namespace QAAutomation
 		{
 			consumables=new List<KeyValuePair<EnumeratorConsumable, object[]>>();
 			interupted=new List<IEnumerator>();
-			Run();
 		}
 
 		public void Reset()
@@ -58,6 +57,8 @@ namespace QAAutomation
 		{
 			DontDestroyOnLoad(this.gameObject);
 			base.Awake();
+			// A coroutine can't start in the constructor (no active object yet), so the loop starts here.
+			Run();
 			Ready();
 		}
 

@@ -48,8 +48,8 @@ public static class FB {
     public static void Login(string scope = "", FacebookDelegate callback = null) {
         FacebookLocalGraph.Load();
         FBResult result;
-        if (FacebookLocalGraph.MyId == null) {
-            result = Fail("no test user in the local graph file " + FacebookLocalGraph.FilePath);
+        if (!FacebookLocalGraph.SignIn()) {
+            result = Fail("no such test user in the local graph file " + FacebookLocalGraph.FilePath);
         } else {
             _loggedIn = true;
             FacebookLocalGraph.Grant(scope);

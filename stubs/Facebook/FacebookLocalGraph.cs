@@ -12,11 +12,13 @@ using UnityEngine;
 /// Assets/StreamingAssets/Stubs/facebook_graph.json. It holds "me" (the test user), "friends",
 /// "permissions" (name -> 1/0), "apprequests" (pending requests, each with id, from, to, data,
 /// message) and "access_token". App requests and feed posts made in this run are added to it
-/// (in memory only).
+/// (in memory only). FB.Login signs in the user named by the environment variable
+/// FACEBOOK_USER_ID (the graph's "me" or one of its friends), else "me"; a friend's only friend is "me".
 /// </summary>
 internal static class FacebookLocalGraph {
     static bool _loaded;
     static Dictionary<string, object> _me;
+    static Dictionary<string, object> _user;
     static List<Dictionary<string, object>> _friends = new List<Dictionary<string, object>>();
     static Dictionary<string, object> _permissions = new Dictionary<string, object>();
     static List<Dictionary<string, object>> _requests = new List<Dictionary<string, object>>();
@@ -35,7 +37,22 @@ internal static class FacebookLocalGraph {
         }
     }
 
-    internal static string MyId { get { return _me == null ? null : _me["id"].ToString(); } }
+    internal static string MyId { get { Dictionary<string, object> user = _user ?? _me; return user == null ? null : user["id"].ToString(); } }
+
+    /// <summary>Picks the user FB.Login signs in (see the class comment); false if that user is not in the graph.</summary>
+    internal static bool SignIn() {
+        string id = Environment.GetEnvironmentVariable("FACEBOOK_USER_ID");
+        _user = string.IsNullOrEmpty(id) || (_me != null && _me["id"].ToString() == id)
+            ? _me : _friends.FirstOrDefault(f => f.ContainsKey("id") && f["id"].ToString() == id);
+        return _user != null;
+    }
+
+    static List<Dictionary<string, object>> FriendsOf(Dictionary<string, object> user) {
+        if (user == _me) {
+            return _friends;
+        }
+        return _me == null ? new List<Dictionary<string, object>>() : new List<Dictionary<string, object>> { _me };
+    }
 
     internal static string AccessToken { get { return _accessToken; } }
 
@@ -88,6 +105,9 @@ internal static class FacebookLocalGraph {
 
     static Dictionary<string, object> User(string id) {
         if (id == "me" || id == MyId) {
+            return _user ?? _me;
+        }
+        if (_me != null && _me["id"].ToString() == id) {
             return _me;
         }
         return _friends.FirstOrDefault(f => f.ContainsKey("id") && f["id"].ToString() == id);
@@ -162,12 +182,12 @@ internal static class FacebookLocalGraph {
             string userId = user["id"].ToString();
             switch (parts[1]) {
                 case "friends":
-                    if (user != _me) {
+                    if (user["id"].ToString() != MyId) {
                         break;
                     }
-                    return MiniJSON.Json.Serialize(Data(_friends.Select(f => (object)UserObject(f, fields, false))));
+                    return MiniJSON.Json.Serialize(Data(FriendsOf(user).Select(f => (object)UserObject(f, fields, false))));
                 case "permissions":
-                    if (user != _me) {
+                    if (userId != MyId) {
                         break;
                     }
                     return MiniJSON.Json.Serialize(Data(new object[] { new Dictionary<string, object>(_permissions) }));
@@ -228,7 +248,7 @@ internal static class FacebookLocalGraph {
         result["id"] = user["id"];
         foreach (string field in SplitFields(fields)) {
             if (field == "friends" || field.StartsWith("friends.")) {
-                if (!withFriends || user != _me) {
+                if (!withFriends || user["id"].ToString() != MyId) {
                     continue;
                 }
                 string sub = null;
@@ -236,7 +256,7 @@ internal static class FacebookLocalGraph {
                 if (open >= 0) {
                     sub = field.Substring(open + 7).TrimEnd(')');
                 }
-                result["friends"] = Data(_friends.Select(f => (object)UserObject(f, sub, false)));
+                result["friends"] = Data(FriendsOf(user).Select(f => (object)UserObject(f, sub, false)));
             } else if (user.ContainsKey(field)) {
                 result[field] = user[field];
             }

@@ -147,6 +147,41 @@ public sealed class GameServer : IDisposable {
         }
     }
 
+    /// <summary>
+    /// Other players already on the server (a settings file, e.g. the player's
+    /// Assets/StreamingAssets/Stubs/game_server.json): {"friends": {facebookId: [facebookId...]},
+    /// "users": [{"facebookId", "mapLevel", "stages": [{"stage", "score", "stars"}]}]}. A user whose
+    /// Facebook id is already known is left as stored; friendships go both ways.
+    /// </summary>
+    public void Seed(string path) {
+        if (!File.Exists(path)) return;
+        JsonNode seed = JsonNode.Parse(File.ReadAllText(path));
+        lock (_lock) {
+            if (seed["friends"] is JsonObject friends) {
+                foreach (var pair in friends) {
+                    foreach (JsonNode friend in pair.Value.AsArray()) {
+                        AddFriend(pair.Key, friend.ToString());
+                        AddFriend(friend.ToString(), pair.Key);
+                    }
+                }
+            }
+            if (seed["users"] is JsonArray users) {
+                foreach (JsonNode entry in users) {
+                    string facebookId = (string)entry["facebookId"];
+                    if (facebookId == null || FindByFacebookId(facebookId) != null) continue;
+                    User user = NewUser(null);
+                    user.FacebookId = facebookId;
+                    user.Match3Registered = true;
+                    user.MapLevel = entry["mapLevel"]?.ToString();
+                    if (entry["stages"] is JsonArray stages) {
+                        foreach (JsonNode stage in stages) user.Stages[stage["stage"].ToString()] = new StageScore { Score = Int(stage["score"]), Stars = Int(stage["stars"]) };
+                    }
+                }
+            }
+            Persist();
+        }
+    }
+
     void AddFriend(string a, string b) {
         if (!_config.Friends.ContainsKey(a)) _config.Friends[a] = new List<string>();
         if (!_config.Friends[a].Contains(b)) _config.Friends[a].Add(b);

@@ -1,5 +1,6 @@
 // Stand-in for NGUI's widgets (UIWidget, UILabel, UISprite, UITexture): they hold their state, nothing is drawn.
 using System;
+using System.Linq;
 using System.Reflection;
 using UnityEngine;
 
@@ -110,6 +111,7 @@ public class UILabel : UIWidget {
     // Name of the style sheet entry this label follows (see StyleChanged).
     [SerializeField] string mStyleName = "";
     UIFont mFont;
+    bool mShowsArguments;
 
     public string text {
         get { return mText; }
@@ -125,8 +127,11 @@ public class UILabel : UIWidget {
     // Shows string.Format(localised text of locaKey, args). When no key was set, the label's
     // current (design-time) text is taken as the key.
     public void FormatFromLocaKey(params object[] args) {
-        if (string.IsNullOrEmpty(mLocaKey)) mLocaKey = mText;
-        string format = Localise(mLocaKey);
+        // A blank placeholder label (no key, no design-time text) shows the arguments themselves.
+        if (string.IsNullOrEmpty(mLocaKey) && !mShowsArguments) {
+            if (mText == "") mShowsArguments = true; else mLocaKey = mText;
+        }
+        string format = mLocaKey == "" ? string.Join(" ", Enumerable.Range(0, args == null ? 0 : args.Length).Select(i => "{" + i + "}")) : Localise(mLocaKey);
         try {
             text = string.Format(format, args ?? new object[0]);
         } catch (FormatException) {

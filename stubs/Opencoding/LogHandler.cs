@@ -13,7 +13,9 @@ namespace Opencoding.LogHistory {
 
         public static void RegisterLogCallback(Delegate callback) {
             lock (_callbacks) {
-                if (_callbacks.Count == 0) UnityEngine.Application.logMessageReceived += HandleLog;
+                // Subscribed again on each registration, in case the engine's list was reset since.
+                UnityEngine.Application.logMessageReceived -= HandleLog;
+                UnityEngine.Application.logMessageReceived += HandleLog;
                 _callbacks.Add(callback);
             }
         }

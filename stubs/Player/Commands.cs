@@ -148,8 +148,8 @@ namespace Player {
                 return;
             }
             try {
-                object r = exec.Invoke(null, new object[] { line });
-                if (r != null && !(r is bool)) Console.WriteLine(r);
+                // The console writes its answer to the log itself.
+                exec.Invoke(null, new object[] { line });
             } catch (TargetInvocationException e) {
                 UnityEngine.Debug.LogException(e.InnerException ?? e);
             }

@@ -48,6 +48,8 @@ namespace Player {
             // The game server stand-in on a free loopback port; ServicesConfig reads its address from GAME_SERVER_URL.
             using GameServer server = GameServer.Start(Path.Combine(PlayerHost.PersistentDataPath, "server"));
             Environment.SetEnvironmentVariable("GAME_SERVER_URL", server.BaseUrl);
+            // Other players already on the server: the local Facebook graph's friends and their progress.
+            server.Seed(Path.Combine(PlayerHost.StreamingAssetsPath, "Stubs", "game_server.json"));
             Console.WriteLine("[Player] game server " + server.BaseUrl);
 
             Thread reader = new Thread(ReadStdin) { IsBackground = true, Name = "stdin" };

@@ -20,16 +20,16 @@ namespace Player {
         // Build order: index 0 is the boot scene.
         static readonly List<KeyValuePair<string, Root[]>> Table = new List<KeyValuePair<string, Root[]>> {
             Scene("Bootstrap", R("BootstrapController", "BootstrapController"), R("FocusManager", "FocusManager")),
-            Scene("MainMenu", R("SceneDependencies", "SceneDependencies"), R("MainMenuUI_Root", "MainMenuUI_Root")),
+            Scene("MainMenu", R("SceneDependencies", "SceneDependencies"), R("WindowStackSetup", "WindowStackSetup"), R("MainMenuUI_Root", "MainMenuUI_Root")),
             Scene("WindowStack", R("WindowStackController", "WindowStackController"), R("ClickCatcher", "ClickCatcher"),
                 R("CameraFader", "CameraFader"), R("NGUITouchFallThrough", "NGUITouchFallThrough")),
             Scene("GameObjectPoolContainer", R("GameObjectPoolContainer", "GameObjectPoolContainer")),
-            Scene("Game", R("SceneDependencies", "SceneDependencies"), Tagged("MainCamera", "Main Camera", "Camera"), R("Match3Controller", "Match3Controller"),
-                R("MoshlingCollectionRoot", "MoshlingCollectionRoot")),
+            Scene("Game", R("SceneDependencies", "SceneDependencies"), R("WindowStackSetup", "WindowStackSetup"), Tagged("MainCamera", "Main Camera", "Camera"), R("Match3Controller", "Match3Controller"),
+                R("GameViewRoot", "GameViewRoot"), R("MoshlingCollectionRoot", "MoshlingCollectionRoot")),
             Scene("Editor", R("SceneDependencies", "SceneDependencies"), Tagged("MainCamera", "Main Camera", "Camera"), R("Match3Controller", "Match3Controller")),
-            Scene("WorldMap_Landscape", R("SceneDependencies", "SceneDependencies"), R("WorldMap", "WorldMap"), R("MapUIRoot", "MapUIRoot"),
+            Scene("WorldMap_Landscape", R("SceneDependencies", "SceneDependencies"), R("WindowStackSetup", "WindowStackSetup"), R("WorldMap", "WorldMap"), R("MapUIRoot", "MapUIRoot"),
                 R("MoshlingCollectionRoot", "MoshlingCollectionRoot")),
-            Scene("WorldMap_Portrait", R("SceneDependencies", "SceneDependencies"), R("WorldMap", "WorldMap"), R("MapUIRoot", "MapUIRoot"),
+            Scene("WorldMap_Portrait", R("SceneDependencies", "SceneDependencies"), R("WindowStackSetup", "WindowStackSetup"), R("WorldMap", "WorldMap"), R("MapUIRoot", "MapUIRoot"),
                 R("MoshlingCollectionRoot", "MoshlingCollectionRoot")),
             // QA and developer scenes.
             Scene("QAReplayLauncher", R("QAReplayLauncher", "QAReplayLauncher")),
@@ -50,6 +50,7 @@ namespace Player {
         static Root[] AreaRoots(string name) {
             return new[] {
                 R("SceneDependencies", "SceneDependencies"),
+                R("WindowStackSetup", "WindowStackSetup"),
                 R(name, "MapArea"), // the game reads the area from this object's name
                 Tagged("MainCamera", "MapCamera", "Camera", "MapCamera"),
                 R("MapUIRoot", "MapUIRoot"),

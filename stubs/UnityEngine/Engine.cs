@@ -49,6 +49,24 @@ namespace UnityEngine {
         static Dictionary<string, Type> _typeCache = new Dictionary<string, Type>();
 
         // Finds a type by class name among the loaded assemblies (exact case first, then ignoring case).
+        /// <summary>The only non-abstract class deriving from baseType in the loaded code, or null.</summary>
+        internal static Type SoleConcreteType(Type baseType) {
+            string key = baseType.FullName + ":concrete";
+            Type found;
+            if (_typeCache.TryGetValue(key, out found)) return found;
+            List<Type> candidates = new List<Type>();
+            foreach (Assembly a in AppDomain.CurrentDomain.GetAssemblies()) {
+                string an = a.GetName().Name;
+                if (a.IsDynamic || an.StartsWith("System") || an.StartsWith("Microsoft") || an == "netstandard" || an == "mscorlib") continue;
+                Type[] types;
+                try { types = a.GetTypes(); } catch (ReflectionTypeLoadException e) { types = e.Types.Where(t => t != null).ToArray(); }
+                candidates.AddRange(types.Where(t => !t.IsAbstract && !t.IsGenericTypeDefinition && baseType.IsAssignableFrom(t)));
+            }
+            found = candidates.Count == 1 ? candidates[0] : null;
+            _typeCache[key] = found;
+            return found;
+        }
+
         internal static Type FindType(string name, Type baseType) {
             string key = baseType.FullName + ":" + name;
             Type found;
@@ -358,6 +376,7 @@ namespace UnityEngine {
         // Frame ----------------------------------------------------------------------------------
 
         internal static void RunFrame() {
+            Handheld.EndMovie();
             Time.Advance();
             Input.BeginFrame();
             RunPendingLoads();

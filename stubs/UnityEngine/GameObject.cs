@@ -13,6 +13,7 @@ namespace UnityEngine {
         internal bool _dontDestroyOnLoad;
         internal bool _limbo;       // prefab (or copy being built): not in the scene, no life cycle
         internal bool _placeholder; // root of a placeholder prefab made by Resources.Load
+        internal bool _blank;       // blank object standing in for one a prefab would have wired (see Placeholders)
         Transform _transform;
         string _tag = "Untagged";
 
@@ -108,6 +109,12 @@ namespace UnityEngine {
         public Component GetComponent(Type type) {
             foreach (Component c in _components) {
                 if (!IsNull(c) && type.IsInstanceOfType(c)) return c;
+            }
+            // A blank stand-in for a wired object carries the script the code asks it for (added on first ask).
+            if (_blank && !_destroyed && typeof(MonoBehaviour).IsAssignableFrom(type) && !type.IsAbstract && !(type.Namespace ?? "").StartsWith("UnityEngine")) {
+                Component added = AddComponent(type);
+                if (added != null) Placeholders.Fill(added);
+                return added;
             }
             return null;
         }

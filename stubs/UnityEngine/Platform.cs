@@ -35,9 +35,21 @@ namespace UnityEngine {
         public static bool PlayFullScreenMovie(string path, Color bgColor) { return PlayFullScreenMovie(path, bgColor, FullScreenMovieControlMode.Full, FullScreenMovieScalingMode.AspectFit); }
         public static bool PlayFullScreenMovie(string path, Color bgColor, FullScreenMovieControlMode controlMode) { return PlayFullScreenMovie(path, bgColor, controlMode, FullScreenMovieScalingMode.AspectFit); }
 
+        static bool _moviePlaying;
+
+        // As on a device, the movie plays over the player, which is paused until it ends; with no video here it ends at once.
         public static bool PlayFullScreenMovie(string path, Color bgColor, FullScreenMovieControlMode controlMode, FullScreenMovieScalingMode scalingMode) {
-            Debug.Log("[Player] Handheld.PlayFullScreenMovie " + path + " (no video playback here)");
+            Debug.Log("[Player] Handheld.PlayFullScreenMovie " + path + " (" + controlMode + ", " + scalingMode + "; no video playback here)");
+            _moviePlaying = true;
             return true;
+        }
+
+        // Before the next frame: the player pauses for the movie and resumes after it.
+        internal static void EndMovie() {
+            if (!_moviePlaying) return;
+            _moviePlaying = false;
+            PlayerHost.SendApplicationPause(true);
+            PlayerHost.SendApplicationPause(false);
         }
 
         public static void Vibrate() { Debug.Log("[Player] Handheld.Vibrate"); }
@@ -60,8 +72,13 @@ namespace UnityEngine {
 
         public void Call(string methodName, params object[] args) { Log("Call", methodName); }
         public T Call<T>(string methodName, params object[] args) { Log("Call", methodName); return Default<T>(); }
-        public void CallStatic(string methodName, params object[] args) { Log("CallStatic", methodName); }
-        public T CallStatic<T>(string methodName, params object[] args) { Log("CallStatic", methodName); return Default<T>(); }
+        public void CallStatic(string methodName, params object[] args) { CallStatic<object>(methodName, args); }
+        public T CallStatic<T>(string methodName, params object[] args) {
+            Func<string, object[], object> plugin;
+            if (AndroidJavaPlugins.Find(_className, out plugin)) return (T)plugin(methodName, args);
+            Log("CallStatic", methodName);
+            return Default<T>();
+        }
         public T Get<T>(string fieldName) { Log("Get", fieldName); return Default<T>(); }
         public void Set<T>(string fieldName, T val) { Log("Set", fieldName); }
         public T GetStatic<T>(string fieldName) { Log("GetStatic", fieldName); return Default<T>(); }
@@ -77,6 +94,20 @@ namespace UnityEngine {
             if (typeof(T) == typeof(string)) return (T)(object)"";
             if (typeof(T) == typeof(AndroidJavaObject)) return (T)(object)new AndroidJavaObject { _className = _className + "#object" };
             return default(T);
+        }
+    }
+
+    /// <summary>
+    /// Stand-ins for Java plugins, by Java class name: a static call to a registered class goes to its handler
+    /// (method name, arguments; returns the answer) instead of being logged as missing.
+    /// </summary>
+    public static class AndroidJavaPlugins {
+        static readonly Dictionary<string, Func<string, object[], object>> _plugins = new Dictionary<string, Func<string, object[], object>>();
+
+        public static void Register(string className, Func<string, object[], object> staticCall) { lock (_plugins) _plugins[className] = staticCall; }
+
+        internal static bool Find(string className, out Func<string, object[], object> staticCall) {
+            lock (_plugins) return _plugins.TryGetValue(className ?? "", out staticCall);
         }
     }
 

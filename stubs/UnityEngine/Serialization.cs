@@ -93,6 +93,7 @@ namespace UnityEngine {
             go.layer = src.layer;
             go.tag = src.tag;
             go.hideFlags = src.hideFlags;
+            go._blank = src._blank;
             Transform t = go.transform;
             t._parent = parent;
             if (parent != null) parent._children.Add(t);
@@ -178,7 +179,9 @@ namespace UnityEngine {
                 if (v is Object ? !Object.IsNull((Object)v) : v != null) {
                     continue;
                 }
-                object blank = Blank(f.FieldType, f.Name, owner, depth, chain, classDepth);
+                // A text asset the prefab would reference: Assets/Resources/<class>/<field>.* when that file exists.
+                Object text = f.FieldType == typeof(TextAsset) ? Resources.Load(target.GetType().Name + "/" + f.Name, typeof(TextAsset)) : null;
+                object blank = !Object.IsNull(text) ? text : Blank(f.FieldType, f.Name, owner, depth, chain, classDepth);
                 if (blank != null) f.SetValue(target, blank);
             }
         }
@@ -193,6 +196,8 @@ namespace UnityEngine {
                 return NewChild(owner, fieldName);
             }
             if (typeof(Component).IsAssignableFrom(t)) {
+                // An abstract field type holds the one concrete class the loaded code has for it, if only one.
+                if (t.IsAbstract) t = Engine.SoleConcreteType(t) ?? t;
                 if (t.IsAbstract || depth >= MaxDepth || chain.Contains(t) || owner == null) return null;
                 GameObject child = NewChild(owner, fieldName);
                 if (t == typeof(Transform)) return child.transform;
@@ -218,6 +223,7 @@ namespace UnityEngine {
 
         static GameObject NewChild(GameObject owner, string name) {
             GameObject go = new GameObject(name, owner._limbo);
+            go._blank = true;
             if (!owner._limbo) {
                 // Created under its (possibly still inactive) owner before any life cycle runs.
                 go._activeSelf = true;

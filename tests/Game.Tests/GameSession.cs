@@ -12,24 +12,54 @@ using UnityEngine;
 public sealed class GameSession : IDisposable {
     readonly Commands _commands = new Commands();
     readonly StringWriter _log = new StringWriter();
+    readonly TextWriter _syncLog;
     readonly TextWriter _console = Console.Out;
     public readonly GameServer Server;
     public readonly string DataPath;
 
+    // The player finds the game's classes among the loaded assemblies, as the player program loads it;
+    // the checkout is found from this file when the tests run from a build folder outside it.
+    static GameSession() {
+        System.Reflection.Assembly.Load("Game");
+        if (!File.Exists(Path.Combine(PlayerHost.RepoRoot, "Game.slnx"))) PlayerHost.RepoRoot = CheckoutRoot();
+    }
+
+    static string CheckoutRoot([System.Runtime.CompilerServices.CallerFilePath] string file = "") {
+        return Path.GetFullPath(Path.Combine(Path.GetDirectoryName(file), "..", ".."));
+    }
+
     public GameSession(string dataPath = null) {
         PlayerHost.Reset();
+        ClearQuittingFlags();
         DataPath = dataPath ?? Path.Combine(Path.GetTempPath(), "game-test-" + Guid.NewGuid().ToString("N").Substring(0, 12));
         PlayerHost.PersistentDataPath = DataPath;
         Server = GameServer.Start(Path.Combine(DataPath, "server"));
         Environment.SetEnvironmentVariable("GAME_SERVER_URL", Server.BaseUrl);
+        Server.Seed(Path.Combine(PlayerHost.StreamingAssetsPath, "Stubs", "game_server.json"));
+        // A new run: the Facebook stand-in forgets the last session's login, as the device's SDK does between runs here.
+        FB.Logout();
         PlayerHost.BuildScenes = Scenes.BuildOrder();
         PlayerHost.SceneLoader = Scenes.Load;
         PlayerHost.SceneExists = Scenes.Exists;
-        Console.SetOut(_log);
+        // The server stand-in logs from its own thread: every write and read of the log takes the writer's lock.
+        _syncLog = TextWriter.Synchronized(_log);
+        Console.SetOut(_syncLog);
+    }
+
+    // The device's process ends after OnApplicationQuit; here the next run shares the statics, so the
+    // self-instantiating singletons' "application is quitting" flags of the last run are cleared.
+    static void ClearQuittingFlags() {
+        foreach (Type type in typeof(SelfInstantiatingSingletonBehaviour<>).Assembly.GetTypes()) {
+            Type baseType = type.IsGenericTypeDefinition ? null : type.BaseType;
+            while (baseType != null && !(baseType.IsGenericType && baseType.GetGenericTypeDefinition() == typeof(SelfInstantiatingSingletonBehaviour<>))) baseType = baseType.BaseType;
+            if (baseType != null) baseType.GetField("_quitting", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Static).SetValue(null, false);
+        }
+        // A run that ended in the middle of a scene load leaves the load analytics waiting for its end.
+        typeof(LoadingAnalyticsHelper).GetField("_fromScene", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Static).SetValue(null, string.Empty);
     }
 
     /// <summary>Everything the game and the stand-ins logged so far.</summary>
-    public string Log { get { return _log.ToString(); } }
+    public string Log { get { lock (_syncLog) return _log.ToString(); } }
 
     public void Start(string scene = "Bootstrap") { PlayerHost.LoadScene(scene); }
 
@@ -53,6 +83,27 @@ public sealed class GameSession : IDisposable {
     public void Do(string line) {
         _commands.Execute(line);
         while (_commands.Busy) Frame();
+    }
+
+    /// <summary>
+    /// The game's singletons as in a new process (the next run of the player): the static fields of
+    /// the game's generic singleton bases, closed over each game type, go back to their defaults
+    /// and their static lists of waiting actions are emptied.
+    /// </summary>
+    public static void ResetGameSingletons() {
+        System.Reflection.Assembly game = System.Reflection.Assembly.Load("Game");
+        var flags = System.Reflection.BindingFlags.Static | System.Reflection.BindingFlags.Public | System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.DeclaredOnly;
+        var done = new System.Collections.Generic.HashSet<Type>();
+        foreach (Type t in game.GetTypes()) {
+            for (Type b = t.BaseType; b != null; b = b.BaseType) {
+                if (!b.IsGenericType || b.ContainsGenericParameters || b.Assembly != game || !done.Add(b)) continue;
+                foreach (System.Reflection.FieldInfo f in b.GetFields(flags)) {
+                    if (f.IsLiteral) continue;
+                    if (!f.IsInitOnly) f.SetValue(null, f.FieldType.IsValueType ? Activator.CreateInstance(f.FieldType) : null);
+                    else if (f.GetValue(null) is System.Collections.IList list) list.Clear();
+                }
+            }
+        }
     }
 
     public void Dispose() {

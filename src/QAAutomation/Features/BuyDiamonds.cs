@@ -40,7 +40,7 @@ namespace QAAutomation.Features {
 		IEnumerator TapBuyDiamonds(params object[] parameters)
 		{
 			if (!loadedLevel1) {
-				Application.LoadLevel("Map");
+				SceneLoadingUtils.LoadIntoFirstScene(true); // "Map" named the map scene before the map was split into area scenes
 			}
 			yield return UI.WaitToClickOn("TopBarWindow/HardBit/HardCurrencyButton", 10d);
 		}

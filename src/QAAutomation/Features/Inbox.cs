@@ -29,7 +29,7 @@ namespace QAAutomation.Features
 
 		IEnumerator TapInbox(params object[] parameters)
 		{
-			Application.LoadLevel("Map");
+			SceneLoadingUtils.LoadIntoFirstScene(true); // "Map" named the map scene before the map was split into area scenes
 			yield return UI.WaitToClickOn("TopLeft/InboxUI", 10d);
 		}
 

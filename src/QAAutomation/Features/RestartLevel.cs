@@ -33,7 +33,7 @@ namespace QAAutomation.Features
 		IEnumerator LoadLevel1(params object[] parameters)
 		{
 			// Loads the map directly instead of going through the main menu.
-			Application.LoadLevel("Map");
+			SceneLoadingUtils.LoadIntoFirstScene(true); // "Map" named the map scene before the map was split into area scenes
 			yield return ScrollToShowLevelNode ("001");
 			yield return UI.WaitToClickOn("MapLevelNode01", 10d);
 			yield return UI.WaitToClickOn("LevelDetailsPanel/PlayButton", 10d, true, 1d);
