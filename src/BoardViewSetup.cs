@@ -66,6 +66,7 @@ public class BoardViewSetup : DependableSingleton<BoardViewSetup>
 		_jellyPrefab = LoadPrefab("Jelly");
 		_spriteSheetPlanePrefab = LoadPrefab("SpriteSheetPlane");
 		_sludgeFormPrefab = LoadPrefab("SludgeForm");
+		CreatePools();
 
 		Ready();
 	}

@@ -41,7 +41,8 @@ public abstract class FacebookImageCache : MonoBehaviour
 	public void StopCaringAboutImage(string userID, Action<Texture2D> loaded)
 	{
 		List<Action<Texture2D>> waiting;
-		if (_loadingQueue.TryGetValue(userID, out waiting))
+		// A lookup that never got a user (a token without a Facebook ID) waits for nothing.
+		if (userID != null && _loadingQueue.TryGetValue(userID, out waiting))
 		{
 			waiting.Remove(loaded);
 		}

@@ -94,7 +94,8 @@ namespace Match3
 			{
 				_thread = new Thread(ThreadMain)
 				{
-					Priority = ThreadPriority.BelowNormal
+					Priority = ThreadPriority.BelowNormal,
+					IsBackground = true
 				};
 			}
 		}
@@ -121,7 +122,7 @@ namespace Match3
 				ActivateShield(boostLevelModififiers.ShieldDeflects);
 			}
 
-			_game.GameRecording.SetPreGameBoosts(boostLevelModififiers.ExtraMoves, boostLevelModififiers.ExtraTime, boostLevelModififiers.ExtraSuperGems);
+			EnqueueAction(() => _game.GameRecording.SetPreGameBoosts(boostLevelModififiers.ExtraMoves, boostLevelModififiers.ExtraTime, boostLevelModififiers.ExtraSuperGems));
 		}
 
 		public void Update(float deltaTime)
@@ -377,6 +378,7 @@ namespace Match3
 		public void Dispose()
 		{
 			_isBeingDisposed = true;
+			_commandQueueWaitHandle.Set();
 		}
 		#endregion
 	}

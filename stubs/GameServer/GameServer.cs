@@ -108,6 +108,8 @@ public sealed class GameServer : IDisposable {
         if (_listener == null) return;
         _listener.Close();
         _listener = null;
+        // A request being answered finishes storing before another server may read the folder.
+        _thread.Join(5000);
     }
 
     // ---- What a test (or the settings in config.json) puts there; no route does these ----
@@ -540,7 +542,14 @@ public sealed class GameServer : IDisposable {
 
     void Persist() {
         if (_dataDir == null) return;
-        File.WriteAllText(Path.Combine(_dataDir, "data.json"), JsonSerializer.Serialize(_data, JsonOptions));
-        File.WriteAllText(Path.Combine(_dataDir, "config.json"), JsonSerializer.Serialize(_config, JsonOptions));
+        Write("data.json", JsonSerializer.Serialize(_data, JsonOptions));
+        Write("config.json", JsonSerializer.Serialize(_config, JsonOptions));
+    }
+
+    // Whole files only: a reader never sees one half written.
+    void Write(string name, string text) {
+        string path = Path.Combine(_dataDir, name);
+        File.WriteAllText(path + ".tmp", text);
+        File.Move(path + ".tmp", path, true);
     }
 }

@@ -28,9 +28,9 @@ namespace Player {
                 R("GameViewRoot", "GameViewRoot"), R("MoshlingCollectionRoot", "MoshlingCollectionRoot")),
             Scene("Editor", R("SceneDependencies", "SceneDependencies"), Tagged("MainCamera", "Main Camera", "Camera"), R("Match3Controller", "Match3Controller")),
             Scene("WorldMap_Landscape", R("SceneDependencies", "SceneDependencies"), R("WindowStackSetup", "WindowStackSetup"), R("WorldMap", "WorldMap"), R("MapUIRoot", "MapUIRoot"),
-                R("MoshlingCollectionRoot", "MoshlingCollectionRoot")),
+                R("MoshlingCollectionRoot", "MoshlingCollectionRoot"), R("FriendStatusRefresh", "FriendStatusRefresh")),
             Scene("WorldMap_Portrait", R("SceneDependencies", "SceneDependencies"), R("WindowStackSetup", "WindowStackSetup"), R("WorldMap", "WorldMap"), R("MapUIRoot", "MapUIRoot"),
-                R("MoshlingCollectionRoot", "MoshlingCollectionRoot")),
+                R("MoshlingCollectionRoot", "MoshlingCollectionRoot"), R("FriendStatusRefresh", "FriendStatusRefresh")),
             // QA and developer scenes.
             Scene("QAReplayLauncher", R("QAReplayLauncher", "QAReplayLauncher")),
             Scene("AnalyticsLauncher", R("AnalyticsLauncher", "AnalyticsLauncher")),
@@ -55,6 +55,7 @@ namespace Player {
                 Tagged("MainCamera", "MapCamera", "Camera", "MapCamera"),
                 R("MapUIRoot", "MapUIRoot"),
                 R("MoshlingCollectionRoot", "MoshlingCollectionRoot"),
+                R("FriendStatusRefresh", "FriendStatusRefresh"),
             };
         }
 

@@ -110,10 +110,14 @@ namespace UnityEngine {
             foreach (Component c in _components) {
                 if (!IsNull(c) && type.IsInstanceOfType(c)) return c;
             }
-            // A blank stand-in for a wired object carries the script the code asks it for (added on first ask).
-            if (_blank && !_destroyed && typeof(MonoBehaviour).IsAssignableFrom(type) && !type.IsAbstract && !(type.Namespace ?? "").StartsWith("UnityEngine")) {
-                Component added = AddComponent(type);
-                if (added != null) Placeholders.Fill(added);
+            // A blank stand-in for a wired object carries the script, or the mesh parts of the art, the code asks it for (added on first ask).
+            if (_blank && !_destroyed && (type == typeof(MeshFilter) || type == typeof(MeshRenderer)
+                    || typeof(MonoBehaviour).IsAssignableFrom(type) && !type.IsAbstract && !(type.Namespace ?? "").StartsWith("UnityEngine"))) {
+                // Its fields are wired before Awake, as a prefab's are.
+                Component added = Engine.CreateComponent(type, this);
+                _components.Add(added);
+                Placeholders.Fill(added);
+                Engine.ComponentAdded(added);
                 return added;
             }
             return null;

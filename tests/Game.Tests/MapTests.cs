@@ -1,19 +1,131 @@
 using System;
-using System.IO;
+using System.Linq;
 using UnityEngine;
 using Xunit;
 
 public class MapTests {
+    // Boots to the main menu, records saved progress (level -> stars), then goes to the map the way Play does.
+    static GameSession Map(params (string level, int stars)[] progress) {
+        var game = new GameSession();
+        game.Start();
+        Assert.True(game.RunUntil(() => Application.loadedLevelName == "MainMenu"), game.Log);
+        foreach (var p in progress) PlayerData.Instance.RegisterNewScore(new Stage(p.level, 1000 * p.stars, p.stars), true);
+        SceneLoadingUtils.LoadIntoFirstScene(true);
+        Assert.True(game.RunUntil(() => MapArea.Instance != null && MapArea.Instance.CanBeInteractedWith && TopBarWindow.IsUIWindowOpen()), game.Log);
+        game.RunUntil(() => false, 2.5f);
+        return game;
+    }
+
+    static MapLevelNode Node(string id) { return MapArea.Instance.GetComponentsInChildren<MapLevelNode>().Single(n => n._UniqueLevelName == id); }
+    static int StarsShown(string id) { return Node(id)._Stars.Count(s => s.activeSelf); }
+    static EndOfAreaNode Gate() { return MapArea.Instance.GetComponentInChildren<EndOfAreaNode>(); }
+
     [Fact]
-    public void Probe() {
-        using (var game = new GameSession()) {
-            game.Start();
-            Assert.True(game.RunUntil(() => Application.loadedLevelName == "MainMenu"), game.Log);
-            SceneLoadingUtils.LoadIntoFirstScene(true);
-            game.RunUntil(() => Application.loadedLevelName == "Area1");
-            game.RunUntil(() => false, 5);
+    public void AreaMapUnlocksTheNextLevelAndShowsStarsOfSavedProgress() {
+        using (var game = Map(("001", 3), ("002", 2))) {
+            Assert.Equal("Area1", Application.loadedLevelName);
+            Assert.Equal(MapLevelNode.State.Completed, Node("001").CurrentState);
+            Assert.Equal(3, StarsShown("001"));
+            Assert.Equal(2, StarsShown("002"));
+            // 003 follows a completed level: unlocked (and marked seen) on this visit, the token walks to it.
+            Assert.Equal(MapLevelNode.State.AvailableSeen, Node("003").CurrentState);
+            Assert.Equal(0, StarsShown("003"));
+            Assert.Contains("003", MapProgressController.Instance.SeenUnlockedNodes);
+            Assert.Equal("003", PlayerData.Instance.LastUncompletedLevelAttempted);
+            Assert.Equal(MapLevelNode.State.Unavailable, Node("004").CurrentState);
+            Assert.Equal(EndOfAreaNode.State.Locked, Gate().CurrentState);
+            Assert.Equal("5", UnityEngine.Object.FindObjectOfType<MapUIRoot>().MapUI._AreaMapStarsCurrentCountLabel.text);
+        }
+    }
+
+    [Fact]
+    public void LevelNodeOpensItsPopupAndPlayLoadsTheGame() {
+        using (var game = Map(("001", 1))) {
+            // The token walks to the level just unlocked and its popup opens.
+            Assert.True(game.RunUntil(() => MapLevelPortraitPopup.IsUIWindowOpen()), game.Log);
+            Assert.Equal("002", MapLevelPortraitPopup.Instance.CurrentLevel);
+            Assert.Equal("Clear", MapLevelPortraitPopup.Instance._GameModeLabel.text);
+            game.Do("click Area1/004");
+            Assert.Equal("002", MapLevelPortraitPopup.Instance.CurrentLevel);
+            game.Do("click Area1/001");
+            Assert.Equal("001", MapLevelPortraitPopup.Instance.CurrentLevel);
+            game.Do("click MapLevelPortraitPopup/_PlayButton");
+            Assert.True(game.RunUntil(() => Application.loadedLevelName == "Game"), game.Log);
+            Assert.Equal("001", ((MenuToGameExchangeData)SceneLoader.Instance.LastLoadedSceneChangeData).LevelDescription.UniqueLevelName);
+        }
+    }
+
+    [Fact]
+    public void GateOpensByStars() {
+        using (var game = Map(("001", 3), ("002", 3), ("003", 2), ("004", 1))) {
+            // The token walks to the gate and its window opens: 9 stars reach the gate's 9.
+            Assert.True(game.RunUntil(() => GateUI.IsUIWindowOpen()), game.Log);
+            Assert.Equal(EndOfAreaNode.State.InProgressSeen, Gate().CurrentState);
+            Assert.True(GateUI.Instance._UnlockedRoot.activeSelf);
+            game.Do("click GateUI/_UnlockButton");
+            Assert.True(PlayerData.Instance.LevelCompleted("Gate1"));
+            Assert.True(MapProgressController.Instance.AreaIsCompleted("Area1"));
+            Assert.Equal("005", PlayerData.Instance.LastUncompletedLevelAttempted);
+            Assert.Equal("Area2", MapProgressController.Instance.CurrentMapArea);
+        }
+    }
+
+    [Fact]
+    public void GateBelowItsStarsOpensOnlyForDiamonds() {
+        using (var game = Map(("001", 2), ("002", 2), ("003", 2), ("004", 2))) {
+            Assert.True(game.RunUntil(() => GateUI.IsUIWindowOpen()), game.Log);
+            Assert.True(GateUI.Instance._LockedRoot.activeSelf);
+            Assert.False(GateUI.Instance._UnlockedRoot.activeSelf);
+            game.Do("click GateUI/_PurchaseUnlockButton");
+            // 10 diamonds do not cover the 30 the gate costs: the diamond shop opens instead.
+            Assert.True(game.RunUntil(() => BuyHardCurrencyUI.IsUIWindowOpen()), game.Log);
+            Assert.Equal(10, PlayerData.Instance.Bank.HardCurrency.Amount);
+            Assert.False(PlayerData.Instance.LevelCompleted("Gate1"));
+            BuyHardCurrencyUI.CloseUIWindow();
+            game.RunUntil(() => !BuyHardCurrencyUI.IsUIWindowOpen());
+            GateUI.CloseUIWindow();
+            game.RunUntil(() => !GateUI.IsUIWindowOpen());
+            PlayerData.Instance.Bank.HardCurrency.Add(25, "test", "t1");
+            game.Do("click Area1/Gate1");
+            Assert.True(game.RunUntil(() => GateUI.IsUIWindowOpen()), game.Log);
+            game.Do("click GateUI/_PurchaseUnlockButton");
+            Assert.True(game.RunUntil(() => PlayerData.Instance.LevelCompleted("Gate1")), game.Log);
+            Assert.Equal(5, PlayerData.Instance.Bank.HardCurrency.Amount);
+            Assert.True(MapProgressController.Instance.AreaIsCompleted("Area1"));
+        }
+    }
+
+    [Fact]
+    public void MapSettingsChangeTheVolumeAndSignOut() {
+        using (var game = Map(("001", 1))) {
+            LoginManager.Instance.PerformFacebookLogin();
+            Assert.True(game.RunUntil(() => LoginManager.Instance.IsLoggedIn && FB.IsLoggedIn), game.Log);
+            game.Do("click MapUI_portrait(Clone)/_SettingsButton");
+            Assert.True(game.RunUntil(() => SettingsUI.IsUIWindowOpen()), game.Log);
+            SettingsUI.Instance._MusicSlider.sliderValue = 0.25f;
+            Assert.Equal(0.25f, SoundManager.Instance.GetMusicVolume());
+            game.Do("click SettingsUI/_LogOutButton");
+            Assert.True(game.RunUntil(() => !LoginManager.Instance.IsLoggedIn && !FB.IsLoggedIn), game.Log);
+            game.Do("click SettingsUI/_CloseButton");
+            Assert.True(game.RunUntil(() => !SettingsUI.IsUIWindowOpen()), game.Log);
+            Assert.Equal(0.25f, PlayerPrefs.GetFloat("SoundManager_Music_Volume", -1f));
+        }
+    }
+
+    [Fact]
+    public void TreehouseShowsTheCollectionAndAMoshlingsDetails() {
+        using (var game = Map(("001", 1))) {
+            game.Do("click MapUI_portrait(Clone)/_MoshlingCollectionButton");
+            Assert.True(game.RunUntil(() => MoshlingCollectionRoot.Instance._MoshlingTreehouseUI.gameObject.activeInHierarchy), game.Log);
+            Assert.False(MapCommonElements.Instance.gameObject.activeSelf);
+            // Area1's collection set holds Jeepers.
+            MoshlingCollectionMoshling jeepers = null;
+            Assert.True(game.RunUntil(() => (jeepers = UnityEngine.Object.FindObjectsOfType<MoshlingCollectionMoshling>().FirstOrDefault()) != null), game.Log);
+            Assert.Equal("Jeepers", jeepers._MoshlingNameLabel.text);
+            game.Do("click _MoshlingPrefab_portrait(Clone)");
+            Assert.True(game.RunUntil(() => MoshlingInspectorUI.IsUIWindowOpen()), game.Log);
             game.Do("dump");
-            File.WriteAllText("/tmp/map/probe.txt", game.Log);
+            System.IO.File.WriteAllText("/tmp/map/tree.txt", game.Log);
         }
     }
 }

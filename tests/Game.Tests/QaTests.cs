@@ -1,4 +1,8 @@
 using System;
+using System.Collections.Generic;
+using CommonTypes;
+using Match3;
+using Recording;
 using System.Collections.Concurrent;
 using System.IO;
 using System.Net.Sockets;
@@ -90,6 +94,139 @@ public class QaTests {
                 TimeManager.Offset = TimeSpan.Zero;
                 UnityEngine.Object.DestroyImmediate(DebugOutputServer.Instance.gameObject);
             }
+        }
+    }
+    // Plays (or replays) a level on the model alone; moves come from the board's possible matches
+    // unless a recording component gives them. Returns how the game ended.
+    static GameEndedEvent Play(ModelInterface model, RecordingGameComponent replay) {
+        GameEndedEvent ended = null;
+        IList<PossibleMatchInfo> matches = null;
+        bool ready = false;
+        model.EventHub.ModelChangedEventDelegate += e => {
+            if (e is GameEndedEvent) ended = (GameEndedEvent)e;
+            if (e is NewPossibleMatchesEvent) matches = ((NewPossibleMatchesEvent)e).PossibleMatches;
+            if (e is BoardInitializedEvent || e is TurnCompleteEvent) ready = true;
+            if (replay != null) replay.ModelChangedEventDelegate(e);
+        };
+        if (replay != null) replay.Start(model, null);
+        model.ResolveBoard(); // as the game controller does once the board intro is over
+        for (int frame = 0; frame < 20000 && ended == null; frame++) {
+            model.Update(1f / 60f);
+            if (replay != null) replay.Update(1f / 60f);
+            else if (ready && matches != null && matches.Count > 0) {
+                PossibleMatchInfo m = matches[matches.Count / 2];
+                model.SwapGem(m.MoveableGem.Position, m.MoveableGem.Position + BoardUtils.GetOffsetFromDirection(m.Direction));
+                ready = false;
+                matches = null;
+            }
+        }
+        return ended;
+    }
+
+    [Fact]
+    public void RecordingRoundTripsThroughPublisherAndParserAndReplaysToTheSameBoard() {
+        using (var game = new GameSession()) {
+            Boot(game);
+            var level = (LevelDescription)LevelDescriptionUtils.ConstructCorrectLevelDescription("001");
+            var model = new ModelInterface(level, false, false, 4242);
+            var start = new RecordedBoardState(model.GetClonedGameState().Board.BoardState);
+            GameEndedEvent played = Play(model, null);
+            Assert.NotNull(played);
+            Recording.Recording recording = model.GetClonedGameRecording();
+            recording.SetEndCondition(played.WinningPlayer != null ? RecordingData.EndCondition.Win : RecordingData.EndCondition.Lose);
+            int moves = recording.RecordedData.ActionDescriptions.Count;
+            Assert.True(moves >= 5, "moves " + moves);
+
+            // Written where QA pulls recordings to, and read back by the parser the replay scenes use.
+            RecordingPublisher.SerializeAndWriteToPlaybackDirectory(recording);
+            Assert.True(File.Exists(Path.Combine(game.DataPath, "Config/PulledRecordings/QA/Recording.m3r")));
+            RecordingData parsed = new RecordingParser().ParseRecording("QA/Recording.m3r");
+            Assert.Equal(4242, parsed.LevelSeed);
+            Assert.Equal("001", parsed.LevelName);
+            Assert.Equal(recording.RecordedData.LevelDescriptionHash, parsed.LevelDescriptionHash);
+            Assert.Equal(recording.RecordedData.EndingCondition, parsed.EndingCondition);
+            Assert.Equal(moves, parsed.ActionDescriptions.Count);
+            for (int i = 0; i < moves; i++) {
+                ActionBase a = recording.RecordedData.ActionDescriptions[i].AttemptedAction, b = parsed.ActionDescriptions[i].AttemptedAction;
+                Assert.IsType<MovementAction>(b);
+                Assert.Equal(new[] { a.FromX, a.FromY, a.ToX, a.ToY }, new[] { b.FromX, b.FromY, b.ToX, b.ToY });
+            }
+
+            // The replay feeds the parsed actions into a new game with the recorded seed.
+            var replay = new RecordingGameComponent(parsed);
+            var again = new ModelInterface(replay.LevelDescription, false, false, replay.GetSeed());
+            GameEndedEvent replayed = Play(again, replay);
+            Assert.True(replayed != null, "turn " + replay.CurrentTurn + " of " + moves);
+            Assert.Equal(moves, replay.CurrentTurn);
+            Assert.Equal(played.Failure, replayed.Failure);
+            Assert.Equal(played.WinningPlayer == null, replayed.WinningPlayer == null);
+            // Same final board, checked field by field by the game's board-state validator.
+            var expected = new RecordingData();
+            expected.ActionDescriptions.Add(new ActionDescription { RecordedBoardState = new RecordedBoardState(model.GetClonedGameState().Board.BoardState) });
+            var validator = new BoardStateValidator(expected);
+            Assert.True(validator.ValidateBoardState(new RecordedBoardState(again.GetClonedGameState().Board.BoardState), 0));
+            Assert.False(validator.ValidateBoardState(start, 0));
+        }
+    }
+    static int Count(string log, string text) { int n = 0, i = 0; while ((i = log.IndexOf(text, i, StringComparison.Ordinal)) >= 0) { n++; i += text.Length; } return n; }
+
+    [Fact]
+    public void SoundCallsReachTheAudioMiddleware() {
+        using (var game = new GameSession()) {
+            Boot(game);
+            // The menu's sound bank and music load with the scene.
+            Assert.True(game.RunUntil(() => game.Log.Contains("PostEvent Music_Main PlaySound")), game.Log);
+            Assert.Contains("LoadAsset _SoundFXGroupToDynamicallyLoad tag AUDIO_Master_SFX AUDIO_MainMenu", game.Log);
+            SoundManager sound = SoundManager.Instance;
+            sound.PlaySound(SoundManager.SoundType.UI_PLAY);
+            sound.StopSound(SoundManager.SoundType.UI_PLAY);
+            Assert.Contains("PostEvent UI/Play PlaySound", game.Log);
+            Assert.Contains("PostEvent UI/Play StopSound", game.Log);
+            // Sound off stops new sounds only; NONE posts nothing.
+            sound.SoundOn = false;
+            sound.PlaySound(SoundManager.SoundType.UI_PLAY);
+            sound.SoundOn = true;
+            sound.PlaySound(SoundManager.SoundType.NONE);
+            Assert.Equal(1, Count(game.Log, "PostEvent UI/Play PlaySound"));
+            // A preset already switched to is not switched again.
+            int switches = Count(game.Log, "SwitchPreset");
+            sound.SwitchPreset(SoundManager.Presets.LOADING);
+            sound.SwitchPreset(SoundManager.Presets.LOADING);
+            Assert.Equal(switches + 1, Count(game.Log, "SwitchPreset"));
+            // Volumes go to the mixer groups and are kept for the next run.
+            sound.SetMusicVolume(0.25f);
+            sound.SetSoundVolume(0.5f);
+            Assert.Equal(0.25f, AUDIO_Master.Instance._MusicGroup.Volume);
+            Assert.Equal(0.5f, AUDIO_Master.Instance._AmbienceGroup.Volume);
+            Assert.Equal(0.25f, PlayerPrefs.GetFloat("SoundManager_Music_Volume"));
+        }
+    }
+
+    [Fact]
+    public void IntroVideoPlaysFullScreenThenCallsBack() {
+        using (var game = new GameSession()) {
+            Boot(game);
+            bool complete = false;
+            VideoPlayer player = VideoPlayer.PlayIntroVideo(p => { }, p => complete = true);
+            Assert.False(player.VideoIsAboutToPlayOrFinished());
+            // The video plugin hands the file to the device's movie player, which pauses the game until it ends.
+            Assert.True(game.RunUntil(() => complete), game.Log);
+            Assert.Contains("Handheld.PlayFullScreenMovie assets/Intro/Intro_Video.mp4 (CancelOnInput", game.Log);
+            Assert.True(player.VideoIsAboutToPlayOrFinished());
+        }
+    }
+
+    [Fact]
+    public void SmokeRunnerBootsTheGameAndRunsItsFeatures() {
+        using (var game = new GameSession()) {
+            game.Start("SmokeTestRunner");
+            Assert.True(game.RunUntil(() => game.Log.Contains("testStarted name='Level1:0:ToMapFromMainMenu'")), game.Log);
+            // The runner booted the game first and survived into the main menu, which the feature loads afresh.
+            Assert.True(game.Log.IndexOf("loading scene Bootstrap") < game.Log.IndexOf("testSuiteStarted name='Level1'"));
+            Assert.NotNull(UnityEngine.Object.FindObjectOfType<SmokeTestRunner>().GetComponent<QAAutomation.Features.Level1>());
+            Assert.True(game.RunUntil(() => Count(game.Log, "loading scene MainMenu") == 2 && Application.loadedLevelName == "MainMenu"));
+            Assert.NotNull(PlayerData.Instance);
+            UnityEngine.Object.DestroyImmediate(DebugOutputServer.Instance.gameObject);
         }
     }
 }

@@ -239,4 +239,17 @@ public class ShopTests {
             Assert.DoesNotContain("/user/device/register", game.Log);
         }
     }
+
+    [Fact]
+    public void TopBarOnTheMapShowsTheWallet() {
+        using (GameSession game = Boot()) {
+            game.Do("click _PlayButton");
+            Assert.True(game.RunUntil(() => TopBarWindow.IsUIWindowOpen()), game.Log);
+            UILabel hardLabel = TopBarWindow.Instance._HardCurrencyPulsingLabel.GetComponent<UILabel>();
+            Assert.Equal(Soft.Amount.ToString(), TopBarWindow.Instance._SoftCurrencyPulsingLabel.GetComponent<UILabel>().text);
+            Assert.Equal(PlayerData.Instance.NumberOfLives.ToString(), TopBarWindow.Instance._LivesCountLabel.text);
+            Hard.Add(25, "test");
+            Assert.True(game.RunUntil(() => hardLabel.text == Hard.Amount.ToString(), 10), hardLabel.text);
+        }
+    }
 }
