@@ -100,6 +100,9 @@ public class GameHUDUI : MonoBehaviour, BoardEventSystem.BoardEventListener
 		{
 			SingletonBehaviour<GameObjectPoolContainer>.WhenReady(delegate
 			{
+				// The score items' pool, which the pool container's scene holds, is made here when it is not there.
+				if (!Array.Exists(SingletonBehaviour<GameObjectPoolContainer>.Instance.GetComponentsInChildren<ObjectPool>(), pool => pool.ObjectToInstantiate != null && pool.ObjectToInstantiate.name == _ScoreItemPrefab.name))
+					SingletonBehaviour<GameObjectPoolContainer>.Instance.CreatePoolForObject(_ScoreItemPrefab, 2, GameObjectPoolContainer.ActiveScene.InGame);
 				_scoreItems = SingletonBehaviour<GameObjectPoolContainer>.Instance.GetPoolForObject(_ScoreItemPrefab);
 			});
 		}

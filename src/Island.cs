@@ -99,6 +99,44 @@ public class Island : MonoBehaviour
     private AssetBundleReference _areaBundle;
     private bool _areaNeedsDownloading;
 
+    /// <summary>
+    /// An island for a world map built from the area order: its area, the island before it, a
+    /// collider, labels, chain, download button, glow and a token cluster, left inactive until
+    /// Activate.
+    /// </summary>
+    public static Island Create(Transform parent, string areaScene, Island previousIsland, Vector3 localPosition)
+    {
+        GameObject go = new GameObject(areaScene);
+        go.SetActive(false);
+        go.transform.parent = parent;
+        go.transform.localPosition = localPosition;
+        go.AddComponent<BoxCollider>().size = new Vector3(2f, 2f, 1f);
+        go.AddComponent<Animation>();
+        Island island = go.AddComponent<Island>();
+        island._areaScene = areaScene;
+        island._previousIsland = previousIsland;
+        island._chainParent = Child(go, "_chainParent");
+        island._areaDataParent = Child(go, "_areaDataParent");
+        island._downloadAreaButton = Child(go, "_downloadAreaButton");
+        island._cancelButton = Child(go, "_cancelButton");
+        island._glowPrefab = Child(go, "_glowPrefab");
+        island._glowPrefab.AddComponent<ParticleSystem>();
+        island._glowPrefab.SetActive(false);
+        island._glowPosition = go.transform;
+        island._starsLabel = Child(island._areaDataParent, "_starsLabel").AddComponent<UILabel>();
+        island._moshlingsLabel = Child(island._areaDataParent, "_moshlingsLabel").AddComponent<UILabel>();
+        island._mapTokenCluster = MapTokenCluster.Create(go.transform, island._maxTokensToShow + 1);
+        return island;
+    }
+
+    private static GameObject Child(GameObject parent, string name)
+    {
+        GameObject child = new GameObject(name);
+        child.transform.parent = parent.transform;
+        child.transform.localPosition = Vector3.zero;
+        return child;
+    }
+
     public void Activate()
     {
         gameObject.SetActive(true);

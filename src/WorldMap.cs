@@ -48,6 +48,18 @@ public class WorldMap : SingletonBehaviour<WorldMap>
     {
         base.Awake();
 
+        // A scene without its designer's islands gets one per area of the area order, in a row.
+        if (_islands.Count == 0)
+        {
+            Island previous = null;
+            foreach (string area in MapProgressController.Instance.AreaOrderData.AreaNames)
+            {
+                previous = Island.Create(transform, area, previous, new Vector3(3f * _islands.Count, 0f, 0f));
+                _islands.Add(previous);
+            }
+            _cameraBounds.size = new Vector3(3f * _islands.Count, 3f, 1f);
+        }
+
         _unlockSequencePlaying = true;
 
         SceneDependencies.Instance.WhenDependenciesReady(DependenciesAreReady);

@@ -27,9 +27,11 @@ namespace Player {
             Scene("Game", R("SceneDependencies", "SceneDependencies"), R("WindowStackSetup", "WindowStackSetup"), Tagged("MainCamera", "Main Camera", "Camera"), R("Match3Controller", "Match3Controller"),
                 R("GameViewRoot", "GameViewRoot"), R("MoshlingCollectionRoot", "MoshlingCollectionRoot")),
             Scene("Editor", R("SceneDependencies", "SceneDependencies"), Tagged("MainCamera", "Main Camera", "Camera"), R("Match3Controller", "Match3Controller")),
-            Scene("WorldMap_Landscape", R("SceneDependencies", "SceneDependencies"), R("WindowStackSetup", "WindowStackSetup"), R("WorldMap", "WorldMap"), R("MapUIRoot", "MapUIRoot"),
+            Scene("WorldMap_Landscape", R("SceneDependencies", "SceneDependencies"), R("WindowStackSetup", "WindowStackSetup"), R("WorldMap", "WorldMap"),
+                Tagged("MainCamera", "MapCamera", "Camera", "MapCamera"), R("MapUIRoot", "MapUIRoot"),
                 R("MoshlingCollectionRoot", "MoshlingCollectionRoot"), R("FriendStatusRefresh", "FriendStatusRefresh")),
-            Scene("WorldMap_Portrait", R("SceneDependencies", "SceneDependencies"), R("WindowStackSetup", "WindowStackSetup"), R("WorldMap", "WorldMap"), R("MapUIRoot", "MapUIRoot"),
+            Scene("WorldMap_Portrait", R("SceneDependencies", "SceneDependencies"), R("WindowStackSetup", "WindowStackSetup"), R("WorldMap", "WorldMap"),
+                Tagged("MainCamera", "MapCamera", "Camera", "MapCamera"), R("MapUIRoot", "MapUIRoot"),
                 R("MoshlingCollectionRoot", "MoshlingCollectionRoot"), R("FriendStatusRefresh", "FriendStatusRefresh")),
             // QA and developer scenes.
             Scene("QAReplayLauncher", R("QAReplayLauncher", "QAReplayLauncher")),

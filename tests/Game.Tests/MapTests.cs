@@ -114,18 +114,39 @@ public class MapTests {
 
     [Fact]
     public void TreehouseShowsTheCollectionAndAMoshlingsDetails() {
-        using (var game = Map(("001", 1))) {
+        // Level 003 rescues Jeepers.
+        using (var game = Map(("001", 1), ("002", 1), ("003", 1))) {
             game.Do("click MapUI_portrait(Clone)/_MoshlingCollectionButton");
-            Assert.True(game.RunUntil(() => MoshlingCollectionRoot.Instance._MoshlingTreehouseUI.gameObject.activeInHierarchy), game.Log);
-            Assert.False(MapCommonElements.Instance.gameObject.activeSelf);
+            // The map fades out and hands over to the treehouse.
+            Assert.True(game.RunUntil(() => !MapCommonElements.Instance.gameObject.activeSelf), game.Log);
+            Assert.True(MoshlingCollectionRoot.Instance._MoshlingTreehouseUI.gameObject.activeInHierarchy);
             // Area1's collection set holds Jeepers.
-            MoshlingCollectionMoshling jeepers = null;
-            Assert.True(game.RunUntil(() => (jeepers = UnityEngine.Object.FindObjectsOfType<MoshlingCollectionMoshling>().FirstOrDefault()) != null), game.Log);
-            Assert.Equal("Jeepers", jeepers._MoshlingNameLabel.text);
+            Assert.True(game.RunUntil(() => UnityEngine.Object.FindObjectsOfType<UILabel>().Any(l => l.name == "_MoshlingNameLabel" && l.text == "Jeepers")), game.Log);
             game.Do("click _MoshlingPrefab_portrait(Clone)");
             Assert.True(game.RunUntil(() => MoshlingInspectorUI.IsUIWindowOpen()), game.Log);
-            game.Do("dump");
-            System.IO.File.WriteAllText("/tmp/map/tree.txt", game.Log);
+            Assert.Equal("Jeepers", MoshlingInspectorUI.Instance._NameLabel.text);
+            MoshlingInspectorUI.CloseUIWindow();
+            game.RunUntil(() => !MoshlingInspectorUI.IsUIWindowOpen());
+            game.Do("click _MoshlingTreehouseUI/_CloseButton_Portrait");
+            Assert.True(game.RunUntil(() => MapCommonElements.Instance.gameObject.activeSelf), game.Log);
+        }
+    }
+
+    [Fact]
+    public void WorldMapOpensTheNextIslandOnceTheFirstAreaIsDone() {
+        using (var game = new GameSession()) {
+            game.Start();
+            Assert.True(game.RunUntil(() => Application.loadedLevelName == "MainMenu"), game.Log);
+            foreach (string level in new[] { "001", "002", "003", "004", "Gate1" }) PlayerData.Instance.RegisterNewScore(new Stage(level, 1000, 3), true);
+            // Area1 is done: Play goes to the world map instead of the area.
+            SceneLoadingUtils.LoadIntoFirstScene(true);
+            Assert.True(game.RunUntil(() => WorldMap.Instance != null && WorldMap.Instance.CanBeInteractedWith), game.Log);
+            Assert.Equal("WorldMap_Portrait", Application.loadedLevelName);
+            // An island per area: Area1 done with all its stars, the player's token on Area2, the one to play.
+            Assert.StartsWith("12", PlayerHost.FindObject("WorldMap/Area1/_areaDataParent/_starsLabel").GetComponent<UILabel>().text);
+            Assert.NotNull(PlayerHost.FindObject("WorldMap/Area2/MapTokenCluster/Slot0/MainPlayerMapToken"));
+            game.Do("click WorldMap/Area2");
+            Assert.True(game.RunUntil(() => Application.loadedLevelName == "Area2" && MapArea.Instance != null), game.Log);
         }
     }
 }

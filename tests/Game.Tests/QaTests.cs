@@ -166,6 +166,14 @@ public class QaTests {
             var validator = new BoardStateValidator(expected);
             Assert.True(validator.ValidateBoardState(new RecordedBoardState(again.GetClonedGameState().Board.BoardState), 0));
             Assert.False(validator.ValidateBoardState(start, 0));
+
+            // The QA replay scene takes the pulled recording (its level hash matches this level data) into the game scene.
+            Application.LoadLevel("QAReplayLauncher");
+            Assert.True(game.RunUntil(() => Application.loadedLevelName == "Game" && Match3Controller.Instance != null), game.Log);
+            var sent = (MenuToGameExchangeData)SelfInstantiatingSingletonBehaviour<SceneLoader>.Instance.LastLoadedSceneChangeData;
+            Assert.True(sent.RecordingGameComponent.ShouldSimulateSwapTime);
+            Assert.Equal(moves, sent.RecordingGameComponent.RecordedData.ActionDescriptions.Count);
+            Assert.Equal("001", sent.LevelDescription.UniqueLevelName);
         }
     }
     static int Count(string log, string text) { int n = 0, i = 0; while ((i = log.IndexOf(text, i, StringComparison.Ordinal)) >= 0) { n++; i += text.Length; } return n; }
@@ -227,6 +235,36 @@ public class QaTests {
             Assert.True(game.RunUntil(() => Count(game.Log, "loading scene MainMenu") == 2 && Application.loadedLevelName == "MainMenu"));
             Assert.NotNull(PlayerData.Instance);
             UnityEngine.Object.DestroyImmediate(DebugOutputServer.Instance.gameObject);
+        }
+    }
+    [Fact]
+    public void ConsoleCommandsActOnTheGameScene() {
+        using (var game = new GameSession()) {
+            try {
+                Boot(game);
+                // Level 001 started as the level popup's PlayLevel starts it.
+                var level = (LevelDescription)LevelDescriptionUtils.ConstructCorrectLevelDescription("001");
+                PlayerData.Instance.LevelLoaded("001");
+                MapProgressController.Instance.CurrentLevelID = "001";
+                SelfInstantiatingSingletonBehaviour<SceneLoader>.Instance.DownloadAndLoadScene("Game", new MenuToGameExchangeData(level), true, () => { });
+                Assert.True(game.RunUntil(() => GameVisuals.Instance != null && GameVisuals.Instance.gameObject.activeSelf), game.Log);
+                game.Do("GameVisualsVisible false");
+                Assert.False(GameVisuals.Instance.gameObject.activeSelf);
+                game.Do("GameVisualsVisible true");
+                Assert.True(GameVisuals.Instance.gameObject.activeSelf);
+                game.Do("DisableParticles true");
+                Assert.True(JellyFX.DisableParticles);
+                // (WinGame itself would stay armed for the next game in this process: only listed here.)
+                game.Do("help");
+                Assert.Contains("WinGameWithTurnsLeft <int turns>", game.Log);
+                // The game's commands leave with the game scene.
+                Application.LoadLevel("MainMenu");
+                Assert.True(game.RunUntil(() => Application.loadedLevelName == "MainMenu"));
+                game.Do("WinGame");
+                Assert.Contains("Unknown command: WinGame", game.Log);
+            } finally {
+                JellyFX.DisableParticles = false;
+            }
         }
     }
 }
