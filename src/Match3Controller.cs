@@ -26,6 +26,7 @@ using GA;
 [Dependency(typeof(Match3.BoostManager))]
 [Dependency(typeof(GameTouchManager))]
 [Dependency(typeof(TopBarWindow))]
+[Dependency(typeof(ABTestData))]
 public class Match3Controller : DependableSingleton<Match3Controller>
 {
     #region Actions
