@@ -3,6 +3,7 @@ using UnityEngine;
 using System;
 using CommonTypes;
 
+[RequireComponent(typeof(Animation))]
 public class HammerBoostVisual : BoostVisual
 {
 	public ParticleSystem _landParticleSystem;

@@ -9,6 +9,7 @@ using UnityEngine;
 /// rescued-moshling screen.
 /// </summary>
 [ScenePrefab]
+[RequireComponent(typeof(Animation))]
 public class LevelResultsUI : UIWindow<LevelResultsUI>
 {
 	public UIEventListener _ContinueButton;

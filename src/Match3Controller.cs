@@ -27,6 +27,7 @@ using GA;
 [Dependency(typeof(GameTouchManager))]
 [Dependency(typeof(TopBarWindow))]
 [Dependency(typeof(ABTestData))]
+[Dependency(typeof(BigBadBillBossPopIn))]
 public class Match3Controller : DependableSingleton<Match3Controller>
 {
     #region Actions

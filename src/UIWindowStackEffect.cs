@@ -96,6 +96,7 @@ public abstract class UIWindowStackEffect<T> : SingletonBehaviour<T> where T : C
     
     public virtual bool IsInFrontOfWindow(IStackableUIWindow window)
     {
-        return transform.localPosition.z < window.WindowDepth();
+        // Depth d sits at z = -d (SetDepthInFrontOf): in front is the more negative z.
+        return transform.localPosition.z < -window.WindowDepth();
     }
 }

@@ -155,6 +155,8 @@ namespace UnityEngine {
         [field: SerializeField] public WrapMode wrapMode { get; set; }
         [field: SerializeField] public bool legacy { get; set; } = true;
         public Bounds localBounds { get; set; }
+        public AnimationEvent[] events { get; set; } = new AnimationEvent[0];
+        public void AddEvent(AnimationEvent evt) { events = events.Concat(new[] { evt }).OrderBy(e => e.time).ToArray(); }
         public void SetCurve(string relativePath, Type type, string propertyName, AnimationCurve curve) { }
         public void ClearCurves() { }
         public void EnsureQuaternionContinuity() { }
@@ -164,6 +166,7 @@ namespace UnityEngine {
         internal Animation _owner;
         internal bool _playing;
         internal float _startTime;
+        internal float _eventsDoneTo = -1f; // clip time up to which its events were sent
         float _speed = 1f;
         public AnimationClip clip { get; internal set; }
         public string name { get; set; }
@@ -235,7 +238,7 @@ namespace UnityEngine {
         AnimationState StateOrNew(string n) {
             AnimationState s;
             if (States.TryGetValue(n, out s)) return s;
-            AnimationClip c = new AnimationClip { name = n };
+            AnimationClip c = AnimationEvents.LoadClip(n);
             _clips.Add(c);
             return AddState(c, n);
         }
@@ -255,6 +258,8 @@ namespace UnityEngine {
             foreach (AnimationState s in States.Values) if (s != target && (mode == PlayMode.StopAll || s.layer == target.layer)) s._playing = false;
             target._playing = true;
             target._startTime = Time.time;
+            target._eventsDoneTo = -1f;
+            AnimationEvents.Track(this);
             if (target._owner != null && target.speed < 0f) target.time = target.length;
             return true;
         }
@@ -275,6 +280,8 @@ namespace UnityEngine {
             AnimationState st = StateOrNew(animation);
             st._playing = true;
             st._startTime = Time.time + remaining;
+            st._eventsDoneTo = -1f;
+            AnimationEvents.Track(this);
             return st;
         }
 
@@ -300,10 +307,15 @@ namespace UnityEngine {
 
         public void RemoveClip(AnimationClip clip) { foreach (string n in States.Where(kv => kv.Value.clip == clip).Select(kv => kv.Key).ToArray()) RemoveClip(n); }
 
-        public AnimationClip GetClip(string name) { AnimationState s; return States.TryGetValue(name, out s) ? s.clip : null; }
+        public AnimationClip GetClip(string name) {
+            AnimationState s;
+            if (States.TryGetValue(name, out s)) return s.clip;
+            return name != null && AnimationEvents.Ships(name) ? StateOrNew(name).clip : null; // a clip whose timing the checkout ships is on every animation
+        }
         public int GetClipCount() { return States.Count; }
 
         public IEnumerator GetEnumerator() { return States.Values.ToList().GetEnumerator(); }
+        internal List<AnimationState> StatesNow() { return States.Values.ToList(); }
     }
 
     public class Collider : Component {

@@ -382,6 +382,7 @@ namespace UnityEngine {
             RunPendingLoads();
             RunStarts();
             RunMessage("Update");
+            AnimationEvents.Tick();
             Scheduler.RunPhase(false);
             Scheduler.RunInvokes();
             RunMessage("LateUpdate");

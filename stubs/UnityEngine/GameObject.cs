@@ -111,7 +111,7 @@ namespace UnityEngine {
                 if (!IsNull(c) && type.IsInstanceOfType(c)) return c;
             }
             // A blank stand-in for a wired object carries the script, or the mesh parts of the art, the code asks it for (added on first ask).
-            if (_blank && !_destroyed && (type == typeof(MeshFilter) || type == typeof(MeshRenderer)
+            if (_blank && !_destroyed && (type == typeof(MeshFilter) || type == typeof(MeshRenderer) || type == typeof(Animation) || type == typeof(ParticleSystem)
                     || typeof(MonoBehaviour).IsAssignableFrom(type) && !type.IsAbstract && !(type.Namespace ?? "").StartsWith("UnityEngine"))) {
                 // Its fields are wired before Awake, as a prefab's are.
                 Component added = Engine.CreateComponent(type, this);

@@ -160,6 +160,7 @@ namespace UnityEngine {
         /// <summary>Back to a clean engine: no objects, time 0, no input, prefs unloaded, placeholder prefabs dropped.</summary>
         public static void Reset() {
             Engine.Reset();
+            AnimationEvents.Reset();
             Time.Reset();
             Input.Reset();
             Resources.Reset();

@@ -1,20 +1,131 @@
 using System;
+using System.Linq;
+using CommonTypes;
+using Match3;
 using UnityEngine;
 using Xunit;
 
+// The Game scene as the program reaches it: boot, then what MapLevelNode.PlayLevel does, then the
+// player's input. The device is the Android phone the game locks to portrait (720 x 1280).
 public class GameSceneTests {
+    static Match3Controller M3 { get { return Match3Controller.Instance; } }
+
+    static GameSession StartLevel(string id) {
+        GameSession game = new GameSession();
+        PlayerHost.SetScreenSize(720, 1280);
+        game.Start();
+        Assert.True(game.RunUntil(() => Application.loadedLevelName == "MainMenu"), game.Log);
+        // MapLevelNode.PlayLevel's calls, with the level the popup would hand it.
+        LevelDescription level = (LevelDescription)LevelDescriptionUtils.ConstructCorrectLevelDescription(id);
+        PlayerData.Instance.LevelLoaded(id);
+        MapProgressController.Instance.CurrentLevelID = id;
+        SelfInstantiatingSingletonBehaviour<SceneLoader>.Instance.DownloadAndLoadScene("Game", new MenuToGameExchangeData(level), true, () => { });
+        Assert.True(game.RunUntil(() => M3 != null && M3.GameView != null && M3.GameView.BoardView.GetGemViewAtGridPosition(new Vector2Int(0, 0)) != null
+            && GameTouchManager.Instance.IsHandlingTouches && !M3.IsAnimatingBoard), game.Log);
+        return game;
+    }
+
+    // A screen pixel inside the cell, found through the board's own screen-to-cell conversion.
+    static Vector2 ScreenOf(Vector2Int cell) {
+        for (int y = 0; y < Screen.height; y += 8)
+            for (int x = 0; x < Screen.width; x += 8)
+                if (M3.GameView.BoardView.GetModelPositionFromScreenPosition(new Vector3(x, y, 0)).Equals(cell)) return new Vector2(x + 24, y + 24);
+        throw new Exception("no pixel shows cell " + cell);
+    }
+
+    static Game Model { get { return M3.ModelInterface.GetClonedGameState(); } }
+    static int Score { get { return Model.Players[0].ScoreController.TotalScore; } }
+    static Vector2Int Other(PossibleMatchInfo m) { return m.MoveableGem.Position + BoardUtils.GetOffsetFromDirection(m.Direction); }
+
+    static bool LabelShows(string text) {
+        return PlayerHost.AllObjects().Any(o => o.activeInHierarchy && o.GetComponents<UILabel>().Any(l => l.enabled && l.text == text));
+    }
+
     [Fact]
-    public void Scratch() {
-        using (var game = new GameSession()) {
-            game.Start();
-            Assert.True(game.RunUntil(() => Application.loadedLevelName == "MainMenu"), game.Log);
-            var ld = (LevelDescription)LevelDescriptionUtils.ConstructCorrectLevelDescription("001");
-            PlayerData.Instance.LevelLoaded("001");
-            MapProgressController.Instance.CurrentLevelID = "001";
-            SelfInstantiatingSingletonBehaviour<SceneLoader>.Instance.DownloadAndLoadScene("Game", new MenuToGameExchangeData(ld), true, () => { });
-            game.RunUntil(() => false, 20f);
-            game.Do("dump");
-            System.IO.File.WriteAllText("/tmp/gamescratch/log.txt", game.Log);
+    public void ADragSwapsGemsThroughTheModelAndTheHudFollows() {
+        using (GameSession game = StartLevel("001")) {
+            Assert.Equal(64, M3.GameView.BoardView.GemViews.Count());
+            int turns = (int)M3.ModelInterface.LevelTurnsRemaining, lives = PlayerData.Instance.NumberOfLives;
+            PossibleMatchInfo m = Model.Board.PossibleMatches.First();
+            Vector2 a = ScreenOf(m.MoveableGem.Position), b = ScreenOf(Other(m));
+            game.Do(FormattableString.Invariant($"drag {a.x} {a.y} {b.x} {b.y}"));
+            Assert.True(game.RunUntil(() => Score > 0 && !M3.IsAnimatingBoard, 20), game.Log);
+            Assert.Equal(turns - 1, (int)M3.ModelInterface.LevelTurnsRemaining);
+            Assert.True(game.RunUntil(() => PlayerData.Instance.NumberOfLives == lives - 1, 10), game.Log); // the first turn takes a life
+            Assert.True(game.RunUntil(() => LabelShows(Score.ToString()) && LabelShows((turns - 1).ToString()), 10), game.Log);
+        }
+    }
+
+    [Fact]
+    public void TwoTapsSwapOnlyWhileTheFirstFingerIsHeld() {
+        using (GameSession game = StartLevel("001")) {
+            PossibleMatchInfo m = Model.Board.PossibleMatches.First();
+            Vector2 a = ScreenOf(m.MoveableGem.Position), b = ScreenOf(Other(m));
+            // Two taps one after the other: the release drops the selection, nothing swaps.
+            game.Do(FormattableString.Invariant($"touch {a.x} {a.y}"));
+            game.Do(FormattableString.Invariant($"touch {b.x} {b.y}"));
+            game.RunUntil(() => false, 2);
+            Assert.Equal(0, Score);
+            // A second finger taps the neighbour while the first holds the gem: they swap.
+            PlayerHost.TouchDown(0, a.x, a.y); game.Frame();
+            PlayerHost.TouchDown(1, b.x, b.y); game.Frame();
+            PlayerHost.TouchUp(1, b.x, b.y); PlayerHost.TouchUp(0, a.x, a.y); game.Frame();
+            Assert.True(game.RunUntil(() => Score > 0, 10), game.Log);
+        }
+    }
+
+    [Fact]
+    public void AWonLevelShowsTheResultsAndContinueLeadsBackToTheMap() {
+        using (GameSession game = StartLevel("001")) {
+            game.Do("WinGame");
+            Assert.True(game.RunUntil(() => UIWindow<LevelResultsUI>.IsUIWindowOpen(), 30), game.Log);
+            Assert.True(PlayerData.Instance.LevelStars.ContainsKey("001"));
+            game.Do("click _ContinueButton");
+            Assert.True(game.RunUntil(() => Application.loadedLevelName.StartsWith("Area"), 30), game.Log);
+        }
+    }
+
+    [Fact]
+    public void ALostLevelShowsTheFailedPopupAndGivingUpLeadsBackToTheMap() {
+        using (GameSession game = StartLevel("001")) {
+            int lives = PlayerData.Instance.NumberOfLives;
+            game.Do("LoseGame");
+            Assert.True(game.RunUntil(() => UIWindow<GameFailedSmallPopup>.IsUIWindowOpen(), 30), game.Log);
+            Assert.True(M3.ModelInterface.IsGameEnding);
+            game.Do("click _CloseButton");
+            Assert.True(game.RunUntil(() => UIWindow<RetryPopup>.IsUIWindowOpen(), 10), game.Log);
+            game.Do("click _MapButton");
+            Assert.True(game.RunUntil(() => Application.loadedLevelName.StartsWith("Area"), 30), game.Log);
+            // A life goes with the first completed turn only: losing before any move costs none.
+            Assert.Equal(lives, PlayerData.Instance.NumberOfLives);
+        }
+    }
+
+    [Fact]
+    public void AHammerBoostTakesTheTouchedGemAndOneBoost() {
+        using (GameSession game = StartLevel("001")) {
+            BoostManager boosts = BoostManager.Instance;
+            boosts.AwardBoost(typeof(HammerBoost), BoostManager.BoostSource.game, 2);
+            int count = boosts.GetCountForBoost(typeof(HammerBoost));
+            Vector2Int cell = new Vector2Int(3, 4);
+            int id = Model.Board.BoardState.GetTileAt(cell).Gem.Id;
+            boosts.ApplyInGameBoost(typeof(HammerBoost), BoostManager.BoostSource.game);
+            Assert.NotNull(boosts.BoardInputBoostIsApplied());
+            Vector2 p = ScreenOf(cell);
+            game.Do(FormattableString.Invariant($"touch {p.x} {p.y}"));
+            Assert.True(game.RunUntil(() => Model.Board.BoardState.GetTileAt(cell).Gem.Id != id, 10), game.Log);
+            Assert.True(game.RunUntil(() => boosts.GetCountForBoost(typeof(HammerBoost)) == count - 1, 10), game.Log);
+        }
+    }
+
+    [Fact]
+    public void ThePauseWindowStopsTimeAndQuitsToTheMap() {
+        using (GameSession game = StartLevel("001")) {
+            Assert.True(game.RunUntil(() => TopBarWindow.Instance._SettingsButton.isEnabled, 5), game.Log);
+            game.Do("click _SettingsButton");
+            Assert.True(game.RunUntil(() => UIWindow<SettingsUI>.IsUIWindowOpen() && Time.timeScale == 0f, 5), game.Log);
+            game.Do("click _BackButton");
+            Assert.True(game.RunUntil(() => Application.loadedLevelName.StartsWith("Area") && Time.timeScale == 1f, 30), game.Log);
         }
     }
 }
