@@ -232,7 +232,7 @@ namespace UnityEngine {
                 foreach (MonoBehaviour mb in batch) {
                     mb._startQueued = false;
                     if (mb._started || Object.IsNull(mb)) continue;
-                    if (!mb._enabled || !mb.gameObject.activeInHierarchy) continue;
+                    if (!mb._enabled || !mb.gameObject.activeInHierarchy || DestroyedThisFrame(mb)) continue;
                     mb._started = true;
                     Message(mb, "Start");
                 }
@@ -255,6 +255,14 @@ namespace UnityEngine {
         }
 
         // Destroy -----------------------------------------------------------------------------
+
+        // A behaviour destroyed before its first frame (e.g. a duplicate singleton in Awake) never starts.
+        static bool DestroyedThisFrame(MonoBehaviour mb) {
+            foreach (PendingDestroy p in _destroyQueue) {
+                if (p.due == float.MinValue && (ReferenceEquals(p.obj, mb) || ReferenceEquals(p.obj, mb.gameObject))) return true;
+            }
+            return false;
+        }
 
         internal static void QueueDestroy(Object obj, float t) {
             _destroyQueue.Add(new PendingDestroy { obj = obj, due = t > 0f ? Time.time + t : float.MinValue });
