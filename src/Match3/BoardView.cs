@@ -139,9 +139,10 @@ namespace Match3
         public virtual void Update()
         {
             // Views flagged for destruction are collected first and removed afterwards, because
-            // RemoveGem changes _gemViews during the enumeration.
+            // RemoveGem changes _gemViews during the enumeration. A gem view's update can finish an
+            // animation whose callback spawns new gem views, so the loop runs over a copy.
             _gemsToRemove.Clear();
-            foreach (GemView gemView in _gemViews)
+            foreach (GemView gemView in _gemViews.ToList())
             {
                 gemView.Update();
 
