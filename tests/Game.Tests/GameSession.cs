@@ -54,8 +54,14 @@ public sealed class GameSession : IDisposable {
             while (baseType != null && !(baseType.IsGenericType && baseType.GetGenericTypeDefinition() == typeof(SelfInstantiatingSingletonBehaviour<>))) baseType = baseType.BaseType;
             if (baseType != null) baseType.GetField("_quitting", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Static).SetValue(null, false);
         }
+        var statics = System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Static;
         // A run that ended in the middle of a scene load leaves the load analytics waiting for its end.
-        typeof(LoadingAnalyticsHelper).GetField("_fromScene", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Static).SetValue(null, string.Empty);
+        typeof(LoadingAnalyticsHelper).GetField("_fromScene", statics).SetValue(null, string.Empty);
+        typeof(LoadingAnalyticsHelper).GetField("_toScene", statics).SetValue(null, string.Empty);
+        // The bootstrap hooks the load analytics into the scene loader once per process; left in place,
+        // every earlier run's hooks fire again on each scene load (one more queued load event per run).
+        typeof(SceneLoader).GetField("_onLoadStart", statics).SetValue(null, null);
+        typeof(SceneLoader).GetField("_onLoadEnd", statics).SetValue(null, null);
     }
 
     /// <summary>Everything the game and the stand-ins logged so far.</summary>
