@@ -267,6 +267,9 @@ public class BaseBootstrap : MonoBehaviour
 			yield return null;
 		}
 
+		// The tutorials come from the tweak data; once the save is loaded they can tell which are done.
+		SaveManager.Instance.WaitForFirstLoad(TutorialManager.Instance.LoadTutorials);
+
 		// Subscribed before InitialiseFacebook is called, so a completion raised during that call
 		// is not missed.
 		LoginManager.Instance.OnInitialisationComplete += ProcessNextAction;

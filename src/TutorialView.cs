@@ -295,7 +295,7 @@ public class TutorialView : UIWindow<TutorialView>
 		{	
 			// After the last stage, input follows the boost selection window; it stays stopped
 			// while that window is open.
-			if (!BoostSelectionUI.Instance.IsOpen())
+			if (!UIWindow<BoostSelectionUI>.IsUIWindowOpen())
 			{
 				GameTouchManager.Instance.StartHandlingTouches();
 			}

@@ -132,6 +132,11 @@ namespace Match3
 
 		private void OnModelChangedEventViewed(ModelChangedEvent modelChangedEvent)
 		{
+			// A finished swap ends a tutorial stage that waits for one.
+			if (modelChangedEvent is SwapCompleteEvent && TutorialView.Instance != null && TutorialView.Instance.IsOpen())
+			{
+				TutorialView.Instance.StageEndTrigger(TutorialStageData.TutorialStageEndTrigger.SWAP);
+			}
 			ModelChangedEventViewed(modelChangedEvent);
 		}
 
