@@ -100,9 +100,13 @@ public class GameHUDUI : MonoBehaviour, BoardEventSystem.BoardEventListener
 		{
 			SingletonBehaviour<GameObjectPoolContainer>.WhenReady(delegate
 			{
-				// The score items' pool, which the pool container's scene holds, is made here when it is not there.
-				if (!Array.Exists(SingletonBehaviour<GameObjectPoolContainer>.Instance.GetComponentsInChildren<ObjectPool>(), pool => pool.ObjectToInstantiate != null && pool.ObjectToInstantiate.name == _ScoreItemPrefab.name))
+				// The score items' pool, which the pool container's scene holds, is made here when it is not
+				// there; one made by an earlier game lost its template with that game's scene and gets this one.
+				ObjectPool existing = Array.Find(SingletonBehaviour<GameObjectPoolContainer>.Instance.GetComponentsInChildren<ObjectPool>(), pool => pool.name == string.Format("ObjectPool_{0}", _ScoreItemPrefab));
+				if (existing == null)
 					SingletonBehaviour<GameObjectPoolContainer>.Instance.CreatePoolForObject(_ScoreItemPrefab, 2, GameObjectPoolContainer.ActiveScene.InGame);
+				else if (existing.ObjectToInstantiate == null)
+					existing.CreatePool(_ScoreItemPrefab, 2);
 				_scoreItems = SingletonBehaviour<GameObjectPoolContainer>.Instance.GetPoolForObject(_ScoreItemPrefab);
 			});
 		}

@@ -15,6 +15,11 @@ public class GameSceneTests {
         PlayerHost.SetScreenSize(720, 1280);
         game.Start();
         Assert.True(game.RunUntil(() => Application.loadedLevelName == "MainMenu"), game.Log);
+        PlayLevel(game, id);
+        return game;
+    }
+
+    static void PlayLevel(GameSession game, string id) {
         // MapLevelNode.PlayLevel's calls, with the level the popup would hand it.
         LevelDescription level = (LevelDescription)LevelDescriptionUtils.ConstructCorrectLevelDescription(id);
         PlayerData.Instance.LevelLoaded(id);
@@ -22,7 +27,6 @@ public class GameSceneTests {
         SelfInstantiatingSingletonBehaviour<SceneLoader>.Instance.DownloadAndLoadScene("Game", new MenuToGameExchangeData(level), true, () => { });
         Assert.True(game.RunUntil(() => M3 != null && M3.GameView != null && M3.GameView.BoardView.GetGemViewAtGridPosition(new Vector2Int(0, 0)) != null
             && GameTouchManager.Instance.IsHandlingTouches && !M3.IsAnimatingBoard), game.Log);
-        return game;
     }
 
     // A screen pixel inside the cell, found through the board's own screen-to-cell conversion.
@@ -82,6 +86,12 @@ public class GameSceneTests {
             Assert.True(PlayerData.Instance.LevelStars.ContainsKey("001"));
             game.Do("click _ContinueButton");
             Assert.True(game.RunUntil(() => Application.loadedLevelName.StartsWith("Area"), 30), game.Log);
+            // The next level of the same run plays too: its swaps score.
+            PlayLevel(game, "001");
+            PossibleMatchInfo m = Model.Board.PossibleMatches.First();
+            Vector2 a = ScreenOf(m.MoveableGem.Position), b = ScreenOf(Other(m));
+            game.Do(FormattableString.Invariant($"drag {a.x} {a.y} {b.x} {b.y}"));
+            Assert.True(game.RunUntil(() => Score > 0 && !M3.IsAnimatingBoard, 20), game.Log);
         }
     }
 
