@@ -168,20 +168,12 @@ public class QaTests {
             Assert.False(validator.ValidateBoardState(start, 0));
 
             // The QA replay scene takes the pulled recording (its level hash matches this level data) into the game scene.
-            PlayerHost.SetScreenSize(720, 1280);
             Application.LoadLevel("QAReplayLauncher");
             Assert.True(game.RunUntil(() => Application.loadedLevelName == "Game" && Match3Controller.Instance != null), game.Log);
             var sent = (MenuToGameExchangeData)SelfInstantiatingSingletonBehaviour<SceneLoader>.Instance.LastLoadedSceneChangeData;
             Assert.True(sent.RecordingGameComponent.ShouldSimulateSwapTime);
             Assert.Equal(moves, sent.RecordingGameComponent.RecordedData.ActionDescriptions.Count);
             Assert.Equal("001", sent.LevelDescription.UniqueLevelName);
-            RecordedBoardState atEnd = null;
-            Match3Controller.Instance.ModelInterface.EventHub.ModelChangedEventDelegate += e => { if (e is GameEndedEvent && atEnd == null) atEnd = new RecordedBoardState(Match3Controller.Instance.ModelInterface.GetClonedGameState().Board.BoardState); };
-            bool done = game.RunUntil(() => sent.RecordingGameComponent.CurrentTurn == moves && (UIWindow<LevelResultsUI>.IsUIWindowOpen() || UIWindow<GameFailedSmallPopup>.IsUIWindowOpen() || UIWindow<GameFailedPopup>.IsUIWindowOpen()), 300);
-            File.WriteAllText("/tmp/qa2-diag.txt", "end=" + Match3Controller.Instance.ModelInterface.IsGameEnding + " anim=" + Match3Controller.Instance.IsAnimatingBoard + " res=" + UIWindow<LevelResultsUI>.IsUIWindowOpen() + " fs=" + UIWindow<GameFailedSmallPopup>.IsUIWindowOpen() + " f=" + UIWindow<GameFailedPopup>.IsUIWindowOpen() + " played=" + played.Failure + "/" + (played.WinningPlayer != null) + " atEnd=" + (atEnd != null) + " board=" + (atEnd != null && validator.ValidateBoardState(atEnd, 0)) + " turns=" + Match3Controller.Instance.ModelInterface.LevelTurnsRemaining + "/" + again.LevelTurnsRemaining);
-            done = done && validator.ValidateBoardState(new RecordedBoardState(Match3Controller.Instance.ModelInterface.GetClonedGameState().Board.BoardState), 0);
-            File.WriteAllText("/tmp/qa2-out.txt", "QA2 done=" + done + " turn=" + sent.RecordingGameComponent.CurrentTurn + "/" + moves + "\n" + game.Log);
-            System.Console.WriteLine(game.Log.Substring(Math.Max(0, game.Log.Length - 6000)));
         }
     }
     static int Count(string log, string text) { int n = 0, i = 0; while ((i = log.IndexOf(text, i, StringComparison.Ordinal)) >= 0) { n++; i += text.Length; } return n; }
@@ -248,6 +240,7 @@ public class QaTests {
     [Fact]
     public void WinGameWithTurnsLeftWinsTheRunningLevelWithThatCount() {
         using (var game = new GameSession()) {
+            PlayerHost.SetScreenSize(720, 1280); // the portrait phone: the whole board in view, no gem culled
             Boot(game);
             var level = (LevelDescription)LevelDescriptionUtils.ConstructCorrectLevelDescription("001");
             PlayerData.Instance.LevelLoaded("001");
@@ -260,6 +253,7 @@ public class QaTests {
             // The level's win flow follows; its end sequence takes its tier from those turns (3: the second, with its sound).
             Assert.True(game.RunUntil(() => game.Log.Contains("PostEvent Gameplay/Win/GoBananas"), 10), game.Log);
             Assert.Contains("PostEvent UI/YouWin", game.Log);
+            Assert.True(game.RunUntil(() => UIWindow<LevelResultsUI>.IsUIWindowOpen(), 60), game.Log);
         }
     }
 
