@@ -143,7 +143,7 @@ public static class DelayedPurchaseManager
         SingletonBehaviour<PlayerData>.Instance.Bank.HardCurrency.Add(diamondValue, "postponedPurchase");
     }
 
-    static void AwardPostponedSalesPurchase(SaleItemData itemData)
+    internal static void AwardPostponedSalesPurchase(SaleItemData itemData)
     {
         // The transaction ID comes from the current sale's ID, not from the sale that was active
         // when the purchase was made.

@@ -161,27 +161,8 @@ public class SalesUI : UIWindow<SalesUI>
     // The same award as a settled delayed sale purchase.
     private void AwardBundle(SaleItemData bundle)
     {
-        string transactionID = SelfInstantiatingSingleton<SaleScreenManager>.Instance.SaleInfo.SaleId + "_" + bundle.NameKey;
-        AwardBoost(BoostType.HAMMER, bundle.HammerBoosts, transactionID);
-        AwardBoost(BoostType.SHUFFLE, bundle.ShuffleBoosts, transactionID);
-        AwardBoost(BoostType.TELEPORT, bundle.TeleportBoosts, transactionID);
-        AwardBoost(BoostType.SUPER_BOOST, bundle.RainbowBoosts, transactionID);
-        AwardBoost(BoostType.LOCK_TILE, bundle.AirDropBoosts, transactionID);
-        AwardBoost(BoostType.PERSISTENT_SHIELD, bundle.ShieldBoosts, transactionID);
-        AwardBoost(BoostType.EXTRA_TURNS, bundle.ExtraTurnBoosts, transactionID);
-        if (bundle.Diamonds > 0)
-        {
-            SingletonBehaviour<PlayerData>.Instance.Bank.HardCurrency.Add(bundle.Diamonds, transactionID);
-        }
+        DelayedPurchaseManager.AwardPostponedSalesPurchase(bundle);
         UpdateButtonColours();
-    }
-
-    private static void AwardBoost(BoostType type, int quantity, string transactionID)
-    {
-        if (quantity > 0)
-        {
-            SingletonBehaviour<BoostManager>.Instance.AwardBoost(type, BoostManager.BoostSource.sales, quantity, transactionID);
-        }
     }
 
     private void UpdateButtonColours()
