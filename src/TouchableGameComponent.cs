@@ -389,6 +389,9 @@ public class TouchableGameComponent : IMatch3ControllerComponent, GameSingleTouc
 		// Touch handling starts only after boosts are chosen, so the board ignores input during
 		// the pre-level screens.
 		SingletonBehaviour<GameTouchManager>.Instance.StartHandlingTouches();
+		// The back key, switched off while the level was set up, works again with the touches.
+		if (SingletonBehaviour<BackButtonHandler>.Instance != null)
+			SingletonBehaviour<BackButtonHandler>.Instance.Enabled = true;
     }
 
     private void ShowBuyShieldBoostScreen()

@@ -1,0 +1,121 @@
+using System;
+using System.Linq;
+using CommonTypes;
+using Match3;
+using UnityEngine;
+using Xunit;
+
+// Jobs around a level (leaving by the back key, retry, collectible rescue and set prizes, hints),
+// each from the boot as the program reaches it, on the portrait phone (720 x 1280).
+public class LevelJobTests {
+    static Match3Controller M3 { get { return Match3Controller.Instance; } }
+    static Game Model { get { return M3.ModelInterface.GetClonedGameState(); } }
+
+    static GameSession Boot() {
+        GameSession game = new GameSession();
+        PlayerHost.SetScreenSize(720, 1280);
+        game.Start();
+        Assert.True(game.RunUntil(() => Application.loadedLevelName == "MainMenu"), game.Log);
+        return game;
+    }
+
+    // MapLevelNode.PlayLevel's calls; waits for the board, then for the condition (default: input on).
+    static void LoadLevel(GameSession game, string id, Func<bool> ready = null) {
+        LevelDescription level = (LevelDescription)LevelDescriptionUtils.ConstructCorrectLevelDescription(id);
+        PlayerData.Instance.LevelLoaded(id);
+        MapProgressController.Instance.CurrentLevelID = id;
+        SelfInstantiatingSingletonBehaviour<SceneLoader>.Instance.DownloadAndLoadScene("Game", new MenuToGameExchangeData(level), true, () => { });
+        ready = ready ?? (() => GameTouchManager.Instance.IsHandlingTouches && !M3.IsAnimatingBoard);
+        Assert.True(game.RunUntil(() => M3 != null && M3.GameView != null && M3.GameView.BoardView.GetGemViewAtGridPosition(new Vector2Int(0, 0)) != null && ready()), game.Log);
+    }
+
+    static GameSession StartLevel(string id) {
+        GameSession game = Boot();
+        LoadLevel(game, id);
+        return game;
+    }
+
+    [Fact]
+    public void BackKeyInALevelOffersTheMapAndLeavesTheLevel() {
+        using (GameSession game = StartLevel("001")) {
+            game.Do("key Escape");
+            Assert.True(game.RunUntil(() => UIWindow<LeaveGamePopUp>.IsUIWindowOpen(), 5), game.Log);
+            Assert.True(LeaveGamePopUp.Instance._exitToMapRoot.activeSelf);
+            Assert.False(LeaveGamePopUp.Instance._exitGameRoot.activeSelf);
+            game.Do("click _returnToMapButton");
+            Assert.True(game.RunUntil(() => Application.loadedLevelName.StartsWith("Area"), 30), game.Log);
+        }
+    }
+
+    [Fact]
+    public void RetryFromThePauseWindowKeepsTheViewWithAFreshModel() {
+        using (GameSession game = StartLevel("001")) {
+            GameView view = M3.GameView;
+            ModelInterface model = M3.ModelInterface;
+            int turns = (int)model.LevelTurnsRemaining;
+            Assert.True(game.RunUntil(() => TopBarWindow.Instance._SettingsButton.isEnabled, 5), game.Log);
+            game.Do("click _SettingsButton");
+            Assert.True(game.RunUntil(() => UIWindow<SettingsUI>.IsUIWindowOpen(), 5), game.Log);
+            game.Do("click _RetryButton");
+            Assert.True(game.RunUntil(() => M3.ModelInterface != model && GameTouchManager.Instance.IsHandlingTouches && !M3.IsAnimatingBoard, 30), game.Log);
+            Assert.Same(view, M3.GameView);
+            Assert.Equal("Game", Application.loadedLevelName);
+            Assert.Equal(turns, (int)M3.ModelInterface.LevelTurnsRemaining);
+            Assert.NotNull(M3.GameView.BoardView.GetGemViewAtGridPosition(new Vector2Int(0, 0)));
+        }
+    }
+
+    [Fact]
+    public void AWinThatCompletesACollectionSetPaysItsPrizesAndShowsTheRescue() {
+        using (GameSession game = Boot()) {
+            // Every level but 003 (which rescues Jeepers) done: winning 003 completes Jeepers' set.
+            MapProgressController map = MapProgressController.Instance;
+            foreach (string area in map.AreaOrderData.AreaNames)
+                foreach (string id in map.GetMapAreaData(area).LevelIDs)
+                    if (id != "003") PlayerData.Instance.LevelScores[id] = 1000;
+            LoadLevel(game, "003");
+            Moshling jeepers = M3.GameView.BoardView.GetMoshlingReward();
+            Assert.Equal("Jeepers", jeepers.DisplayName);
+            MoshlingGroup group = MoshlingLoader.LoadMoshlingGroup(jeepers.CollectionSet.ToString());
+            Assert.True(group.CollectSoftPrize + group.CollectHardPrize > 0);
+            Bank bank = PlayerData.Instance.Bank;
+            int soft = bank.SoftCurrency.Amount, hard = bank.HardCurrency.Amount;
+            game.Do("WinGame");
+            Assert.True(game.RunUntil(() => UIWindow<LevelResultsUI>.IsUIWindowOpen(), 30), game.Log);
+            game.Do("click _RetryButton");
+            Assert.True(game.RunUntil(() => bank.SoftCurrency.Amount == soft + group.CollectSoftPrize && bank.HardCurrency.Amount == hard + group.CollectHardPrize, 10), game.Log);
+            Assert.True(game.RunUntil(() => GameTouchManager.Instance.IsHandlingTouches && !M3.IsAnimatingBoard, 30), game.Log);
+            // Jeepers is already rescued now; the cheat shows the reward again, and Continue rescues.
+            Cheats.AlwaysShowMoshlingReward = true;
+            try {
+                game.Do("WinGame");
+                Assert.True(game.RunUntil(() => UIWindow<LevelResultsUI>.IsUIWindowOpen(), 30), game.Log);
+                // The first Continue shows the reward on the results, the second leaves for the rescue.
+                game.Do("click _ContinueButton");
+                Assert.True(UIWindow<LevelResultsUI>.IsUIWindowOpen());
+                game.Do("click _ContinueButton");
+                Assert.True(game.RunUntil(() => MoshlingUnlockRoot.Instance != null && MoshlingUnlockRoot.Instance.gameObject.activeInHierarchy, 30), game.Log);
+                Assert.Equal("Jeepers", MoshlingUnlockRoot.Instance.Moshling.DisplayName);
+                Assert.Equal("Game", Application.loadedLevelName);
+            } finally {
+                Cheats.AlwaysShowMoshlingReward = false;
+            }
+        }
+    }
+
+    [Fact]
+    public void AnIdleBoardPulsesAPossibleMatchUntilAMoveIsMade() {
+        using (GameSession game = StartLevel("001")) {
+            Assert.All(M3.GameView.BoardView.GemViews, g => Assert.True(g.scale < 1.05f));
+            Assert.True(game.RunUntil(() => M3.GameView.BoardView.GemViews.Any(g => g.scale > 1.05f), 20), game.Log);
+            // The pulsing gems are the gems of a possible match.
+            var pulsing = Enumerable.Range(0, 64).Select(i => new Vector2Int(i % 8, i / 8)).Where(p => M3.GameView.BoardView.GetGemViewAtGridPosition(p).scale > 1.05f).ToList();
+            Assert.Contains(Model.Board.PossibleMatches, pm => pm.AllGems.Count == pulsing.Count && pm.AllGems.All(g => pulsing.Contains(g.Position)));
+            // A swap drops the pulse, and the next hint waits for the board to stay still again.
+            PossibleMatchInfo m = Model.Board.PossibleMatches.First();
+            M3.ModelInterface.SwapGem(m.MoveableGem.Position, m.MoveableGem.Position + BoardUtils.GetOffsetFromDirection(m.Direction));
+            game.RunUntil(() => false, 0.3f);
+            Assert.False(game.RunUntil(() => M3.GameView.BoardView.GemViews.Any(g => g.scale > 1.05f), 4), game.Log);
+        }
+    }
+}
