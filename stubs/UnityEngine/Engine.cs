@@ -48,40 +48,36 @@ namespace UnityEngine {
 
         static Dictionary<string, Type> _typeCache = new Dictionary<string, Type>();
 
-        // Finds a type by class name among the loaded assemblies (exact case first, then ignoring case).
-        /// <summary>The only non-abstract class deriving from baseType in the loaded code, or null.</summary>
-        internal static Type SoleConcreteType(Type baseType) {
-            string key = baseType.FullName + ":concrete";
-            Type found;
-            if (_typeCache.TryGetValue(key, out found)) return found;
-            List<Type> candidates = new List<Type>();
-            foreach (Assembly a in AppDomain.CurrentDomain.GetAssemblies()) {
-                string an = a.GetName().Name;
-                if (a.IsDynamic || an.StartsWith("System") || an.StartsWith("Microsoft") || an == "netstandard" || an == "mscorlib") continue;
-                Type[] types;
-                try { types = a.GetTypes(); } catch (ReflectionTypeLoadException e) { types = e.Types.Where(t => t != null).ToArray(); }
-                candidates.AddRange(types.Where(t => !t.IsAbstract && !t.IsGenericTypeDefinition && baseType.IsAssignableFrom(t)));
-            }
-            found = candidates.Count == 1 ? candidates[0] : null;
-            _typeCache[key] = found;
-            return found;
-        }
-
-        internal static Type FindType(string name, Type baseType) {
-            string key = baseType.FullName + ":" + name;
-            Type found;
-            if (_typeCache.TryGetValue(key, out found)) return found;
-            List<Type> candidates = new List<Type>();
+        // The non-abstract, non-generic classes deriving from baseType in the loaded code (not the framework's).
+        static IEnumerable<Type> ConcreteTypes(Type baseType) {
             foreach (Assembly a in AppDomain.CurrentDomain.GetAssemblies()) {
                 string an = a.GetName().Name;
                 if (a.IsDynamic || an.StartsWith("System") || an.StartsWith("Microsoft") || an == "netstandard" || an == "mscorlib") continue;
                 Type[] types;
                 try { types = a.GetTypes(); } catch (ReflectionTypeLoadException e) { types = e.Types.Where(t => t != null).ToArray(); }
                 foreach (Type t in types) {
-                    if (t.IsAbstract || t.IsGenericTypeDefinition || !baseType.IsAssignableFrom(t)) continue;
-                    if (string.Equals(t.Name, name, StringComparison.OrdinalIgnoreCase) || t.FullName == name) candidates.Add(t);
+                    if (!t.IsAbstract && !t.IsGenericTypeDefinition && baseType.IsAssignableFrom(t)) yield return t;
                 }
             }
+        }
+
+        /// <summary>The only non-abstract class deriving from baseType in the loaded code, or null.</summary>
+        internal static Type SoleConcreteType(Type baseType) {
+            string key = baseType.FullName + ":concrete";
+            Type found;
+            if (_typeCache.TryGetValue(key, out found)) return found;
+            List<Type> candidates = ConcreteTypes(baseType).ToList();
+            found = candidates.Count == 1 ? candidates[0] : null;
+            _typeCache[key] = found;
+            return found;
+        }
+
+        // Finds a type by class name among the loaded assemblies (exact case first, then ignoring case).
+        internal static Type FindType(string name, Type baseType) {
+            string key = baseType.FullName + ":" + name;
+            Type found;
+            if (_typeCache.TryGetValue(key, out found)) return found;
+            List<Type> candidates = ConcreteTypes(baseType).Where(t => string.Equals(t.Name, name, StringComparison.OrdinalIgnoreCase) || t.FullName == name).ToList();
             found = candidates.FirstOrDefault(t => t.Name == name || t.FullName == name) ?? candidates.FirstOrDefault();
             if (found != null) _typeCache[key] = found;
             return found;
