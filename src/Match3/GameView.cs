@@ -67,6 +67,11 @@ namespace Match3
 
 		private void PlayIntro()
 		{
+			// The top bar slides in with the in-game boost buttons.
+			if (TopBarWindow.Instance != null)
+			{
+				TopBarWindow.Instance.ShowForGameIntro(null);
+			}
 			GameVisuals gameVisuals = SingletonBehaviour<GameVisuals>.Instance;
 			if (gameVisuals == null)
 			{

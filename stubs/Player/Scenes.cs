@@ -25,7 +25,7 @@ namespace Player {
                 R("CameraFader", "CameraFader"), R("NGUITouchFallThrough", "NGUITouchFallThrough")),
             Scene("GameObjectPoolContainer", R("GameObjectPoolContainer", "GameObjectPoolContainer")),
             Scene("Game", R("SceneDependencies", "SceneDependencies"), R("WindowStackSetup", "WindowStackSetup"), Tagged("MainCamera", "Main Camera", "Camera"), R("Match3Controller", "Match3Controller"),
-                R("GameViewRoot", "GameViewRoot"), R("MoshlingCollectionRoot", "MoshlingCollectionRoot")),
+                R("GameViewRoot", "GameViewRoot"), R("InGameBoostHolder", "InGameBoostHolder"), R("MoshlingCollectionRoot", "MoshlingCollectionRoot")),
             Scene("Editor", R("SceneDependencies", "SceneDependencies"), Tagged("MainCamera", "Main Camera", "Camera"), R("Match3Controller", "Match3Controller")),
             Scene("WorldMap_Landscape", R("SceneDependencies", "SceneDependencies"), R("WindowStackSetup", "WindowStackSetup"), R("WorldMap", "WorldMap"),
                 Tagged("MainCamera", "MapCamera", "Camera", "MapCamera"), R("MapUIRoot", "MapUIRoot"),

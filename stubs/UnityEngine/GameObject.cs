@@ -110,8 +110,8 @@ namespace UnityEngine {
             foreach (Component c in _components) {
                 if (!IsNull(c) && type.IsInstanceOfType(c)) return c;
             }
-            // A blank stand-in for a wired object carries the script, or the mesh parts of the art, the code asks it for (added on first ask).
-            if (_blank && !_destroyed && (type == typeof(MeshFilter) || type == typeof(MeshRenderer) || type == typeof(Animation) || type == typeof(ParticleSystem)
+            // A blank stand-in for a wired object carries the script, or the mesh parts and box collider of the art, the code asks it for (added on first ask).
+            if (_blank && !_destroyed && (type == typeof(MeshFilter) || type == typeof(MeshRenderer) || type == typeof(Animation) || type == typeof(ParticleSystem) || type == typeof(BoxCollider)
                     || typeof(MonoBehaviour).IsAssignableFrom(type) && !type.IsAbstract && !(type.Namespace ?? "").StartsWith("UnityEngine"))) {
                 // Its fields are wired before Awake, as a prefab's are.
                 Component added = Engine.CreateComponent(type, this);

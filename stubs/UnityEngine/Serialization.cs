@@ -5,6 +5,7 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Reflection;
 using System.Runtime.CompilerServices;
+using Newtonsoft.Json.Linq;
 
 namespace UnityEngine {
 
@@ -176,12 +177,14 @@ namespace UnityEngine {
         static void FillFields(object target, GameObject owner, int depth, HashSet<Type> chain, int classDepth) {
             foreach (FieldInfo f in Serialized.Fields(target.GetType())) {
                 object v = f.GetValue(target);
-                if (v is Object ? !Object.IsNull((Object)v) : v != null) {
+                if (v is Object ? !Object.IsNull((Object)v) : v != null && !(v is ICollection && ((ICollection)v).Count == 0)) {
                     continue;
                 }
-                // A text asset the prefab would reference: Assets/Resources/<class>/<field>.* when that file exists.
-                Object text = f.FieldType == typeof(TextAsset) ? Resources.Load(target.GetType().Name + "/" + f.Name, typeof(TextAsset)) : null;
-                object blank = !Object.IsNull(text) ? text : Blank(f.FieldType, f.Name, owner, depth, chain, classDepth);
+                // What the prefab wires to this field, when the game ships it as Assets/Resources/<class>/<field>.*:
+                // the text asset itself, or for other fields its JSON (see Wired).
+                TextAsset text = Resources.Load(target.GetType().Name + "/" + f.Name, typeof(TextAsset)) as TextAsset;
+                object blank = Object.IsNull(text) ? Blank(f.FieldType, f.Name, owner, depth, chain, classDepth)
+                    : f.FieldType == typeof(TextAsset) ? text : Wired(JToken.Parse(text.text), f.FieldType, f.Name, owner, depth, chain);
                 if (blank != null) f.SetValue(target, blank);
             }
         }
@@ -219,6 +222,31 @@ namespace UnityEngine {
             object o = Serialized.New(t);
             FillFields(o, owner, depth, chain, classDepth + 1);
             return o;
+        }
+
+        // A JSON object is a child carrying the class named by "script" (else the field's type) with those
+        // serialized field values, the rest blank; an array has one element per item; other values convert.
+        static object Wired(JToken j, Type t, string name, GameObject owner, int depth, HashSet<Type> chain) {
+            if (j is JArray) {
+                Type et = t.IsArray ? t.GetElementType() : t.GetGenericArguments()[0];
+                IList items = t.IsArray ? (IList)Array.CreateInstance(et, ((JArray)j).Count) : (IList)Activator.CreateInstance(t);
+                for (int i = 0; i < ((JArray)j).Count; i++) {
+                    object item = Wired(j[i], et, name + i, owner, depth, chain);
+                    if (t.IsArray) items[i] = item; else items.Add(item);
+                }
+                return items;
+            }
+            if (!(j is JObject) || owner == null) return j.ToObject(t);
+            GameObject child = NewChild(owner, name);
+            Type type = j["script"] != null ? Engine.FindType((string)j["script"], t == typeof(GameObject) ? typeof(Component) : t) : t;
+            if (type == typeof(GameObject)) return child;
+            Component c = type == typeof(Transform) ? child.transform : child.AddComponent(type);
+            foreach (JProperty p in ((JObject)j).Properties()) {
+                FieldInfo f = Serialized.Fields(type).FirstOrDefault(x => x.Name == p.Name);
+                if (f != null) f.SetValue(c, Wired(p.Value, f.FieldType, p.Name, child, depth + 1, chain));
+            }
+            Fill(c, depth + 1, chain);
+            return t == typeof(GameObject) ? child : (object)c;
         }
 
         static GameObject NewChild(GameObject owner, string name) {

@@ -20,13 +20,17 @@ public class GameSceneTests {
     }
 
     static void PlayLevel(GameSession game, string id) {
+        LoadLevel(id);
+        Assert.True(game.RunUntil(() => M3 != null && M3.GameView != null && M3.GameView.BoardView.GetGemViewAtGridPosition(new Vector2Int(0, 0)) != null
+            && GameTouchManager.Instance.IsHandlingTouches && !M3.IsAnimatingBoard), game.Log);
+    }
+
+    static void LoadLevel(string id) {
         // MapLevelNode.PlayLevel's calls, with the level the popup would hand it.
         LevelDescription level = (LevelDescription)LevelDescriptionUtils.ConstructCorrectLevelDescription(id);
         PlayerData.Instance.LevelLoaded(id);
         MapProgressController.Instance.CurrentLevelID = id;
         SelfInstantiatingSingletonBehaviour<SceneLoader>.Instance.DownloadAndLoadScene("Game", new MenuToGameExchangeData(level), true, () => { });
-        Assert.True(game.RunUntil(() => M3 != null && M3.GameView != null && M3.GameView.BoardView.GetGemViewAtGridPosition(new Vector2Int(0, 0)) != null
-            && GameTouchManager.Instance.IsHandlingTouches && !M3.IsAnimatingBoard), game.Log);
     }
 
     // A screen pixel inside the cell, found through the board's own screen-to-cell conversion.
@@ -112,19 +116,68 @@ public class GameSceneTests {
     }
 
     [Fact]
-    public void AHammerBoostTakesTheTouchedGemAndOneBoost() {
+    public void AHammerBoostFromItsButtonTakesTheTouchedGemAndOneBoost() {
         using (GameSession game = StartLevel("001")) {
             BoostManager boosts = BoostManager.Instance;
+            TutorialManager.Instance.BoostUnlocked(BoostType.HAMMER);
             boosts.AwardBoost(typeof(HammerBoost), BoostManager.BoostSource.game, 2);
             int count = boosts.GetCountForBoost(typeof(HammerBoost));
             Vector2Int cell = new Vector2Int(3, 4);
             int id = Model.Board.BoardState.GetTileAt(cell).Gem.Id;
-            boosts.ApplyInGameBoost(typeof(HammerBoost), BoostManager.BoostSource.game);
-            Assert.NotNull(boosts.BoardInputBoostIsApplied());
+            game.RunUntil(() => false, 0.5f);
+            game.Do("click InGameBoostHolder/_HammerButton");
+            Assert.True(game.RunUntil(() => boosts.BoardInputBoostIsApplied() != null, 2), game.Log);
             Vector2 p = ScreenOf(cell);
             game.Do(FormattableString.Invariant($"touch {p.x} {p.y}"));
             Assert.True(game.RunUntil(() => Model.Board.BoardState.GetTileAt(cell).Gem.Id != id, 10), game.Log);
             Assert.True(game.RunUntil(() => boosts.GetCountForBoost(typeof(HammerBoost)) == count - 1, 10), game.Log);
+        }
+    }
+
+    [Fact]
+    public void APreLevelBoostChosenOnTheSelectionScreenAddsMovesWhenTheLevelStarts() {
+        using (GameSession game = new GameSession()) {
+            PlayerHost.SetScreenSize(720, 1280);
+            game.Start();
+            Assert.True(game.RunUntil(() => Application.loadedLevelName == "MainMenu"), game.Log);
+            TutorialManager.Instance.BoostUnlocked(BoostType.EXTRA_TURNS); // an unlocked boost brings the selection screen
+            LoadLevel("001");
+            Assert.True(game.RunUntil(() => BoostSelectionUI.IsUIWindowOpen() && BoostSelectionUI.Instance._PlayButton.GetComponent<UIButton>().isEnabled), game.Log);
+            Assert.False(GameTouchManager.Instance.IsHandlingTouches);
+            BoostManager.Instance.AwardBoost(typeof(ExtraMovesBoost), BoostManager.BoostSource.game, 2);
+            game.RunUntil(() => false, 0.5f);
+            game.Do("click BoostSelectionUI/_ExtraMovesButton");
+            game.Do("click BoostSelectionUI/_ExtraMovesButton"); // a second tap drops it
+            game.Do("click BoostSelectionUI/_ExtraMovesButton");
+            Assert.True(BoostSelectionUI.Instance._ExtraMovesButton.IsVisuallyActive);
+            game.Do("click BoostSelectionUI/_PlayButton");
+            Assert.True(game.RunUntil(() => !BoostSelectionUI.IsUIWindowOpen() && GameTouchManager.Instance.IsHandlingTouches, 20), game.Log);
+            Assert.Equal(20 + new ExtraMovesSettings().TurnsToAward, (int)M3.ModelInterface.LevelTurnsRemaining);
+            Assert.Equal(1, BoostManager.Instance.GetCountForBoost(typeof(ExtraMovesBoost)));
+        }
+    }
+
+    [Fact]
+    public void ALockedBoostButtonExplainsTheBoostAndAnEmptyOneSellsPacks() {
+        using (GameSession game = StartLevel("001")) {
+            game.RunUntil(() => false, 0.5f);
+            game.Do("click InGameBoostHolder/_TeleportButton");
+            Assert.True(game.RunUntil(() => TopBarWindow.Instance.BoostUsageHelper._textLabel.locaKey == "BOOST_INSTRUCTION_BODY_TELEPORT", 2), game.Log);
+            Assert.False(MultipleBoostPurchaseUI.IsUIWindowOpen());
+
+            TutorialManager.Instance.BoostUnlocked(BoostType.TELEPORT);
+            Assert.Equal(0, BoostManager.Instance.GetCountForBoost(typeof(TeleportBoost)));
+            game.RunUntil(() => false, 0.5f);
+            game.Do("click InGameBoostHolder/_TeleportButton");
+            Assert.True(game.RunUntil(() => MultipleBoostPurchaseUI.IsUIWindowOpen(), 5), game.Log);
+            Currency hard = PlayerData.Instance.Bank.HardCurrency;
+            hard.Add(30 - hard.Amount, "test");
+            game.Do("click MultipleBoostPurchaseUI/buyButtonMedium");
+            Assert.True(game.RunUntil(() => !MultipleBoostPurchaseUI.IsUIWindowOpen(), 5), game.Log);
+            Assert.Equal(30 - IAPManager.Instance.GetBoostSettings(BoostType.TELEPORT).MediumPackPrice, hard.Amount);
+            // The bought pack is in stock and the boost is taken up straight away.
+            Assert.Equal(IAPManager.Instance.GetBoostSettings(BoostType.TELEPORT).MediumPackQuantity, BoostManager.Instance.GetCountForBoost(typeof(TeleportBoost)));
+            Assert.NotNull(BoostManager.Instance.GetBoostByType(typeof(TeleportBoost)));
         }
     }
 
