@@ -47,6 +47,7 @@ public class BoostHintHUDUI : MonoBehaviour
         _boostHintTriggers = new List<BoostHintTrigger>();
         _levelDescription = levelDescription;
 
+        BoostHintLoader.LoadBoostHints();
         List<BoostHint> hints = BoostHintLoader.GetBoostHintsForLevel(levelDescription.UniqueLevelName);
 
         foreach(BoostHint hint in hints)

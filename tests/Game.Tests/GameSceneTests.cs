@@ -158,6 +158,25 @@ public class GameSceneTests {
     }
 
     [Fact]
+    public void TheBoostHintOfTheLevelPointsAtTheHammerWhenFewMovesRemain() {
+        using (GameSession game = StartLevel("003")) {
+            GameObject highlight = PlayerHost.FindObject("InGameBoostHolder/_HammerButton/_HighlightSprite");
+            UILabel text = PlayerHost.FindObject("GameVisuals/_GameHUD/_BoostHintHUDUI/_HintText").GetComponent<UILabel>();
+            int turns = (int)M3.ModelInterface.LevelTurnsRemaining;
+            while (!highlight.activeSelf && turns > 0) {
+                PossibleMatchInfo m = Model.Board.PossibleMatches.First();
+                Vector2 a = ScreenOf(m.MoveableGem.Position), b = ScreenOf(Other(m));
+                game.Do(FormattableString.Invariant($"drag {a.x} {a.y} {b.x} {b.y}"));
+                game.RunUntil(() => highlight.activeSelf || M3.ModelInterface.LevelTurnsRemaining < turns && !M3.IsAnimatingBoard, 20);
+                turns = (int)M3.ModelInterface.LevelTurnsRemaining;
+            }
+            Assert.Equal(5, turns); // the hint's threshold of moves left
+            Assert.Equal("BOOST_HINT_HAMMER", text.locaKey);
+            Assert.True(game.RunUntil(() => !highlight.activeSelf, 5), game.Log);
+        }
+    }
+
+    [Fact]
     public void ALockedBoostButtonExplainsTheBoostAndAnEmptyOneSellsPacks() {
         using (GameSession game = StartLevel("001")) {
             game.RunUntil(() => false, 0.5f);
