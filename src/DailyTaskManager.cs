@@ -7,6 +7,7 @@ using UnityEngine;
 /// currency. The intervals and the first level for each come from the inbox and selector
 /// managers' tweak settings.
 /// </summary>
+[Dependency(typeof(MultiFriendSelectorManager))]
 public class DailyTaskManager : DependableSingleton<DailyTaskManager>
 {
 	private const string MFS_LOCATION = "map_daily_task";

@@ -88,7 +88,7 @@ public static class FB {
             result = Fail("not logged in");
         } else if (to == null || to.Length == 0) {
             // Nobody to pick recipients in the dialog here: it closes without sending.
-            Debug.Log("[Facebook stand-in] FB.AppRequest \"" + title + "\" has no recipients: dialog cancelled");
+            Debug.Log("[Facebook stand-in] FB.AppRequest \"" + title + "\"" + (filters == null ? "" : " for " + string.Join(",", filters)) + " has no recipients: dialog cancelled");
             result = new FBResult("{\"cancelled\":true}");
         } else {
             string requestId = FacebookLocalGraph.AddAppRequest(to, message, title, data);

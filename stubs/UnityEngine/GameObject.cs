@@ -111,10 +111,10 @@ namespace UnityEngine {
                 if (!IsNull(c) && type.IsInstanceOfType(c)) return c;
             }
             // A blank stand-in for a wired object carries the script, or the mesh parts and box collider of the art, the code asks it for (added on first ask).
-            if (_blank && !_destroyed && (type == typeof(MeshFilter) || type == typeof(MeshRenderer) || type == typeof(Animation) || type == typeof(ParticleSystem) || type == typeof(BoxCollider)
+            if (_blank && !_destroyed && (type == typeof(MeshFilter) || type == typeof(MeshRenderer) || type == typeof(Animation) || type == typeof(ParticleSystem) || type == typeof(BoxCollider) || type == typeof(Collider)
                     || typeof(MonoBehaviour).IsAssignableFrom(type) && !type.IsAbstract && !(type.Namespace ?? "").StartsWith("UnityEngine"))) {
                 // Its fields are wired before Awake, as a prefab's are.
-                Component added = Engine.CreateComponent(type, this);
+                Component added = Engine.CreateComponent(type == typeof(Collider) ? typeof(BoxCollider) : type, this);
                 _components.Add(added);
                 Placeholders.Fill(added);
                 Engine.ComponentAdded(added);

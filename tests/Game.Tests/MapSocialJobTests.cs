@@ -4,7 +4,7 @@ using System.Linq;
 using UnityEngine;
 using Xunit;
 
-/// <summary>One test per job of the map HUD, camera and social views (issue 12: C5, D5, D6, D7, E2, J9).</summary>
+/// <summary>One test per job of the map HUD, camera and social views (issue 12: C5, D5, D6, D7, E2, J4, J6, J9).</summary>
 public class MapSocialJobTests {
     const string FriendOne = "100000000000002";
 
@@ -57,6 +57,18 @@ public class MapSocialJobTests {
             Assert.Equal(PlayerData.Instance.LevelCompleted(SaleScreenManager.Instance.SaleInfo.LevelToUnlockSalesShop), hud._SalesButton.activeSelf);
             game.Do("click MapUI_portrait(Clone)/_MessageInboxButton");
             Assert.True(game.RunUntil(() => MessageInboxUI.IsUIWindowOpen()), game.Log);
+        }
+    }
+
+    [Fact]
+    public void TheFriendSelectorAsksPlayingFriendsAndInvitesTheOthers() {
+        using (var game = Map(true, "001")) {
+            game.Do("click MapUI_portrait(Clone)/_InviteFriendsButton");
+            Assert.True(game.RunUntil(() => MultiFriendSelector.IsUIWindowOpen() && MultiFriendSelector.Instance._FriendList.TotalSelectedFriends > 0), game.Log);
+            game.Do("click MultiFriendSelector/_InviteButton");
+            Assert.True(game.RunUntil(() => game.Log.Contains(" for app_non_users has no recipients"), 5), game.Log);
+            game.Do("click MultiFriendSelector/_LockInFriends"); // the selected playing friend is asked for jelly beans
+            Assert.True(game.RunUntil(() => game.Log.Contains("to " + FriendOne + " data {\"type\":\"REQUEST_CURRENCY\"}"), 5), game.Log);
         }
     }
 
