@@ -76,10 +76,12 @@ public class MapArea : SingletonBehaviour<MapArea>
 	{
 		MapAreaData data = SingletonBehaviour<MapProgressController>.Instance.GetMapAreaData(AreaName);
 		Dictionary<string, MapLevelNode> nodes = new Dictionary<string, MapLevelNode>();
+		// Nodes go up the path three units apart, so the path is taller than the camera's view.
 		float y = 0f;
 		foreach(string id in data.AllNodes.Where(id => id != data.EndNode))
 		{
-			nodes[id] = MapLevelNode.Create(transform, id, new Vector3(0f, y++, 0f));
+			nodes[id] = MapLevelNode.Create(transform, id, new Vector3(0f, y, 0f));
+			y += 3f;
 		}
 		MapLevelNode previous;
 		foreach(KeyValuePair<string, MapLevelNode> item in nodes)

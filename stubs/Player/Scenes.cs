@@ -10,12 +10,14 @@ namespace Player {
         class Root {
             public string Name;
             public string Tag;
+            public bool Orthographic; // a camera root that the scene sets to orthographic projection
             public string[] Components;
             public Root(string name, params string[] components) { Name = name; Components = components; }
         }
 
         static Root R(string name, params string[] components) { return new Root(name, components); }
         static Root Tagged(string tag, string name, params string[] components) { return new Root(name, components) { Tag = tag }; }
+        static Root MapCameraRoot() { return new Root("MapCamera", "Camera", "MapCamera") { Tag = "MainCamera", Orthographic = true }; }
 
         // Build order: index 0 is the boot scene.
         static readonly List<KeyValuePair<string, Root[]>> Table = new List<KeyValuePair<string, Root[]>> {
@@ -28,10 +30,10 @@ namespace Player {
                 R("GameViewRoot", "GameViewRoot"), R("InGameBoostHolder", "InGameBoostHolder"), R("MoshlingCollectionRoot", "MoshlingCollectionRoot")),
             Scene("Editor", R("SceneDependencies", "SceneDependencies"), Tagged("MainCamera", "Main Camera", "Camera"), R("Match3Controller", "Match3Controller")),
             Scene("WorldMap_Landscape", R("SceneDependencies", "SceneDependencies"), R("WindowStackSetup", "WindowStackSetup"), R("WorldMap", "WorldMap"),
-                Tagged("MainCamera", "MapCamera", "Camera", "MapCamera"), R("MapUIRoot", "MapUIRoot"),
+                MapCameraRoot(), R("MapUIRoot", "MapUIRoot"),
                 R("MoshlingCollectionRoot", "MoshlingCollectionRoot"), R("FriendStatusRefresh", "FriendStatusRefresh")),
             Scene("WorldMap_Portrait", R("SceneDependencies", "SceneDependencies"), R("WindowStackSetup", "WindowStackSetup"), R("WorldMap", "WorldMap"),
-                Tagged("MainCamera", "MapCamera", "Camera", "MapCamera"), R("MapUIRoot", "MapUIRoot"),
+                MapCameraRoot(), R("MapUIRoot", "MapUIRoot"),
                 R("MoshlingCollectionRoot", "MoshlingCollectionRoot"), R("FriendStatusRefresh", "FriendStatusRefresh")),
             // QA and developer scenes.
             Scene("QAReplayLauncher", R("QAReplayLauncher", "QAReplayLauncher")),
@@ -54,7 +56,7 @@ namespace Player {
                 R("SceneDependencies", "SceneDependencies"),
                 R("WindowStackSetup", "WindowStackSetup"),
                 R(name, "MapArea"), // the game reads the area from this object's name
-                Tagged("MainCamera", "MapCamera", "Camera", "MapCamera"),
+                MapCameraRoot(),
                 R("MapUIRoot", "MapUIRoot"),
                 R("MoshlingCollectionRoot", "MoshlingCollectionRoot"),
                 R("FriendStatusRefresh", "FriendStatusRefresh"),
@@ -84,6 +86,7 @@ namespace Player {
             foreach (Root r in roots) {
                 GameObject go = PlayerHost.CreateSceneRoot(r.Name, r.Components);
                 if (r.Tag != null) go.tag = r.Tag;
+                if (r.Orthographic) go.GetComponent<Camera>().orthographic = true;
             }
             return true;
         }

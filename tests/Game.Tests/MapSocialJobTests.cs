@@ -4,7 +4,7 @@ using System.Linq;
 using UnityEngine;
 using Xunit;
 
-/// <summary>One test per job of the map HUD, camera and social views (issue 12: C5, D5, D6, D7, E2, J4, J6, J9).</summary>
+/// <summary>One test per job of the map HUD, camera and social views (issue 12: C5, D2, D5, D6, D7, E2, J4, J6, J9).</summary>
 public class MapSocialJobTests {
     const string FriendOne = "100000000000002";
 
@@ -69,6 +69,21 @@ public class MapSocialJobTests {
             Assert.True(game.RunUntil(() => game.Log.Contains(" for app_non_users has no recipients"), 5), game.Log);
             game.Do("click MultiFriendSelector/_LockInFriends"); // the selected playing friend is asked for jelly beans
             Assert.True(game.RunUntil(() => game.Log.Contains("to " + FriendOne + " data {\"type\":\"REQUEST_CURRENCY\"}"), 5), game.Log);
+        }
+    }
+
+    [Fact]
+    public void DraggingTheMapMovesItsCamera() {
+        using (var game = Map(false, "001")) {
+            Transform camera = MapCamera.Instance.transform;
+            Vector3 before = camera.position;
+            PlayerHost.TouchDown(0, 360, 900); game.Frame();
+            PlayerHost.TouchMove(0, 360, 300); game.Frame(); game.Frame();
+            float held = camera.position.y;
+            PlayerHost.TouchUp(0, 360, 300); game.Frame();
+            Assert.True(held > before.y, held + " " + before.y); // the finger pulls the map down: the camera goes up the path
+            game.RunUntil(() => false, 2);
+            Assert.True(GameTouchManager.Instance.IsHandlingTouches);
         }
     }
 
