@@ -36,6 +36,18 @@ public class LevelJobTests {
     }
 
     [Fact]
+    public void AFirstWinPostsTheLevelsStoryToTheSignedInPlayersTimeline() {
+        using (GameSession game = Boot()) {
+            ServerTests.Login(game);
+            LoadLevel(game, "001");
+            game.Do("WinGame");
+            Assert.True(game.RunUntil(() => UIWindow<LevelResultsUI>.IsUIWindowOpen(), 30), game.Log);
+            Assert.Contains("posted me/moshlingrescue:complete {\"id\":", game.Log);
+            Assert.Contains("\"path\":\"me/moshlingrescue:complete\",\"level\":\"700000000000001\"}", game.Log);
+        }
+    }
+
+    [Fact]
     public void BackKeyInALevelOffersTheMapAndLeavesTheLevel() {
         using (GameSession game = StartLevel("001")) {
             game.Do("key Escape");
