@@ -126,6 +126,13 @@ public class Island : MonoBehaviour
         island._starsLabel = Child(island._areaDataParent, "_starsLabel").AddComponent<UILabel>();
         island._moshlingsLabel = Child(island._areaDataParent, "_moshlingsLabel").AddComponent<UILabel>();
         island._mapTokenCluster = MapTokenCluster.Create(go.transform, island._maxTokensToShow + 1);
+        // The unlock boat sails a straight course on the water below, from the island before to
+        // this one.
+        island._unlockBoatPrefab = (GameObject)Resources.Load("WorldMapBoat", typeof(GameObject));
+        island._unlockBoatSpline = Child(go, "_unlockBoatSpline").AddComponent<RageSpline>();
+        Vector3 from = previousIsland != null ? previousIsland.transform.localPosition - localPosition : Vector3.zero;
+        island._unlockBoatSpline.spline.points.Add(new RageSplinePoint { point = from + new Vector3(0.5f, -1f, 0f) });
+        island._unlockBoatSpline.spline.points.Add(new RageSplinePoint { point = new Vector3(-0.5f, -1f, 0f) });
         return island;
     }
 

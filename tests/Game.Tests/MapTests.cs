@@ -67,6 +67,8 @@ public class MapTests {
             Assert.True(MapProgressController.Instance.AreaIsCompleted("Area1"));
             Assert.Equal("005", PlayerData.Instance.LastUncompletedLevelAttempted);
             Assert.Equal("Area2", MapProgressController.Instance.CurrentMapArea);
+            // The gate plays its unlock, then the world map loads for the trip to the next island.
+            Assert.True(game.RunUntil(() => Application.loadedLevelName == "WorldMap_Portrait" && WorldMap.Instance != null, 30), game.Log);
         }
     }
 
@@ -147,6 +149,23 @@ public class MapTests {
             Assert.NotNull(PlayerHost.FindObject("WorldMap/Area2/MapTokenCluster/Slot0/MainPlayerMapToken"));
             game.Do("click WorldMap/Area2");
             Assert.True(game.RunUntil(() => Application.loadedLevelName == "Area2" && MapArea.Instance != null), game.Log);
+        }
+    }
+    [Fact]
+    public void ACompletedAreaSailsThePlayersTokenToTheUnlockedIsland() {
+        using (var game = new GameSession()) {
+            game.Start();
+            Assert.True(game.RunUntil(() => Application.loadedLevelName == "MainMenu"), game.Log);
+            foreach (string level in new[] { "001", "002", "003", "004", "Gate1" }) PlayerData.Instance.RegisterNewScore(new Stage(level, 1000, 3), true);
+            // The gate's end sequence: the area is completed, then the world map loads.
+            MapProgressController.Instance.AreaCompleted("Area1");
+            Assert.Equal("Area2", MapProgressController.Instance.IslandToUnlock);
+            SceneLoader.Instance.DownloadAndLoadScene("WorldMap_Portrait", true, () => { });
+            Assert.True(game.RunUntil(() => WorldMap.Instance != null && UnityEngine.Object.FindObjectOfType<WorldMapBoat>() != null), game.Log);
+            Assert.False(WorldMap.Instance.CanBeInteractedWith); // taps wait for the boat trip
+            Assert.Null(MapProgressController.Instance.IslandToUnlock);
+            Assert.True(game.RunUntil(() => WorldMap.Instance.CanBeInteractedWith, 20), game.Log);
+            Assert.NotNull(PlayerHost.FindObject("WorldMap/Area2/MapTokenCluster/Slot0/MainPlayerMapToken"));
         }
     }
 }
