@@ -60,6 +60,7 @@ namespace Player {
                 R("MapUIRoot", "MapUIRoot"),
                 R("MoshlingCollectionRoot", "MoshlingCollectionRoot"),
                 R("FriendStatusRefresh", "FriendStatusRefresh"),
+                R("HoodooVoodoo", "HoodooVoodoo"), // the tappable easter egg among the decorations
             };
         }
 

@@ -4,7 +4,7 @@ using System.Linq;
 using UnityEngine;
 using Xunit;
 
-/// <summary>One test per job of the map HUD, camera and social views (issue 12: C5, D2, D5, D6, D7, E2, J4, J6, J9).</summary>
+/// <summary>One test per job of the map HUD, camera and social views (issue 12: C5, D2, D5, D6, D7, D8, E2, J4, J6, J9).</summary>
 public class MapSocialJobTests {
     const string FriendOne = "100000000000002";
 
@@ -84,6 +84,19 @@ public class MapSocialJobTests {
             Assert.True(held > before.y, held + " " + before.y); // the finger pulls the map down: the camera goes up the path
             game.RunUntil(() => false, 2);
             Assert.True(GameTouchManager.Instance.IsHandlingTouches);
+        }
+    }
+
+    [Fact]
+    public void ThreeTapsOnTheEasterEggSendItsSpellAndChangeItsLook() {
+        using (var game = Map(false, "001")) {
+            GameObject original = PlayerHost.FindObject("HoodooVoodoo/_originalTarget"), changed = PlayerHost.FindObject("HoodooVoodoo/_changedTarget");
+            game.Do("click HoodooVoodoo");
+            game.Do("click HoodooVoodoo");
+            game.RunUntil(() => false, 2);
+            Assert.True(original.activeSelf && !changed.activeSelf);
+            game.Do("click HoodooVoodoo");
+            Assert.True(game.RunUntil(() => changed.activeSelf && !original.activeSelf, 5), game.Log);
         }
     }
 
