@@ -1,9 +1,10 @@
 namespace Match3
 {
 	/// <summary>
-	/// Derives directly from ModelChangedEvent, not from BoardChangedEvent.
+	/// A game event, not a board change: the board views pass it on, so the frames after it (the
+	/// level's end) are still shown.
 	/// </summary>
-	public class FinishedRecordingPlaybackEvent : ModelChangedEvent
+	public class FinishedRecordingPlaybackEvent : GameChangedEvent
 	{
 		public FinishedRecordingPlaybackEvent() { }
 	}

@@ -92,6 +92,7 @@ namespace UnityEngine {
             string name = Path.GetFileName(path);
             GameObject go = new GameObject(name, true);
             go._placeholder = true;
+            go._blank = true; // like a blank child, it carries the art's parts the code asks for
             string cls = name;
             foreach (string suffix in new[] { "_portrait", "_landscape", "_Portrait", "_Landscape" }) {
                 if (cls.EndsWith(suffix)) { cls = cls.Substring(0, cls.Length - suffix.Length); break; }

@@ -135,6 +135,23 @@ public class GameSceneTests {
     }
 
     [Fact]
+    public void AShuffleBoostRearrangesTheBoardAndTakesOneBoost() {
+        using (GameSession game = StartLevel("001")) {
+            TutorialManager.Instance.BoostUnlocked(BoostType.SHUFFLE);
+            BoostManager.Instance.AwardBoost(typeof(ReshuffleBoost), BoostManager.BoostSource.game, 2);
+            var before = new RecordedBoardState(Model.Board.BoardState);
+            game.RunUntil(() => false, 0.5f);
+            game.Do("click InGameBoostHolder/_ShuffleButton");
+            Assert.True(game.RunUntil(() => BoostManager.Instance.GetCountForBoost(typeof(ReshuffleBoost)) == 1, 10), game.Log);
+            // The shuffle's visual plays out and hands the board back.
+            Assert.True(game.RunUntil(() => !M3.IsAnimatingBoard && BoostManager.Instance.CurrentAppliedInGameBoost == null, 10), game.Log);
+            var expected = new Recording.RecordingData();
+            expected.ActionDescriptions.Add(new Recording.ActionDescription { RecordedBoardState = before });
+            Assert.False(new BoardStateValidator(expected).ValidateBoardState(new RecordedBoardState(Model.Board.BoardState), 0));
+        }
+    }
+
+    [Fact]
     public void APreLevelBoostChosenOnTheSelectionScreenAddsMovesWhenTheLevelStarts() {
         using (GameSession game = new GameSession()) {
             PlayerHost.SetScreenSize(720, 1280);
@@ -163,7 +180,7 @@ public class GameSceneTests {
             GameObject highlight = PlayerHost.FindObject("InGameBoostHolder/_HammerButton/_HighlightSprite");
             UILabel text = PlayerHost.FindObject("GameVisuals/_GameHUD/_BoostHintHUDUI/_HintText").GetComponent<UILabel>();
             int turns = (int)M3.ModelInterface.LevelTurnsRemaining;
-            while (!highlight.activeSelf && turns > 0) {
+            for (int moves = 0; !highlight.activeSelf && moves < 30; moves++) {
                 PossibleMatchInfo m = Model.Board.PossibleMatches.First();
                 Vector2 a = ScreenOf(m.MoveableGem.Position), b = ScreenOf(Other(m));
                 game.Do(FormattableString.Invariant($"drag {a.x} {a.y} {b.x} {b.y}"));

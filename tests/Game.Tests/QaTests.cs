@@ -126,6 +126,7 @@ public class QaTests {
     [Fact]
     public void RecordingRoundTripsThroughPublisherAndParserAndReplaysToTheSameBoard() {
         using (var game = new GameSession()) {
+            PlayerHost.SetScreenSize(720, 1280);
             Boot(game);
             var level = (LevelDescription)LevelDescriptionUtils.ConstructCorrectLevelDescription("001");
             var model = new ModelInterface(level, false, false, 4242);
@@ -174,8 +175,69 @@ public class QaTests {
             Assert.True(sent.RecordingGameComponent.ShouldSimulateSwapTime);
             Assert.Equal(moves, sent.RecordingGameComponent.RecordedData.ActionDescriptions.Count);
             Assert.Equal("001", sent.LevelDescription.UniqueLevelName);
+            // There the recorded moves play out on the board to the recorded end, to the same board
+            Assert.True(game.RunUntil(() => sent.RecordingGameComponent.CurrentTurn == moves && Match3Controller.Instance.ModelInterface.IsGameEnding, 300), game.Log);
+            Assert.True(validator.ValidateBoardState(new RecordedBoardState(Match3Controller.Instance.ModelInterface.GetClonedGameState().Board.BoardState), 0));
+            // and the same result: this recording is a win, so the results window follows.
+            Assert.NotNull(played.WinningPlayer);
+            Assert.True(game.RunUntil(() => UIWindow<LevelResultsUI>.IsUIWindowOpen(), 60), game.Log);
         }
     }
+    [Fact]
+    public void TheAnalyticsLauncherShowsARecordingItIsHandedInTheGameScene() {
+        using (var game = new GameSession()) {
+            PlayerHost.SetScreenSize(720, 1280);
+            Boot(game);
+            var level = (LevelDescription)LevelDescriptionUtils.ConstructCorrectLevelDescription("001");
+            var model = new ModelInterface(level, false, false, 77);
+            Assert.NotNull(Play(model, null));
+            RecordingPublisher.SerializeAndWriteToPlaybackDirectory(model.GetClonedGameRecording());
+            Application.LoadLevel("AnalyticsLauncher");
+            game.RunUntil(() => false, 1);
+            Assert.Equal("AnalyticsLauncher", Application.loadedLevelName); // it waits for the analytics tool
+            UnityEngine.Object.FindObjectOfType<LevelEditor.AnalyticsLauncher>().ShowWith("QA/Recording.m3r", false);
+            Assert.True(game.RunUntil(() => Application.loadedLevelName == "Game" && Match3Controller.Instance != null), game.Log);
+            var sent = (MenuToGameExchangeData)SelfInstantiatingSingletonBehaviour<SceneLoader>.Instance.LastLoadedSceneChangeData;
+            Assert.False(sent.RecordingGameComponent.ShouldSimulateSwapTime);
+            Assert.True(game.RunUntil(() => sent.RecordingGameComponent.CurrentTurn == sent.RecordingGameComponent.RecordedData.ActionDescriptions.Count, 120), game.Log);
+        }
+    }
+
+    [Fact]
+    public void AutomatedPlaybackPlaysALevelUnattendedToItsEnd() {
+        using (var game = new GameSession()) {
+            PlayerHost.SetScreenSize(720, 1280);
+            Boot(game);
+            bool serverReady = false, completed = false;
+            DependableSingleton<DebugOutputServer>.Load(() => serverReady = true); // as the QA runners load it
+            Assert.True(game.RunUntil(() => serverReady), game.Log);
+            var level = (LevelDescription)LevelDescriptionUtils.ConstructCorrectLevelDescription("001");
+            var auto = new AutomatedLevelPlaybackComponent { LevelCompleteAction = () => completed = true };
+            SelfInstantiatingSingletonBehaviour<SceneLoader>.Instance.DownloadAndLoadScene("Game", new MenuToGameExchangeData(level, auto), true, () => { });
+            Assert.True(game.RunUntil(() => completed, 300), game.Log);
+            Assert.True(Match3Controller.Instance.ModelInterface.IsGameEnding);
+            Assert.True(Match3Controller.Instance.ModelInterface.GetClonedGameState().Players[0].ScoreController.TotalScore > 0);
+        }
+    }
+
+    [Fact]
+    public void TheBoostAnimationScenePreviewsTheChosenBoostsVisual() {
+        using (var game = new GameSession()) {
+            Boot(game);
+            Application.LoadLevel("BoostAnimationTest");
+            game.RunUntil(() => false, 0.5f);
+            var scene = UnityEngine.Object.FindObjectOfType<BoostAnimationTest>();
+            Assert.True(scene._VisualPrefabRoot.GetComponentInChildren<HammerBoostVisual>() != null, game.Log);
+            scene._BoostType = BoostAnimationTest.BoostType.SHUFFLE; // as chosen in the inspector
+            game.RunUntil(() => false, 0.5f);
+            Assert.Null(scene._VisualPrefabRoot.GetComponentInChildren<HammerBoostVisual>());
+            ReshuffleBoostVisual shuffle = scene._VisualPrefabRoot.GetComponentInChildren<ReshuffleBoostVisual>();
+            Assert.NotNull(shuffle);
+            game.Do("touch 360 640"); // a tap plays the shuffle's action
+            Assert.True(shuffle.animation.IsPlaying("ReshuffleBoostAction"), game.Log);
+        }
+    }
+
     static int Count(string log, string text) { int n = 0, i = 0; while ((i = log.IndexOf(text, i, StringComparison.Ordinal)) >= 0) { n++; i += text.Length; } return n; }
 
     [Fact]
