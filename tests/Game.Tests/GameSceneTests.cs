@@ -180,11 +180,13 @@ public class GameSceneTests {
             GameObject highlight = PlayerHost.FindObject("InGameBoostHolder/_HammerButton/_HighlightSprite");
             UILabel text = PlayerHost.FindObject("GameVisuals/_GameHUD/_BoostHintHUDUI/_HintText").GetComponent<UILabel>();
             int turns = (int)M3.ModelInterface.LevelTurnsRemaining;
-            for (int moves = 0; !highlight.activeSelf && moves < 30; moves++) {
-                PossibleMatchInfo m = Model.Board.PossibleMatches.First();
+            for (int moves = 0, skip = 0; !highlight.activeSelf && moves < 40; moves++) {
+                game.RunUntil(() => GameTouchManager.Instance.IsHandlingTouches && !M3.IsAnimatingBoard, 10);
+                PossibleMatchInfo m = Model.Board.PossibleMatches.Skip(skip % Model.Board.PossibleMatches.Count()).First();
                 Vector2 a = ScreenOf(m.MoveableGem.Position), b = ScreenOf(Other(m));
                 game.Do(FormattableString.Invariant($"drag {a.x} {a.y} {b.x} {b.y}"));
-                game.RunUntil(() => highlight.activeSelf || M3.ModelInterface.LevelTurnsRemaining < turns && !M3.IsAnimatingBoard, 20);
+                game.RunUntil(() => highlight.activeSelf || M3.ModelInterface.LevelTurnsRemaining < turns && !M3.IsAnimatingBoard, 5);
+                skip = M3.ModelInterface.LevelTurnsRemaining < turns ? 0 : skip + 1; // a move the board refuses: try the next one
                 turns = (int)M3.ModelInterface.LevelTurnsRemaining;
             }
             Assert.Equal(5, turns); // the hint's threshold of moves left
