@@ -224,8 +224,10 @@ namespace UnityEngine {
             return o;
         }
 
-        // A JSON object is a child carrying the class named by "script" (else the field's type) with those
-        // serialized field values, the rest blank; an array has one element per item; other values convert.
+        // A JSON object is a child (named "name", else after the field) carrying the class named by "script"
+        // (else the field's type) with those serialized field values, the rest blank; an array has one
+        // element per item; a string for an asset is the asset of that name, "." for a component the
+        // object's own one; other values convert.
         static object Wired(JToken j, Type t, string name, GameObject owner, int depth, HashSet<Type> chain) {
             if (j is JArray) {
                 Type et = t.IsArray ? t.GetElementType() : t.GetGenericArguments()[0];
@@ -236,8 +238,12 @@ namespace UnityEngine {
                 }
                 return items;
             }
+            if (j.Type == JTokenType.String && (string)j == "." && typeof(Component).IsAssignableFrom(t) && owner != null) {
+                return owner.GetComponent(t) ?? owner.AddComponent(t); // a component on the object itself
+            }
+            if (j.Type == JTokenType.String && typeof(Object).IsAssignableFrom(t)) return Resources.BlankAsset(t, (string)j); // an asset by name
             if (!(j is JObject) || owner == null) return j.ToObject(t);
-            GameObject child = NewChild(owner, name);
+            GameObject child = NewChild(owner, j["name"] != null ? (string)j["name"] : name);
             Type type = j["script"] != null ? Engine.FindType((string)j["script"], t == typeof(GameObject) ? typeof(Component) : t) : t;
             if (type == typeof(GameObject)) return child;
             Component c = type == typeof(Transform) ? child.transform : child.AddComponent(type);

@@ -65,6 +65,24 @@ public class GameSceneTests {
     }
 
     [Fact]
+    public void EveryLevelModesBoardAndHudTakeMoves() {
+        // Score, dig, drop, harvest, home, super-merge and the boss: each HUD shows its targets and the board takes turns.
+        foreach (string id in new[] { "001", "003", "004", "005", "006", "007", "008" }) {
+            using (GameSession game = StartLevel(id)) {
+                int turns = (int)M3.ModelInterface.LevelTurnsRemaining;
+                for (int move = 0; move < 3; move++) {
+                    Assert.True(game.RunUntil(() => GameTouchManager.Instance.IsHandlingTouches && !M3.IsAnimatingBoard, 10), id + " " + game.Log);
+                    PossibleMatchInfo m = Model.Board.PossibleMatches.First();
+                    Vector2 a = ScreenOf(m.MoveableGem.Position), b = ScreenOf(Other(m));
+                    game.Do(FormattableString.Invariant($"drag {a.x} {a.y} {b.x} {b.y}"));
+                    Assert.True(game.RunUntil(() => M3.ModelInterface.LevelTurnsRemaining < turns || M3.ModelInterface.IsGameEnding, 10), id + " " + game.Log);
+                    turns = (int)M3.ModelInterface.LevelTurnsRemaining;
+                }
+            }
+        }
+    }
+
+    [Fact]
     public void TwoTapsSwapOnlyWhileTheFirstFingerIsHeld() {
         using (GameSession game = StartLevel("001")) {
             PossibleMatchInfo m = Model.Board.PossibleMatches.First();
