@@ -12,6 +12,11 @@ public class StarsFlyInContainer : MonoBehaviour
 	public List<GameObject> _Stars = new List<GameObject>();
 	public float _DelayBetweenStars = 0.4f;
 
+	private IEnumerator _pendingFlyIn;
+
+	/// <summary>
+	/// Set up before the results window shows, the stars start flying when it does.
+	/// </summary>
 	public void Setup(int stars, Action<int> starLanded)
 	{
 		StopAllCoroutines();
@@ -22,7 +27,20 @@ public class StarsFlyInContainer : MonoBehaviour
 				star.SetActive(false);
 			}
 		}
-		StartCoroutine(FlyIn(stars, starLanded));
+		_pendingFlyIn = FlyIn(stars, starLanded);
+		if (gameObject.activeInHierarchy)
+		{
+			OnEnable();
+		}
+	}
+
+	private void OnEnable()
+	{
+		if (_pendingFlyIn != null)
+		{
+			StartCoroutine(_pendingFlyIn);
+			_pendingFlyIn = null;
+		}
 	}
 
 	private IEnumerator FlyIn(int stars, Action<int> starLanded)
