@@ -101,6 +101,8 @@ namespace UnityEngine {
                 }
             }
             Component c = Engine.CreateComponent(componentType, this);
+            // A renderer of the placeholder art draws with a blank material, as the art's would with its own.
+            if (_blank && c is Renderer && ((Renderer)c)._sharedMaterials.Length == 0) ((Renderer)c)._sharedMaterials = new[] { new Material() };
             _components.Add(c);
             Engine.ComponentAdded(c);
             return c;

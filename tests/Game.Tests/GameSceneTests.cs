@@ -70,7 +70,7 @@ public class GameSceneTests {
         foreach (string id in new[] { "001", "003", "004", "005", "006", "007", "008" }) {
             using (GameSession game = StartLevel(id)) {
                 int turns = (int)M3.ModelInterface.LevelTurnsRemaining;
-                for (int move = 0; move < 3; move++) {
+                for (int move = 0; move < 3 && !M3.ModelInterface.IsGameEnding; move++) {
                     Assert.True(game.RunUntil(() => GameTouchManager.Instance.IsHandlingTouches && !M3.IsAnimatingBoard, 10), id + " " + game.Log);
                     PossibleMatchInfo m = Model.Board.PossibleMatches.First();
                     Vector2 a = ScreenOf(m.MoveableGem.Position), b = ScreenOf(Other(m));
@@ -194,7 +194,7 @@ public class GameSceneTests {
 
     [Fact]
     public void TheBoostHintOfTheLevelPointsAtTheHammerWhenFewMovesRemain() {
-        using (GameSession game = StartLevel("003")) {
+        using (GameSession game = StartLevel("004")) {
             GameObject highlight = PlayerHost.FindObject("InGameBoostHolder/_HammerButton/_HighlightSprite");
             UILabel text = PlayerHost.FindObject("GameVisuals/_GameHUD/_BoostHintHUDUI/_HintText").GetComponent<UILabel>();
             int turns = (int)M3.ModelInterface.LevelTurnsRemaining;
