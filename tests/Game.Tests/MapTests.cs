@@ -147,6 +147,8 @@ public class MapTests {
             // An island per area: Area1 done with all its stars, the player's token on Area2, the one to play.
             Assert.StartsWith("12", PlayerHost.FindObject("WorldMap/Area1/_areaDataParent/_starsLabel").GetComponent<UILabel>().text);
             Assert.NotNull(PlayerHost.FindObject("WorldMap/Area2/MapTokenCluster/Slot0/MainPlayerMapToken"));
+            // On Android no island waits for a bundle download (C3): none offers one, a tap opens it.
+            Assert.False(PlayerHost.FindObject("WorldMap/Area2/_downloadAreaButton").activeSelf);
             game.Do("click WorldMap/Area2");
             Assert.True(game.RunUntil(() => Application.loadedLevelName == "Area2" && MapArea.Instance != null), game.Log);
         }
