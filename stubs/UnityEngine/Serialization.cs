@@ -227,7 +227,7 @@ namespace UnityEngine {
         // A JSON object is a child (named "name", else after the field) carrying the class named by "script"
         // (else the field's type) with those serialized field values, the rest blank; an array has one
         // element per item; a string for an asset is the asset of that name, "." for a component the
-        // object's own one; other values convert.
+        // object's own one; a property named after another component class sets that component's fields.
         static object Wired(JToken j, Type t, string name, GameObject owner, int depth, HashSet<Type> chain) {
             if (j is JArray) {
                 Type et = t.IsArray ? t.GetElementType() : t.GetGenericArguments()[0];
@@ -250,9 +250,19 @@ namespace UnityEngine {
             foreach (JProperty p in ((JObject)j).Properties()) {
                 FieldInfo f = Serialized.Fields(type).FirstOrDefault(x => x.Name == p.Name);
                 if (f != null) f.SetValue(c, Wired(p.Value, f.FieldType, p.Name, child, depth + 1, chain));
+                Type other = f == null && p.Value is JObject ? Engine.FindType(p.Name, typeof(Component)) : null;
+                if (other != null) Wire(child.GetComponent(other) ?? child.AddComponent(other), (JObject)p.Value, depth, chain);
             }
             Fill(c, depth + 1, chain);
             return t == typeof(GameObject) ? child : (object)c;
+        }
+
+        // Another component of the child (a property named after its class): its fields, auto-properties included.
+        static void Wire(Component c, JObject values, int depth, HashSet<Type> chain) {
+            foreach (JProperty p in values.Properties()) {
+                FieldInfo f = Serialized.Fields(c.GetType()).FirstOrDefault(x => x.Name == p.Name || x.Name == "<" + p.Name + ">k__BackingField");
+                if (f != null) f.SetValue(c, Wired(p.Value, f.FieldType, p.Name, c.gameObject, depth + 1, chain));
+            }
         }
 
         static GameObject NewChild(GameObject owner, string name) {
