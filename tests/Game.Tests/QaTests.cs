@@ -238,6 +238,27 @@ public class QaTests {
         }
     }
 
+    [Fact]
+    public void TheEditorScenePlaysAHandedInLevelAndEndsItInPlace() {
+        using (var game = new GameSession()) {
+            PlayerHost.SetScreenSize(720, 1280);
+            Boot(game);
+            Application.LoadLevel("Editor");
+            Assert.True(game.RunUntil(() => Match3Controller.Instance != null && Match3Controller.Instance.ControllerReady), game.Log);
+            Assert.Equal(Match3Controller.ControllerMode.EDITOR, Match3Controller.Instance.Mode);
+            // The level editor hands in the level and its touch component, then shows the game.
+            var level = (LevelDescription)LevelDescriptionUtils.ConstructCorrectLevelDescription("003");
+            Match3Controller.Instance.SetLevelAndControllerComponent(level, new TouchableEditorGameComponent());
+            Match3Controller.Instance.ShowGame();
+            Assert.True(game.RunUntil(() => Match3Controller.Instance.ModelInterface != null && GameTouchManager.Instance.IsHandlingTouches), game.Log);
+            game.Do("WinGame");
+            // The editor's game ends in place: no results, no map, the game torn down for the next try.
+            Assert.True(game.RunUntil(() => Match3Controller.Instance.GameView == null, 60), game.Log);
+            Assert.Equal("Editor", Application.loadedLevelName);
+            Assert.False(UIWindow<LevelResultsUI>.IsUIWindowOpen());
+        }
+    }
+
     static int Count(string log, string text) { int n = 0, i = 0; while ((i = log.IndexOf(text, i, StringComparison.Ordinal)) >= 0) { n++; i += text.Length; } return n; }
 
     [Fact]
