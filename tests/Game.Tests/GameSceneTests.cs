@@ -4,6 +4,7 @@ using CommonTypes;
 using Match3;
 using UnityEngine;
 using Xunit;
+using static GameSession;
 
 // The Game scene as the program reaches it: boot, then what MapLevelNode.PlayLevel does, then the
 // player's input. The device is the Android phone the game locks to portrait (720 x 1280).
@@ -25,21 +26,6 @@ public class GameSceneTests {
             && GameTouchManager.Instance.IsHandlingTouches && !M3.IsAnimatingBoard), game.Log);
     }
 
-    static void LoadLevel(string id) {
-        // MapLevelNode.PlayLevel's calls, with the level the popup would hand it.
-        LevelDescription level = (LevelDescription)LevelDescriptionUtils.ConstructCorrectLevelDescription(id);
-        PlayerData.Instance.LevelLoaded(id);
-        MapProgressController.Instance.CurrentLevelID = id;
-        SelfInstantiatingSingletonBehaviour<SceneLoader>.Instance.DownloadAndLoadScene("Game", new MenuToGameExchangeData(level), true, () => { });
-    }
-
-    // A screen pixel inside the cell, found through the board's own screen-to-cell conversion.
-    static Vector2 ScreenOf(Vector2Int cell) {
-        for (int y = 0; y < Screen.height; y += 8)
-            for (int x = 0; x < Screen.width; x += 8)
-                if (M3.GameView.BoardView.GetModelPositionFromScreenPosition(new Vector3(x, y, 0)).Equals(cell)) return new Vector2(x + 24, y + 24);
-        throw new Exception("no pixel shows cell " + cell);
-    }
 
     static Game Model { get { return M3.ModelInterface.GetClonedGameState(); } }
     static int Score { get { return Model.Players[0].ScoreController.TotalScore; } }

@@ -91,6 +91,22 @@ public sealed class GameSession : IDisposable {
         while (_commands.Busy) Frame();
     }
 
+    /// <summary>What MapLevelNode.PlayLevel does with the level the popup hands it: the Game scene loads it.</summary>
+    public static void LoadLevel(string id) {
+        LevelDescription level = (LevelDescription)LevelDescriptionUtils.ConstructCorrectLevelDescription(id);
+        PlayerData.Instance.LevelLoaded(id);
+        MapProgressController.Instance.CurrentLevelID = id;
+        SelfInstantiatingSingletonBehaviour<SceneLoader>.Instance.DownloadAndLoadScene("Game", new MenuToGameExchangeData(level), true, () => { });
+    }
+
+    /// <summary>A screen pixel inside the board cell, found through the board's own screen-to-cell conversion.</summary>
+    public static Vector2 ScreenOf(CommonTypes.Vector2Int cell) {
+        for (int y = 0; y < Screen.height; y += 8)
+            for (int x = 0; x < Screen.width; x += 8)
+                if (Match3Controller.Instance.GameView.BoardView.GetModelPositionFromScreenPosition(new Vector3(x, y, 0)).Equals(cell)) return new Vector2(x + 24, y + 24);
+        throw new Exception("no pixel shows cell " + cell);
+    }
+
     /// <summary>
     /// The game's singletons as in a new process (the next run of the player): the static fields of
     /// the game's generic singleton bases, closed over each game type, go back to their defaults

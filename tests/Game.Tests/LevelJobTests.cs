@@ -21,10 +21,7 @@ public class LevelJobTests {
 
     // MapLevelNode.PlayLevel's calls; waits for the board, then for the condition (default: input on).
     static void LoadLevel(GameSession game, string id, Func<bool> ready = null) {
-        LevelDescription level = (LevelDescription)LevelDescriptionUtils.ConstructCorrectLevelDescription(id);
-        PlayerData.Instance.LevelLoaded(id);
-        MapProgressController.Instance.CurrentLevelID = id;
-        SelfInstantiatingSingletonBehaviour<SceneLoader>.Instance.DownloadAndLoadScene("Game", new MenuToGameExchangeData(level), true, () => { });
+        GameSession.LoadLevel(id);
         ready = ready ?? (() => GameTouchManager.Instance.IsHandlingTouches && !M3.IsAnimatingBoard);
         Assert.True(game.RunUntil(() => M3 != null && M3.GameView != null && M3.GameView.BoardView.GetGemViewAtGridPosition(new Vector2Int(0, 0)) != null && ready()), game.Log);
     }

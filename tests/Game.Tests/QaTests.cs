@@ -325,10 +325,7 @@ public class QaTests {
         using (var game = new GameSession()) {
             PlayerHost.SetScreenSize(720, 1280); // the portrait phone: the whole board in view, no gem culled
             Boot(game);
-            var level = (LevelDescription)LevelDescriptionUtils.ConstructCorrectLevelDescription("001");
-            PlayerData.Instance.LevelLoaded("001");
-            MapProgressController.Instance.CurrentLevelID = "001";
-            SelfInstantiatingSingletonBehaviour<SceneLoader>.Instance.DownloadAndLoadScene("Game", new MenuToGameExchangeData(level), true, () => { });
+            GameSession.LoadLevel("001");
             Assert.True(game.RunUntil(() => Match3Controller.Instance != null && Match3Controller.Instance.ModelInterface != null && GameTouchManager.Instance.IsHandlingTouches), game.Log);
             Assert.NotEqual(3, (int)Match3Controller.Instance.ModelInterface.LevelTurnsRemaining);
             game.Do("WinGameWithTurnsLeft 3");
@@ -346,10 +343,7 @@ public class QaTests {
             try {
                 Boot(game);
                 // Level 001 started as the level popup's PlayLevel starts it.
-                var level = (LevelDescription)LevelDescriptionUtils.ConstructCorrectLevelDescription("001");
-                PlayerData.Instance.LevelLoaded("001");
-                MapProgressController.Instance.CurrentLevelID = "001";
-                SelfInstantiatingSingletonBehaviour<SceneLoader>.Instance.DownloadAndLoadScene("Game", new MenuToGameExchangeData(level), true, () => { });
+                GameSession.LoadLevel("001");
                 Assert.True(game.RunUntil(() => GameVisuals.Instance != null && GameVisuals.Instance.gameObject.activeSelf), game.Log);
                 game.Do("GameVisualsVisible false");
                 Assert.False(GameVisuals.Instance.gameObject.activeSelf);

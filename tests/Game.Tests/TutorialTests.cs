@@ -4,6 +4,7 @@ using CommonTypes;
 using Match3;
 using UnityEngine;
 using Xunit;
+using static GameSession;
 
 // The shipped tutorial (Config-src/Tutorials/Level002Swap.json): after the intro of level 002, a
 // text stage ended by a tap, then a swap stage ended by making the shown swap.
@@ -17,21 +18,6 @@ public class TutorialTests {
         PlayerHost.SetScreenSize(720, 1280);
         game.Start();
         Assert.True(game.RunUntil(() => Application.loadedLevelName == "MainMenu"), game.Log);
-    }
-
-    // What MapLevelNode.PlayLevel does for the level.
-    static void Play(string id) {
-        PlayerData.Instance.LevelLoaded(id);
-        MapProgressController.Instance.CurrentLevelID = id;
-        var level = (LevelDescription)LevelDescriptionUtils.ConstructCorrectLevelDescription(id);
-        SelfInstantiatingSingletonBehaviour<SceneLoader>.Instance.DownloadAndLoadScene("Game", new MenuToGameExchangeData(level), true, () => { });
-    }
-
-    static Vector2 ScreenOf(Vector2Int cell) {
-        for (int y = 0; y < Screen.height; y += 8)
-            for (int x = 0; x < Screen.width; x += 8)
-                if (M3.GameView.BoardView.GetModelPositionFromScreenPosition(new Vector3(x, y, 0)).Equals(cell)) return new Vector2(x + 24, y + 24);
-        throw new Exception("no pixel shows cell " + cell);
     }
 
     static void Drag(GameSession game, Vector2Int from, Vector2Int to) {
@@ -50,7 +36,7 @@ public class TutorialTests {
             data = game.DataPath;
             Boot(game);
             Assert.Equal(2, TutorialManager.Instance.GetUnseenTutorial("002", After).TutorialStages.Count);
-            Play("002");
+            LoadLevel("002");
             Assert.True(game.RunUntil(() => StageShown(TutorialStageData.TutorialStageType.TEXT), 30), game.Log);
             game.RunUntil(() => false, 1);
             // A trigger the stage does not wait for leaves it in place; a tap anywhere ends it.
