@@ -182,11 +182,20 @@ namespace UnityEngine {
                 }
                 // What the prefab wires to this field, when the game ships it as Assets/Resources/<class>/<field>.*:
                 // the text asset itself, or for other fields its JSON (see Wired).
-                TextAsset text = Resources.Load(target.GetType().Name + "/" + f.Name, typeof(TextAsset)) as TextAsset;
+                TextAsset text = HasWiring(target.GetType()) ? Resources.Load(target.GetType().Name + "/" + f.Name, typeof(TextAsset)) as TextAsset : null;
                 object blank = Object.IsNull(text) ? Blank(f.FieldType, f.Name, owner, depth, chain, classDepth)
                     : f.FieldType == typeof(TextAsset) ? text : Wired(JToken.Parse(text.text), f.FieldType, f.Name, owner, depth, chain);
                 if (blank != null) f.SetValue(target, blank);
             }
+        }
+
+        static Dictionary<Type, bool> _hasWiring = new Dictionary<Type, bool>();
+
+        // Whether the game ships a folder of prefab wiring for this class (looked up once per class).
+        static bool HasWiring(Type type) {
+            bool has;
+            if (!_hasWiring.TryGetValue(type, out has)) _hasWiring[type] = has = System.IO.Directory.Exists(System.IO.Path.Combine(PlayerHost.ResourcesPath, type.Name));
+            return has;
         }
 
         static object Blank(Type t, string fieldName, GameObject owner, int depth, HashSet<Type> chain, int classDepth) {
@@ -247,21 +256,19 @@ namespace UnityEngine {
             Type type = j["script"] != null ? Engine.FindType((string)j["script"], t == typeof(GameObject) ? typeof(Component) : t) : t;
             if (type == typeof(GameObject)) return child;
             Component c = type == typeof(Transform) ? child.transform : child.AddComponent(type);
-            foreach (JProperty p in ((JObject)j).Properties()) {
-                FieldInfo f = Serialized.Fields(type).FirstOrDefault(x => x.Name == p.Name);
-                if (f != null) f.SetValue(c, Wired(p.Value, f.FieldType, p.Name, child, depth + 1, chain));
-                Type other = f == null && p.Value is JObject ? Engine.FindType(p.Name, typeof(Component)) : null;
-                if (other != null) Wire(child.GetComponent(other) ?? child.AddComponent(other), (JObject)p.Value, depth, chain);
-            }
+            Wire(c, (JObject)j, depth, chain);
             Fill(c, depth + 1, chain);
             return t == typeof(GameObject) ? child : (object)c;
         }
 
-        // Another component of the child (a property named after its class): its fields, auto-properties included.
+        // The component's fields (auto-properties included) from the object's properties; a property named
+        // after another component class wires that component of the same object.
         static void Wire(Component c, JObject values, int depth, HashSet<Type> chain) {
             foreach (JProperty p in values.Properties()) {
                 FieldInfo f = Serialized.Fields(c.GetType()).FirstOrDefault(x => x.Name == p.Name || x.Name == "<" + p.Name + ">k__BackingField");
+                Type other = f == null && p.Value is JObject ? Engine.FindType(p.Name, typeof(Component)) : null;
                 if (f != null) f.SetValue(c, Wired(p.Value, f.FieldType, p.Name, c.gameObject, depth + 1, chain));
+                else if (other != null) Wire(c.gameObject.GetComponent(other) ?? c.gameObject.AddComponent(other), (JObject)p.Value, depth, chain);
             }
         }
 
