@@ -11,21 +11,6 @@ using static GameSession;
 public class GameSceneTests {
     static Match3Controller M3 { get { return Match3Controller.Instance; } }
 
-    static GameSession StartLevel(string id) {
-        GameSession game = new GameSession();
-        PlayerHost.SetScreenSize(720, 1280);
-        game.Start();
-        Assert.True(game.RunUntil(() => Application.loadedLevelName == "MainMenu"), game.Log);
-        PlayLevel(game, id);
-        return game;
-    }
-
-    static void PlayLevel(GameSession game, string id) {
-        LoadLevel(id);
-        Assert.True(game.RunUntil(() => M3 != null && M3.GameView != null && M3.GameView.BoardView.GetGemViewAtGridPosition(new Vector2Int(0, 0)) != null
-            && GameTouchManager.Instance.IsHandlingTouches && !M3.IsAnimatingBoard), game.Log);
-    }
-
 
     static Game Model { get { return M3.ModelInterface.GetClonedGameState(); } }
     static int Score { get { return Model.Players[0].ScoreController.TotalScore; } }
@@ -95,7 +80,7 @@ public class GameSceneTests {
             game.Do("click _ContinueButton");
             Assert.True(game.RunUntil(() => Application.loadedLevelName.StartsWith("Area"), 30), game.Log);
             // The next level of the same run plays too: its swaps score.
-            PlayLevel(game, "001");
+            game.PlayLevel("001");
             PossibleMatchInfo m = Model.Board.PossibleMatches.First();
             Vector2 a = ScreenOf(m.MoveableGem.Position), b = ScreenOf(Other(m));
             game.Do(FormattableString.Invariant($"drag {a.x} {a.y} {b.x} {b.y}"));
@@ -157,10 +142,7 @@ public class GameSceneTests {
 
     [Fact]
     public void APreLevelBoostChosenOnTheSelectionScreenAddsMovesWhenTheLevelStarts() {
-        using (GameSession game = new GameSession()) {
-            PlayerHost.SetScreenSize(720, 1280);
-            game.Start();
-            Assert.True(game.RunUntil(() => Application.loadedLevelName == "MainMenu"), game.Log);
+        using (GameSession game = BootPortrait()) {
             TutorialManager.Instance.BoostUnlocked(BoostType.EXTRA_TURNS); // an unlocked boost brings the selection screen
             LoadLevel("001");
             Assert.True(game.RunUntil(() => BoostSelectionUI.IsUIWindowOpen() && BoostSelectionUI.Instance._PlayButton.GetComponent<UIButton>().isEnabled), game.Log);

@@ -3,6 +3,7 @@ using System.IO;
 using System.Threading;
 using Player;
 using UnityEngine;
+using Xunit;
 
 /// <summary>
 /// The game as the player starts it, in this process: a clean engine, a fresh data folder, the game
@@ -97,6 +98,30 @@ public sealed class GameSession : IDisposable {
         PlayerData.Instance.LevelLoaded(id);
         MapProgressController.Instance.CurrentLevelID = id;
         SelfInstantiatingSingletonBehaviour<SceneLoader>.Instance.DownloadAndLoadScene("Game", new MenuToGameExchangeData(level), true, () => { });
+    }
+
+    /// <summary>A new session booted to the main menu on the portrait phone the game locks to (720 x 1280).</summary>
+    public static GameSession BootPortrait() {
+        GameSession game = new GameSession();
+        PlayerHost.SetScreenSize(720, 1280);
+        game.Start();
+        Assert.True(game.RunUntil(() => Application.loadedLevelName == "MainMenu"), game.Log);
+        return game;
+    }
+
+    /// <summary>LoadLevel, then frames until the board is built and takes input, nothing animating.</summary>
+    public void PlayLevel(string id) {
+        LoadLevel(id);
+        Match3Controller m3 = null;
+        Assert.True(RunUntil(() => (m3 = Match3Controller.Instance) != null && m3.GameView != null && m3.GameView.BoardView.GetGemViewAtGridPosition(new CommonTypes.Vector2Int(0, 0)) != null
+            && GameTouchManager.Instance.IsHandlingTouches && !m3.IsAnimatingBoard), Log);
+    }
+
+    /// <summary>A portrait session playing the level.</summary>
+    public static GameSession StartLevel(string id) {
+        GameSession game = BootPortrait();
+        game.PlayLevel(id);
+        return game;
     }
 
     /// <summary>A screen pixel inside the board cell, found through the board's own screen-to-cell conversion.</summary>

@@ -4,6 +4,7 @@ using CommonTypes;
 using Match3;
 using UnityEngine;
 using Xunit;
+using static GameSession;
 
 // Jobs around a level (leaving by the back key, retry, collectible rescue and set prizes, hints),
 // each from the boot as the program reaches it, on the portrait phone (720 x 1280).
@@ -11,32 +12,11 @@ public class LevelJobTests {
     static Match3Controller M3 { get { return Match3Controller.Instance; } }
     static Game Model { get { return M3.ModelInterface.GetClonedGameState(); } }
 
-    static GameSession Boot() {
-        GameSession game = new GameSession();
-        PlayerHost.SetScreenSize(720, 1280);
-        game.Start();
-        Assert.True(game.RunUntil(() => Application.loadedLevelName == "MainMenu"), game.Log);
-        return game;
-    }
-
-    // MapLevelNode.PlayLevel's calls; waits for the board, then for the condition (default: input on).
-    static void LoadLevel(GameSession game, string id, Func<bool> ready = null) {
-        GameSession.LoadLevel(id);
-        ready = ready ?? (() => GameTouchManager.Instance.IsHandlingTouches && !M3.IsAnimatingBoard);
-        Assert.True(game.RunUntil(() => M3 != null && M3.GameView != null && M3.GameView.BoardView.GetGemViewAtGridPosition(new Vector2Int(0, 0)) != null && ready()), game.Log);
-    }
-
-    static GameSession StartLevel(string id) {
-        GameSession game = Boot();
-        LoadLevel(game, id);
-        return game;
-    }
-
     [Fact]
     public void AFirstWinPostsTheLevelsStoryToTheSignedInPlayersTimeline() {
-        using (GameSession game = Boot()) {
+        using (GameSession game = BootPortrait()) {
             ServerTests.Login(game);
-            LoadLevel(game, "001");
+            game.PlayLevel("001");
             game.Do("WinGame");
             Assert.True(game.RunUntil(() => UIWindow<LevelResultsUI>.IsUIWindowOpen(), 30), game.Log);
             Assert.Contains("posted me/moshlingrescue:complete {\"id\":", game.Log);
@@ -76,13 +56,13 @@ public class LevelJobTests {
 
     [Fact]
     public void AWinThatCompletesACollectionSetPaysItsPrizesAndShowsTheRescue() {
-        using (GameSession game = Boot()) {
+        using (GameSession game = BootPortrait()) {
             // Every level but 003 (which rescues Jeepers) done: winning 003 completes Jeepers' set.
             MapProgressController map = MapProgressController.Instance;
             foreach (string area in map.AreaOrderData.AreaNames)
                 foreach (string id in map.GetMapAreaData(area).LevelIDs)
                     if (id != "003") PlayerData.Instance.LevelScores[id] = 1000;
-            LoadLevel(game, "003");
+            game.PlayLevel("003");
             Moshling jeepers = M3.GameView.BoardView.GetMoshlingReward();
             Assert.Equal("Jeepers", jeepers.DisplayName);
             MoshlingGroup group = MoshlingLoader.LoadMoshlingGroup(jeepers.CollectionSet.ToString());
