@@ -35,6 +35,12 @@ namespace Saving
 			set { _value = (T)value; }
 		}
 
+		// Saved as it is; types that JSON cannot carry as they are override this.
+		public override object GetSerializableData()
+		{
+			return _value;
+		}
+
 		public override bool Equals(Saveable other)
 		{
 			Saveable<T> typed = other as Saveable<T>;
@@ -58,11 +64,6 @@ namespace Saving
 		{
 			_value = Convert.ToBoolean(deserializedJSON, CultureInfo.InvariantCulture);
 		}
-
-		public override object GetSerializableData()
-		{
-			return _value;
-		}
 	}
 
 	public class IntSaveable : Saveable<int>
@@ -82,11 +83,6 @@ namespace Saving
 			// JSON parsers hand back whole numbers as long.
 			_value = Convert.ToInt32(deserializedJSON, CultureInfo.InvariantCulture);
 		}
-
-		public override object GetSerializableData()
-		{
-			return _value;
-		}
 	}
 
 	public class StringSaveable : Saveable<string>
@@ -104,11 +100,6 @@ namespace Saving
 		public override void InitFromJSON(object deserializedJSON)
 		{
 			_value = deserializedJSON == null ? null : Convert.ToString(deserializedJSON, CultureInfo.InvariantCulture);
-		}
-
-		public override object GetSerializableData()
-		{
-			return _value;
 		}
 	}
 
