@@ -5,6 +5,7 @@ using Match3;
 using Recording;
 using System.Collections.Concurrent;
 using System.IO;
+using System.Linq;
 using System.Net.Sockets;
 using System.Text;
 using System.Threading;
@@ -113,7 +114,7 @@ public class QaTests {
         for (int frame = 0; frame < 20000 && ended == null; frame++) {
             model.Update(1f / 60f);
             if (replay != null) replay.Update(1f / 60f);
-            else if (ready && matches != null && matches.Count > 0) {
+            else if (ended == null && ready && matches != null && matches.Count > 0) { // no move after the end, as the game stops touches
                 PossibleMatchInfo m = matches[matches.Count / 2];
                 model.SwapGem(m.MoveableGem.Position, m.MoveableGem.Position + BoardUtils.GetOffsetFromDirection(m.Direction));
                 ready = false;
@@ -170,19 +171,67 @@ public class QaTests {
 
             // The QA replay scene takes the pulled recording (its level hash matches this level data) into the game scene.
             Application.LoadLevel("QAReplayLauncher");
-            Assert.True(game.RunUntil(() => Application.loadedLevelName == "Game" && Match3Controller.Instance != null), game.Log);
+            Assert.True(game.RunUntil(() => Application.loadedLevelName == "Game" && Match3Controller.Instance != null && Match3Controller.Instance.ModelInterface != null), game.Log);
+            // The board is taken when the model's end of game reaches the main thread: the model thread has then
+            // played every recorded move, and the win's own board effects (GoBananas) are only asked for after it.
+            RecordedBoardState atEnd = null;
+            Match3Controller.Instance.ModelInterface.EventHub.ModelChangedEventDelegate += e => {
+                if (e is GameEndedEvent) atEnd = new RecordedBoardState(Match3Controller.Instance.ModelInterface.GetClonedGameState().Board.BoardState);
+            };
             var sent = (MenuToGameExchangeData)SelfInstantiatingSingletonBehaviour<SceneLoader>.Instance.LastLoadedSceneChangeData;
             Assert.True(sent.RecordingGameComponent.ShouldSimulateSwapTime);
             Assert.Equal(moves, sent.RecordingGameComponent.RecordedData.ActionDescriptions.Count);
             Assert.Equal("001", sent.LevelDescription.UniqueLevelName);
             // There the recorded moves play out on the board to the recorded end, to the same board
-            Assert.True(game.RunUntil(() => sent.RecordingGameComponent.CurrentTurn == moves && Match3Controller.Instance.ModelInterface.IsGameEnding, 300), game.Log);
-            Assert.True(validator.ValidateBoardState(new RecordedBoardState(Match3Controller.Instance.ModelInterface.GetClonedGameState().Board.BoardState), 0));
+            Assert.True(game.RunUntil(() => atEnd != null, 300), game.Log);
+            Assert.Equal(moves, sent.RecordingGameComponent.CurrentTurn);
+            Assert.True(validator.ValidateBoardState(atEnd, 0));
             // and the same result: this recording is a win, so the results window follows.
             Assert.NotNull(played.WinningPlayer);
             Assert.True(game.RunUntil(() => UIWindow<LevelResultsUI>.IsUIWindowOpen(), 60), game.Log);
         }
     }
+    // The board, score and turns left of the Game scene's model, once its results window is open.
+    static string Result(GameSession game) {
+        Assert.True(game.RunUntil(() => UIWindow<LevelResultsUI>.IsUIWindowOpen(), 120), game.Log);
+        Game g = Match3Controller.Instance.ModelInterface.GetClonedGameState();
+        var board = new StringBuilder();
+        foreach (Tile t in g.Board.BoardState) board.Append(t.Gem == null ? "-" : t.Gem.Type + "/" + t.Gem.Color).Append(' ');
+        return g.Players[0].ScoreController.TotalScore + " " + Match3Controller.Instance.ModelInterface.LevelTurnsRemaining + " " + board;
+    }
+
+    [Fact]
+    public void ALevelWonByDragsUploadsItsRecordingAndTheQaReplayReachesTheSameResult() {
+        using (GameSession game = GameSession.BootPortrait()) {
+            game.Do("click _FacebookButton");
+            Assert.True(game.RunUntil(() => LoginManager.Instance.IsLoggedIn, 30), game.Log);
+            game.PlayLevel("001");
+            Match3Controller m3 = Match3Controller.Instance;
+            while (!m3.ModelInterface.IsGameEnding) {
+                Assert.True(game.RunUntil(() => GameTouchManager.Instance.IsHandlingTouches && !m3.IsAnimatingBoard, 20), game.Log);
+                List<PossibleMatchInfo> matches = m3.ModelInterface.GetClonedGameState().Board.PossibleMatches.ToList();
+                PossibleMatchInfo m = matches[matches.Count / 2];
+                Vector2 a = GameSession.ScreenOf(m.MoveableGem.Position), b = GameSession.ScreenOf(m.MoveableGem.Position + BoardUtils.GetOffsetFromDirection(m.Direction));
+                float turns = m3.ModelInterface.LevelTurnsRemaining;
+                game.Do(FormattableString.Invariant($"drag {a.x} {a.y} {b.x} {b.y}"));
+                Assert.True(game.RunUntil(() => m3.ModelInterface.LevelTurnsRemaining < turns || m3.ModelInterface.IsGameEnding, 20), game.Log);
+            }
+            string played = Result(game);
+            // The game uploaded the recording; QA pulls it to the replay's folder.
+            string server = Path.Combine(game.DataPath, "server", "data.json");
+            Assert.True(game.RunUntil(() => File.Exists(server) && File.ReadAllText(server).Contains("jsonBlob"), 20), game.Log);
+            var uploaded = System.Text.Json.Nodes.JsonNode.Parse(File.ReadAllText(server))["Recordings"].AsObject();
+            Assert.Single(uploaded);
+            foreach (var r in uploaded) {
+                Directory.CreateDirectory(Path.Combine(game.DataPath, "Config/PulledRecordings/QA"));
+                File.WriteAllText(Path.Combine(game.DataPath, "Config/PulledRecordings/QA/Recording.m3r"), (string)r.Value["jsonBlob"]);
+            }
+            Application.LoadLevel("QAReplayLauncher");
+            Assert.True(game.RunUntil(() => Application.loadedLevelName == "Game" && Match3Controller.Instance != m3 && Match3Controller.Instance != null), game.Log);
+            Assert.Equal(played, Result(game));
+        }
+    }
+
     [Fact]
     public void TheAnalyticsLauncherShowsARecordingItIsHandedInTheGameScene() {
         using (var game = new GameSession()) {
