@@ -22,7 +22,8 @@ public class FBResult {
 
 /// <summary>
 /// Init completes, Login signs in the local test user of the graph file (see FacebookLocalGraph),
-/// API answers from that graph, AppRequest and Feed are recorded in it and logged as sent.
+/// API answers from that graph, AppRequest and Feed are recorded in it and logged as sent (an
+/// app_non_users request with no recipients goes to the friends who do not play).
 /// Every callback runs on a later frame, as the SDK's do.
 /// </summary>
 public static class FB {
@@ -84,10 +85,14 @@ public static class FB {
     public static void AppRequest(string message, string[] to = null, List<object> filters = null, string[] excludeIds = null,
         int? maxRecipients = null, string data = "", string title = "", FacebookDelegate callback = null) {
         FBResult result;
+        if ((to == null || to.Length == 0) && filters != null && filters.Contains("app_non_users")) {
+            // The user picks the recipients in the dialog: here, every friend who does not play the game.
+            to = FacebookLocalGraph.NonUserFriends();
+        }
         if (!_loggedIn) {
             result = Fail("not logged in");
         } else if (to == null || to.Length == 0) {
-            // Nobody to pick recipients in the dialog here: it closes without sending.
+            // Nobody to pick in the dialog: it closes without sending.
             Debug.Log("[Facebook stand-in] FB.AppRequest \"" + title + "\"" + (filters == null ? "" : " for " + string.Join(",", filters)) + " has no recipients: dialog cancelled");
             result = new FBResult("{\"cancelled\":true}");
         } else {

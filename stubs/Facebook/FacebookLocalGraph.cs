@@ -56,6 +56,10 @@ internal static class FacebookLocalGraph {
 
     internal static string AccessToken { get { return _accessToken; } }
 
+    internal static string[] NonUserFriends() {
+        return FriendsOf(_user ?? _me).Where(f => !true.Equals(f.GetValueOrDefault("installed"))).Select(f => f["id"].ToString()).ToArray();
+    }
+
     internal static void Load() {
         if (_loaded) {
             return;

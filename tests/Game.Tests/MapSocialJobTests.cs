@@ -6,7 +6,7 @@ using Xunit;
 
 /// <summary>One test per job of the map HUD, camera and social views (issue 12: C5, D2, D5, D6, D7, D8, E2, J4, J6, J9).</summary>
 public class MapSocialJobTests {
-    const string FriendOne = "100000000000002";
+    const string FriendOne = "100000000000002", FriendTwo = "100000000000003";
 
     // Boots to the main menu, records level scores, then goes to the map as Play does.
     static GameSession Map(bool login, params string[] levels) {
@@ -66,7 +66,7 @@ public class MapSocialJobTests {
             game.Do("click MapUI_portrait(Clone)/_InviteFriendsButton");
             Assert.True(game.RunUntil(() => MultiFriendSelector.IsUIWindowOpen() && MultiFriendSelector.Instance._FriendList.TotalSelectedFriends > 0), game.Log);
             game.Do("click MultiFriendSelector/_InviteButton");
-            Assert.True(game.RunUntil(() => game.Log.Contains(" for app_non_users has no recipients"), 5), game.Log);
+            Assert.True(game.RunUntil(() => game.Log.Contains("to " + FriendTwo + " data {\"type\":\"GIFT_CURRENCY\"}"), 5), game.Log); // the invite reaches the friend who does not play
             game.Do("click MultiFriendSelector/_LockInFriends"); // the selected playing friend is asked for jelly beans
             Assert.True(game.RunUntil(() => game.Log.Contains("to " + FriendOne + " data {\"type\":\"REQUEST_CURRENCY\"}"), 5), game.Log);
         }
