@@ -32,9 +32,10 @@ public class MessageInboxUI : UIWindow<MessageInboxUI>
         }
         UIWindow<MessageInboxUI>.OpenUIWindow(SingletonBehaviour<WindowStackController>.Instance.GameWindowStack, delegate(object inbox)
         {
-            ((MessageInboxUI)inbox).Setup();
         }, delegate(object inbox)
         {
+            // Once open (active), so the entries find their profile pictures.
+            ((MessageInboxUI)inbox).Setup();
         }, onClose ?? delegate() { });
     }
 

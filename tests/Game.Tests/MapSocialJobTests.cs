@@ -9,7 +9,7 @@ public class MapSocialJobTests {
     const string FriendOne = "100000000000002", FriendTwo = "100000000000003";
 
     // Boots to the main menu, records level scores, then goes to the map as Play does.
-    static GameSession Map(bool login, params string[] levels) {
+    internal static GameSession Map(bool login, params string[] levels) {
         var game = ServerTests.Boot(new GameSession());
         if (login) ServerTests.Login(game);
         foreach (string level in levels) PlayerData.Instance.RegisterNewScore(new Stage(level, 1000, 1), true);

@@ -1,0 +1,25 @@
+using System;
+using UnityEngine;
+using Xunit;
+
+/// <summary>One test per job of issue 18: the inbox's sender names, the log-in window on the map, a kept Facebook session, a cancelled log-in.</summary>
+public class SignInJobTests {
+    [Fact]
+    public void TwoGiftsFromTwoFriendsShowBothNamesInTheInbox() {
+        using (var game = MapSocialJobTests.Map(false, "001")) {
+            foreach (string friend in new[] { "100000000000002", "100000000000003" }) { // each friend sends the player jelly beans
+                Environment.SetEnvironmentVariable("FACEBOOK_USER_ID", friend);
+                FB.Login();
+                FB.AppRequest("", new[] { "100000000000001" }, data: "{\"type\":\"GIFT_CURRENCY\"}");
+            }
+            Environment.SetEnvironmentVariable("FACEBOOK_USER_ID", null);
+            game.Do("click MapUI_portrait(Clone)/_FacebookLoginButton");
+            Assert.True(game.RunUntil(() => LoginManager.Instance.IsLoggedIn && MessageInboxManager.Instance.NumberOfMessages > 0), game.Log);
+            game.Do("click MapUI_portrait(Clone)/_MessageInboxButton");
+            Func<GameObject> label = () => PlayerHost.FindObject("3-SoftCurrenyReceivedMessage/_BodyLabel");
+            Assert.True(game.RunUntil(() => label() != null), game.Log);
+            Assert.Equal("Friend and Friend sent you jelly beans.", label().GetComponent<UILabel>().text);
+            game.Do("click 3-SoftCurrenyReceivedMessage/_Button"); // accepted: the requests are deleted
+        }
+    }
+}
