@@ -6,6 +6,7 @@ using UnityEngine;
 /// Asks the player to log in; the callback runs only if the login flow ends with the player logged
 /// in.
 /// </summary>
+[Dependency(typeof(LoginVisualFlow))]
 public class LoginRequiredWindow : UIWindow<LoginRequiredWindow>
 {
     public UILabel _MessageLabel;

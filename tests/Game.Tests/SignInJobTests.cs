@@ -22,4 +22,16 @@ public class SignInJobTests {
             game.Do("click 3-SoftCurrenyReceivedMessage/_Button"); // accepted: the requests are deleted
         }
     }
+
+    [Fact]
+    public void AskingFriendsSignedOutOnTheMapOpensTheLogInWindowWhoseLogInSignsIn() {
+        using (var game = MapSocialJobTests.Map(false, "001")) {
+            game.Do("click TopBarWindow/_SoftCurrencyButton");
+            Assert.True(game.RunUntil(() => BuySoftCurrencyUI.IsUIWindowOpen()), game.Log);
+            game.Do("click BuySoftCurrencyUI/_AskFriendsButton");
+            Assert.True(game.RunUntil(() => LoginRequiredWindow.IsUIWindowOpen()), game.Log);
+            game.Do("click LoginRequiredWindow/_LoginButton");
+            Assert.True(game.RunUntil(() => LoginManager.Instance.IsLoggedIn), game.Log);
+        }
+    }
 }
