@@ -1,6 +1,7 @@
 // Stand-in for the Facebook Unity SDK's FB entry point (SDK not available here): a local test user and a local graph.
 using System;
 using System.Collections.Generic;
+using System.IO;
 using UnityEngine;
 
 public delegate void FacebookDelegate(FBResult result);
@@ -24,7 +25,8 @@ public class FBResult {
 /// Init completes, Login signs in the local test user of the graph file (see FacebookLocalGraph),
 /// API answers from that graph, AppRequest and Feed are recorded in it and logged as sent (an
 /// app_non_users request with no recipients goes to the friends who do not play).
-/// Every callback runs on a later frame, as the SDK's do.
+/// Every callback runs on a later frame, as the SDK's do. The session is kept on the device (a file
+/// in the data folder): FB.Init restores it, FB.Logout clears it.
 /// </summary>
 public static class FB {
     static bool _loggedIn;
@@ -37,8 +39,11 @@ public static class FB {
 
     public static string AccessToken { get { return _loggedIn ? FacebookLocalGraph.AccessToken : ""; } }
 
+    static string SessionFile { get { return Path.Combine(Application.persistentDataPath, "facebook_session"); } }
+
     public static void Init(InitDelegate onInitComplete, HideUnityDelegate onHideUnity = null, string authResponse = null) {
         FacebookLocalGraph.Load();
+        _loggedIn = File.Exists(SessionFile) && FacebookLocalGraph.SignIn(File.ReadAllText(SessionFile));
         IsInitialized = true;
         Debug.Log("[Facebook stand-in] FB.Init complete");
         if (onInitComplete != null) {
@@ -53,6 +58,7 @@ public static class FB {
             result = Fail("no such test user in the local graph file " + FacebookLocalGraph.FilePath);
         } else {
             _loggedIn = true;
+            File.WriteAllText(SessionFile, FacebookLocalGraph.MyId);
             FacebookLocalGraph.Grant(scope);
             Debug.Log("[Facebook stand-in] FB.Login signed in test user " + FacebookLocalGraph.MyId + " (scope: " + scope + ")");
             result = new FBResult(MiniJSON.Json.Serialize(new Dictionary<string, object> {
@@ -64,6 +70,7 @@ public static class FB {
 
     public static void Logout() {
         _loggedIn = false;
+        File.Delete(SessionFile);
         Debug.Log("[Facebook stand-in] FB.Logout");
     }
 

@@ -39,9 +39,9 @@ internal static class FacebookLocalGraph {
 
     internal static string MyId { get { Dictionary<string, object> user = _user ?? _me; return user == null ? null : user["id"].ToString(); } }
 
-    /// <summary>Picks the user FB.Login signs in (see the class comment); false if that user is not in the graph.</summary>
-    internal static bool SignIn() {
-        string id = Environment.GetEnvironmentVariable("FACEBOOK_USER_ID");
+    /// <summary>Picks the user FB.Login signs in (see the class comment), or the given one; false if that user is not in the graph.</summary>
+    internal static bool SignIn(string id = null) {
+        id = id ?? Environment.GetEnvironmentVariable("FACEBOOK_USER_ID");
         _user = string.IsNullOrEmpty(id) || (_me != null && _me["id"].ToString() == id)
             ? _me : _friends.FirstOrDefault(f => f.ContainsKey("id") && f["id"].ToString() == id);
         return _user != null;

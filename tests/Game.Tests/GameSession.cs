@@ -37,8 +37,8 @@ public sealed class GameSession : IDisposable {
         Server = GameServer.Start(Path.Combine(DataPath, "server"));
         Environment.SetEnvironmentVariable("GAME_SERVER_URL", Server.BaseUrl);
         Server.Seed(Path.Combine(PlayerHost.StreamingAssetsPath, "Stubs", "game_server.json"));
-        // A new run: the Facebook stand-in forgets the last session's login, as the device's SDK does between runs here.
-        FB.Logout();
+        // A new run, as a new process: the Facebook stand-in's sign-in lives on only in the data folder's session (restored at FB.Init).
+        typeof(FB).GetField("_loggedIn", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Static).SetValue(null, false);
         PlayerHost.BuildScenes = Scenes.BuildOrder();
         PlayerHost.SceneLoader = Scenes.Load;
         PlayerHost.SceneExists = Scenes.Exists;

@@ -135,10 +135,14 @@ public class ServerTests {
 
     [Fact]
     public void KeptFacebookSessionSignsInAtBootAndGoesToTheMap() {
-        using (var game = new GameSession()) {
-            FB.Login("public_profile");
+        string data;
+        using (var game = Boot(new GameSession())) {
+            Login(game);
+            data = game.DataPath;
+        }
+        using (var game = new GameSession(data)) { // the next run on the same device
             game.Start();
-            Assert.True(game.RunUntil(() => Application.loadedLevelName.StartsWith("Area") || Application.loadedLevelName.StartsWith("WorldMap"), 60), game.Log);
+            Assert.True(game.RunUntil(() => Application.loadedLevelName == "Area1", 60), game.Log);
             Assert.True(LoginManager.Instance.IsLoggedIn);
             Assert.DoesNotContain("loading scene MainMenu", game.Log);
         }
@@ -192,6 +196,7 @@ public class ServerTests {
         string data;
         using (var game = Boot(new GameSession())) {
             Login(game);
+            FB.Logout(); // the device's Facebook session ends; the cache stays
             data = game.DataPath;
         }
         using (var game = Boot(new GameSession(data))) {

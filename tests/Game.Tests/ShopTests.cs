@@ -196,6 +196,7 @@ public class ShopTests {
         using (GameSession game = Boot(data)) {
             Assert.Contains("Not loading SponsorPay", game.Log);
             LogIn(game);
+            FB.Logout(); // the next run boots to the main menu
         }
         using (GameSession game = Boot(data)) {
             Assert.Contains("[SponsorPay stand-in] Start app", game.Log);
