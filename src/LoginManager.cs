@@ -252,7 +252,8 @@ public class LoginManager : DependableSingleton<LoginManager>
 	}
 
 	/// <summary>
-	/// Drops the running attempt: its remaining steps are ignored and the player stays signed out.
+	/// Drops the running attempt: its remaining steps are ignored and the player stays signed out,
+	/// of Facebook too, so the log-in is offered again.
 	/// </summary>
 	public void CancelLogin()
 	{
@@ -261,6 +262,7 @@ public class LoginManager : DependableSingleton<LoginManager>
 			return;
 		}
 		_attempt++;
+		FB.Logout();
 		if (_syncing)
 		{
 			// The sync's later steps would need the login that is being dropped.

@@ -34,4 +34,16 @@ public class SignInJobTests {
             Assert.True(game.RunUntil(() => LoginManager.Instance.IsLoggedIn), game.Log);
         }
     }
+
+    [Fact]
+    public void ACancelledLogInLeavesFacebookSignedOutTooAndTheMenuOffersItAgain() {
+        using (var game = ServerTests.Boot(new GameSession())) {
+            Func<string, bool> shown = name => PlayerHost.FindObject(name) != null && PlayerHost.FindObject(name).activeInHierarchy;
+            game.Do("click _FacebookButton");
+            Assert.True(game.RunUntil(() => shown("LoginSyncingUI/_CancelButton"), 5), game.Log);
+            game.Do("click LoginSyncingUI/_CancelButton");
+            Assert.True(game.RunUntil(() => shown("_FacebookButton"), 5), game.Log);
+            Assert.False(LoginManager.Instance.IsLoggedIn || FB.IsLoggedIn);
+        }
+    }
 }
