@@ -360,6 +360,7 @@ public class BaseBootstrap : MonoBehaviour
 	#region Version Support
 	protected void CheckIfVersionIsSupported ()
 	{
+		SupportedVersion.RequestABData();
 		// If the version check fails, the user is treated as on a supported version and is not
 		// forced to the main menu.
 		Futures.When (SupportedVersion.IsCurrentVersionSupported ())

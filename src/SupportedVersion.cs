@@ -48,4 +48,20 @@ public static class SupportedVersion
 		request.Request();
 		return future;
 	}
+
+	/// <summary>
+	/// Asks the game server for this build's A/B data (version, device, platform, OS, locale); an answer with a new state key
+	/// is written to the A/B file, which the next boot's tweak data applies.
+	/// </summary>
+	public static void RequestABData()
+	{
+		string version = SelfInstantiatingSingletonBehaviour<VersionNumber>.Instance.VersionInfo.MajorMinorRevision;
+		var request = new JsonServiceRequest(SelfInstantiatingSingleton<ServicesConfig>.Instance.GetMatch3ServerURL(),
+			BackendRequestUtil.BuildRequestString(BackendRequestUtil.RequestType.AB, version, DeviceManager.GenerateUniqueDeviceType(),
+				SelfInstantiatingSingleton<DeviceManager>.Instance.GetPlatformString(), SystemInfo.operatingSystem, PlayerData.Instance.PlayerLocale),
+			HttpMethod.GET, false, ServicesConfig.ApplicationName);
+		request.RequiresLogin = false;
+		request.SuccessCallback = (obj) => TweakService.ReceivedABData(obj, version, TweakSystem.Instance.ABDataFile(version));
+		request.Request();
+	}
 }

@@ -310,7 +310,8 @@ public sealed class GameServer : IDisposable {
             return new Reply(204);
         }
         if (Match(p, "abquery/games/*/versions/*", out a)) {
-            return Json(200, _config.ABData?.DeepClone() ?? new JsonObject());
+            // With none stored: no experiments, under the empty state key.
+            return Json(200, _config.ABData?.DeepClone() ?? new JsonObject { ["stateKey"] = "", ["experiments"] = new JsonArray() });
         }
         if (Match(p, "levelrecording", out a)) {
             if (method != "POST") return new Reply(405);

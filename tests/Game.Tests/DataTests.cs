@@ -72,6 +72,27 @@ public class DataTests {
     }
 
     [Fact]
+    public void TheServersAbDataReachesTheAbFileAtBootAndTheNextBootAppliesIt() {
+        string dataPath = Path.Combine(Path.GetTempPath(), "game-test-" + Guid.NewGuid().ToString("N").Substring(0, 12));
+        Directory.CreateDirectory(Path.Combine(dataPath, "server"));
+        File.WriteAllText(Path.Combine(dataPath, "server", "config.json"), "{\"ABData\":{\"stateKey\":\"s2\",\"experiments\":[{\"gameData\":{\"Settings\":{\"PlayerData\":{\"PlayerDataSettings\":{\"MaxLives\":7}}}}}]}}");
+        GameSession game = Boot(dataPath);
+        try {
+            Assert.Equal(5, PlayerData.Instance.MaxLives);
+            Assert.True(game.RunUntil(() => File.Exists(TweakSystem.Instance.ABDataFile("1.0.0"))), game.Log);
+        } finally {
+            End(game);
+        }
+        game = Boot(dataPath);
+        try {
+            Assert.Equal("s2", TweakSystem.Instance.StateKey);
+            Assert.Equal(7, PlayerData.Instance.MaxLives);
+        } finally {
+            End(game);
+        }
+    }
+
+    [Fact]
     public void BootShowsEnglishLoadingTipsAndStringsForTheDeviceLocale() {
         GameSession game = Boot();
         try {
