@@ -25,6 +25,7 @@ namespace Player {
                     case "--data": dataDir = args[++i]; break;
                     case "--fast": fast = true; break;
                     case "--scene": firstScene = args[++i]; break;
+                    case "--locale": PlayerHost.DeviceLocale = args[++i]; break;
                     case "--frames": frameLimit = int.Parse(args[++i], CultureInfo.InvariantCulture); break;
                     case "--screen": {
                         string[] wh = args[++i].Split('x');
@@ -32,7 +33,7 @@ namespace Player {
                         break;
                     }
                     default:
-                        Console.Error.WriteLine("usage: Player [--data <dir>] [--fast] [--frames N] [--screen WxH] [--scene <first scene>]");
+                        Console.Error.WriteLine("usage: Player [--data <dir>] [--fast] [--frames N] [--screen WxH] [--locale ll_CC] [--scene <first scene>]");
                         return 2;
                 }
             }

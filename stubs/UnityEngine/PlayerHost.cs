@@ -73,6 +73,11 @@ namespace UnityEngine {
 
         public static void SetScreenSize(int width, int height) { Screen.SetSize(width, height); }
 
+        /// <summary>The device's locale as Android writes it ("en_GB"): the machine's unless set; "" for the invariant culture.</summary>
+        public static string DeviceLocale = MachineLocale();
+
+        static string MachineLocale() { return System.Globalization.CultureInfo.CurrentCulture.Name.Replace('-', '_'); }
+
         /// <summary>Fixed game-time step of one frame (default 1/60 s).</summary>
         public static float FrameStep { get { return Time.Step; } set { Time.Step = value; } }
 
@@ -169,6 +174,7 @@ namespace UnityEngine {
             Application.ResetLogCallbacks();
             Application.internetReachability = NetworkReachability.ReachableViaLocalAreaNetwork;
             Screen.SetSize(1280, 720);
+            DeviceLocale = MachineLocale();
             Engine.LoadedLevelName = "";
             Engine.LoadedLevel = -1;
             QuitRequested = false;

@@ -92,14 +92,17 @@ public class DataTests {
         }
     }
 
-    [Fact]
-    public void BootShowsEnglishLoadingTipsAndStringsForTheDeviceLocale() {
-        GameSession game = Boot();
+    // A device in English and one in a language without data: English tips and strings; prices in the device's format.
+    [Theory]
+    [InlineData("en_US", "$1.99", "€1,234.50")]
+    [InlineData("de_DE", "1,99", "1.234,50")]
+    public void BootShowsEnglishLoadingTipsAndStringsForTheDeviceLocale(string locale, string dollars, string euros) {
+        GameSession game = Boot(null, () => PlayerHost.DeviceLocale = locale);
         try {
             Dictionary<string, object> tips = (Dictionary<string, object>)Json.Deserialize(File.ReadAllText(Path.Combine(Config, "LoadingText.txt")));
             Assert.Equal(((List<object>)tips["en"])[1], LocalisationController.Get("LOADING_SCREEN_RANDOM_TEXT_01"));
-            // No string table for the device's locale (en_GB): the language's ("en") is applied.
-            Assert.Equal("en_GB", PlayerData.Instance.PlayerLocale);
+            // No string table for the device's locale: the language's, else English ("en"), is applied.
+            Assert.Equal(locale, PlayerData.Instance.PlayerLocale);
             Assert.Equal("en", LocalisationController.Instance._TweakAutoRegister.UID);
             Assert.Equal("Hammer boost.", LocalisationController.Get("BOOST_DESCRIPTION_HAMMER"));
             Assert.Null(LocalisationController.Get("NO_SUCH_KEY"));
@@ -111,8 +114,8 @@ public class DataTests {
             label.locaKey = "BOOST_BUNDLE_QUANTITY_MULTIPLIER";
             label.FormatFromLocaKey(3);
             Assert.Equal("x3", label.text);
-            Assert.Equal("$1.99", CurrencyUtils.FormatCurrency(1.99, "USD"));
-            Assert.Equal("€1,234.50", CurrencyUtils.FormatCurrency(1234.5, "EUR"));
+            Assert.StartsWith(dollars, CurrencyUtils.FormatCurrency(1.99, "USD"));
+            Assert.StartsWith(euros, CurrencyUtils.FormatCurrency(1234.5, "EUR"));
         } finally {
             End(game);
         }
