@@ -21,7 +21,8 @@ namespace Player {
 
         // Build order: index 0 is the boot scene.
         static readonly List<KeyValuePair<string, Root[]>> Table = new List<KeyValuePair<string, Root[]>> {
-            Scene("Bootstrap", R("BootstrapController", "BootstrapController"), R("FocusManager", "FocusManager")),
+            // A development build's debug views come first; ProgressLog keeps their object across scenes.
+            Scene("Bootstrap", R("DebugViews", "ProgressLog", "InGameServiceRequestDebugger"), R("BootstrapController", "BootstrapController"), R("FocusManager", "FocusManager")),
             Scene("MainMenu", R("SceneDependencies", "SceneDependencies"), R("WindowStackSetup", "WindowStackSetup"), R("MainMenuUI_Root", "MainMenuUI_Root")),
             Scene("WindowStack", R("WindowStackController", "WindowStackController"), R("ClickCatcher", "ClickCatcher"),
                 R("CameraFader", "CameraFader"), R("NGUITouchFallThrough", "NGUITouchFallThrough")),

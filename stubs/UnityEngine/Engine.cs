@@ -390,6 +390,7 @@ namespace UnityEngine {
             Scheduler.RunPhase(false);
             Scheduler.RunInvokes();
             RunMessage("LateUpdate");
+            RunMessage("OnGUI");
             Scheduler.RunPhase(true);
             RunDestroyQueue();
             Input.EndFrame();

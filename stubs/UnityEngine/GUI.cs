@@ -1,4 +1,4 @@
-// Stand-in for the Unity engine's immediate-mode GUI (engine not available here): nothing is drawn; calls return the neutral answer.
+// Stand-in for the Unity engine's immediate-mode GUI (engine not available here): nothing is drawn; calls return the neutral answer; a window runs its contents function.
 using System;
 
 namespace UnityEngine {
@@ -144,9 +144,9 @@ namespace UnityEngine {
         public static void DrawTexture(Rect position, Texture image, ScaleMode scaleMode, bool alphaBlend) { }
         public static void DrawTexture(Rect position, Texture image, ScaleMode scaleMode, bool alphaBlend, float imageAspect) { }
         public static void DrawTextureWithTexCoords(Rect position, Texture image, Rect texCoords) { }
-        public static Rect Window(int id, Rect clientRect, WindowFunction func, string text) { return clientRect; }
-        public static Rect Window(int id, Rect clientRect, WindowFunction func, string text, GUIStyle style) { return clientRect; }
-        public static Rect Window(int id, Rect clientRect, WindowFunction func, GUIContent content) { return clientRect; }
+        public static Rect Window(int id, Rect clientRect, WindowFunction func, string text) { func(id); return clientRect; }
+        public static Rect Window(int id, Rect clientRect, WindowFunction func, string text, GUIStyle style) { func(id); return clientRect; }
+        public static Rect Window(int id, Rect clientRect, WindowFunction func, GUIContent content) { func(id); return clientRect; }
         public static void DragWindow() { }
         public static void DragWindow(Rect position) { }
         public static void BeginGroup(Rect position) { }
@@ -190,8 +190,8 @@ namespace UnityEngine {
         public static Vector2 BeginScrollView(Vector2 scrollPosition, params GUILayoutOption[] options) { return scrollPosition; }
         public static Vector2 BeginScrollView(Vector2 scrollPosition, GUIStyle style) { return scrollPosition; }
         public static void EndScrollView() { }
-        public static Rect Window(int id, Rect screenRect, GUI.WindowFunction func, string text, params GUILayoutOption[] options) { return screenRect; }
-        public static Rect Window(int id, Rect screenRect, GUI.WindowFunction func, string text, GUIStyle style, params GUILayoutOption[] options) { return screenRect; }
+        public static Rect Window(int id, Rect screenRect, GUI.WindowFunction func, string text, params GUILayoutOption[] options) { func(id); return screenRect; }
+        public static Rect Window(int id, Rect screenRect, GUI.WindowFunction func, string text, GUIStyle style, params GUILayoutOption[] options) { func(id); return screenRect; }
         public static GUILayoutOption Width(float width) { return Opt(); }
         public static GUILayoutOption Height(float height) { return Opt(); }
         public static GUILayoutOption MinWidth(float minWidth) { return Opt(); }

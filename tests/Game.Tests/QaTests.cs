@@ -41,6 +41,23 @@ public class QaTests {
         }
     }
 
+    [Fact]
+    public void ShowServiceRequestsOpensTheDebuggerWithTheBootsRequestsAndTheirStates() {
+        using (GameSession game = GameSession.BootPortrait()) {
+            game.Do("ShowServiceRequests");
+            game.Do("wait 1");
+            InGameServiceRequestDebugger debugger = InGameServiceRequestDebugger.Instance;
+            var flags = System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance;
+            // Open, and its window placed by its OnGUI.
+            Assert.True(debugger.Enabled);
+            Assert.NotNull(typeof(InGameServiceRequestDebugger).GetField("_position", flags).GetValue(debugger));
+            var requests = new List<string>();
+            foreach (object r in ((System.Collections.IDictionary)typeof(InGameServiceRequestDebugger).GetField("_serviceRequestState", flags).GetValue(debugger)).Values)
+                requests.Add(r.GetType().GetField("_State").GetValue(r) + " " + ((BaseServiceRequest)r.GetType().GetField("_ServiceRequest").GetValue(r)).Uri);
+            Assert.Contains("SUCCESS version/android/1.0.0/supported", requests);
+        }
+    }
+
     // One message of the debug output protocol: "Type\r\nHeader: value\r\n...\r\n\r\n<body>\r\n".
     static void Send(NetworkStream s, string type, string body) {
         byte[] b = Encoding.ASCII.GetBytes(body);
