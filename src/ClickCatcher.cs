@@ -50,6 +50,12 @@ public class ClickCatcher : UIWindowStackEffect<ClickCatcher>
         }
     }
 
+    // Left at its depth when the window closes: it counts as in front only while it catches.
+    public override bool IsInFrontOfWindow(IStackableUIWindow window)
+    {
+        return enabled && base.IsInFrontOfWindow(window);
+    }
+
     private void Clicked(GameObject go)
     {
         if (enabled && OnClick != null)

@@ -215,4 +215,32 @@ public class GameSceneTests {
             Assert.True(game.RunUntil(() => Application.loadedLevelName.StartsWith("Area") && Time.timeScale == 1f, 30), game.Log);
         }
     }
+
+    [Fact]
+    public void AfterTheSelectionScreenABoostIsBoughtAndUsedThroughItsButtonAndThePauseWindowOpensTwice() {
+        using (GameSession game = BootPortrait()) {
+            TutorialManager.Instance.BoostUnlocked(BoostType.HAMMER);
+            LoadLevel("001");
+            Assert.True(game.RunUntil(() => BoostSelectionUI.IsUIWindowOpen() && BoostSelectionUI.Instance._PlayButton.GetComponent<UIButton>().isEnabled), game.Log);
+            game.Do("click BoostSelectionUI/_PlayButton");
+            Assert.True(game.RunUntil(() => !BoostSelectionUI.IsUIWindowOpen() && GameTouchManager.Instance.IsHandlingTouches, 20), game.Log);
+            game.RunUntil(() => false, 0.5f);
+            game.Do("click InGameBoostHolder/_HammerButton");
+            Assert.True(game.RunUntil(() => MultipleBoostPurchaseUI.IsUIWindowOpen(), 5), game.Log);
+            game.Do("click MultipleBoostPurchaseUI/buyButtonSmall");
+            Assert.True(game.RunUntil(() => BoostManager.Instance.BoardInputBoostIsApplied() != null, 5), game.Log);
+            Vector2Int cell = new Vector2Int(3, 4);
+            int id = Model.Board.BoardState.GetTileAt(cell).Gem.Id;
+            Vector2 p = ScreenOf(cell);
+            game.Do(FormattableString.Invariant($"touch {p.x} {p.y}"));
+            Assert.True(game.RunUntil(() => Model.Board.BoardState.GetTileAt(cell).Gem.Id != id && !M3.IsAnimatingBoard, 10), game.Log);
+            for (int i = 0; i < 2; i++) {
+                Assert.True(game.RunUntil(() => TopBarWindow.Instance._SettingsButton.isEnabled, 5), game.Log);
+                game.Do("click _SettingsButton");
+                Assert.True(game.RunUntil(() => UIWindow<SettingsUI>.IsUIWindowOpen(), 5), game.Log);
+                game.Do("click SettingsUI/_ResumeButton");
+                Assert.True(game.RunUntil(() => !UIWindow<SettingsUI>.IsUIWindowOpen(), 5), game.Log);
+            }
+        }
+    }
 }
