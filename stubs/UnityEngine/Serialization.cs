@@ -234,7 +234,8 @@ namespace UnityEngine {
         }
 
         // A JSON object is a child (named "name", else after the field) carrying the class named by "script"
-        // (else the field's type) with those serialized field values, the rest blank; an array has one
+        // (else the field's type) with those serialized field values, the rest blank (for a scriptable object
+        // type: a blank asset with those values); an array has one
         // element per item; a string for an asset is the asset of that name, "." for a component the
         // object's own one; a property named after another component class sets that component's fields.
         static object Wired(JToken j, Type t, string name, GameObject owner, int depth, HashSet<Type> chain) {
@@ -251,6 +252,14 @@ namespace UnityEngine {
                 return owner.GetComponent(t) ?? owner.AddComponent(t); // a component on the object itself
             }
             if (j.Type == JTokenType.String && typeof(Object).IsAssignableFrom(t)) return Resources.BlankAsset(t, (string)j); // an asset by name
+            if (j is JObject && typeof(ScriptableObject).IsAssignableFrom(t)) { // an asset: blank, then the values given
+                object so = Blank(t, name, owner, depth, chain, 0);
+                foreach (JProperty p in ((JObject)j).Properties()) {
+                    FieldInfo f = Serialized.Fields(t).First(x => x.Name == p.Name);
+                    f.SetValue(so, Wired(p.Value, f.FieldType, p.Name, owner, depth + 1, chain));
+                }
+                return so;
+            }
             if (!(j is JObject) || owner == null) return j.ToObject(t);
             GameObject child = NewChild(owner, j["name"] != null ? (string)j["name"] : name);
             Type type = j["script"] != null ? Engine.FindType((string)j["script"], t == typeof(GameObject) ? typeof(Component) : t) : t;

@@ -239,7 +239,7 @@ public class GameSceneTests {
                 game.Do("click _SettingsButton");
                 Assert.True(game.RunUntil(() => UIWindow<SettingsUI>.IsUIWindowOpen(), 5), game.Log);
                 game.Do("click SettingsUI/_ResumeButton");
-                Assert.True(game.RunUntil(() => !UIWindow<SettingsUI>.IsUIWindowOpen(), 5), game.Log);
+                Assert.True(game.RunUntil(() => !UIWindow<SettingsUI>.IsUIWindowOpen() && !SettingsUI.Instance.IsClosing, 5), game.Log);
             }
         }
     }

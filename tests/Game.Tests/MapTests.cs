@@ -98,7 +98,7 @@ public class MapTests {
     }
 
     [Fact]
-    public void MapSettingsChangeTheVolumeAndSignOut() {
+    public void MapSettingsChangeTheVolumeSignOutAndInAgain() {
         using (var game = Map(("001", 1))) {
             LoginManager.Instance.PerformFacebookLogin();
             Assert.True(game.RunUntil(() => LoginManager.Instance.IsLoggedIn && FB.IsLoggedIn), game.Log);
@@ -108,8 +108,9 @@ public class MapTests {
             Assert.Equal(0.25f, SoundManager.Instance.GetMusicVolume());
             game.Do("click SettingsUI/_LogOutButton");
             Assert.True(game.RunUntil(() => !LoginManager.Instance.IsLoggedIn && !FB.IsLoggedIn), game.Log);
-            game.Do("click SettingsUI/_CloseButton");
-            Assert.True(game.RunUntil(() => !SettingsUI.IsUIWindowOpen()), game.Log);
+            // The same button logs in again: the window closes, then the Facebook login follows.
+            game.Do("click SettingsUI/_LogOutButton");
+            Assert.True(game.RunUntil(() => !SettingsUI.IsUIWindowOpen() && LoginManager.Instance.IsLoggedIn && FB.IsLoggedIn), game.Log);
             Assert.Equal(0.25f, PlayerPrefs.GetFloat("SoundManager_Music_Volume", -1f));
         }
     }
