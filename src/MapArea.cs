@@ -9,6 +9,7 @@ using System.Linq;
 [Dependency(typeof(AUDIO_Map))]
 [Dependency(typeof(GameTouchManager))]
 [Dependency(typeof(TopBarWindow))]
+[Dependency(typeof(MapLevelPortraitPopup))]
 public class MapArea : SingletonBehaviour<MapArea>
 {
 	// Area numbers as the scene names give them ("Area1" is 1), in the order of the map sound presets.

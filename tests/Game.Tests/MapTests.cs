@@ -171,4 +171,12 @@ public class MapTests {
             Assert.NotNull(PlayerHost.FindObject("WorldMap/Area2/MapTokenCluster/Slot0/MainPlayerMapToken"));
         }
     }
+
+    [Fact]
+    public void BackKeyOnTheAreaMapBeforeAnyLevelPopupOffersToQuit() {
+        using (var game = Map()) {
+            game.Do("key Escape");
+            Assert.True(LeaveGamePopUp.IsUIWindowOpen() && LeaveGamePopUp.Instance._exitGameRoot.activeSelf, game.Log);
+        }
+    }
 }
