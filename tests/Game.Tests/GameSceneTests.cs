@@ -77,6 +77,7 @@ public class GameSceneTests {
             game.Do("WinGame");
             Assert.True(game.RunUntil(() => UIWindow<LevelResultsUI>.IsUIWindowOpen(), 30), game.Log);
             Assert.True(PlayerData.Instance.LevelStars.ContainsKey("001"));
+            Assert.Equal("Level complete!", LevelResultsUI.Instance._Message.text); // no raw {0}
             game.Do("click _ContinueButton");
             Assert.True(game.RunUntil(() => Application.loadedLevelName.StartsWith("Area"), 30), game.Log);
             // The next level of the same run plays too: its swaps score.
