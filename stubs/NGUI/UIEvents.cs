@@ -1,5 +1,6 @@
 // Stand-in for NGUI's input components (UIEventListener, UIForwardEvents, UIButton, UICheckbox, UISlider, UIInput): they react to the OnPress/OnClick/OnDrag... messages that NGUI's camera (here the player) sends to the object under a finger.
 using System;
+using System.Linq;
 using UnityEngine;
 
 // Hands the messages of its object to delegates.
@@ -94,7 +95,9 @@ public class UICheckbox : MonoBehaviour {
 }
 
 // A slider holding a value from 0 to 1 (in numberOfSteps steps when above 1); every change is
-// reported to onValueChange.
+// reported to onValueChange. As NGUI's slider under its camera's touches (the player sends no
+// messages for a touch), a finger pressed on its collider sets the value from its place along the
+// collider and drags it until lifted; the camera is the one of highest depth drawing its layer.
 public class UISlider : MonoBehaviour {
     public delegate void OnValueChange(float val);
 
@@ -102,6 +105,24 @@ public class UISlider : MonoBehaviour {
     public int numberOfSteps = 0;
     [SerializeField] float rawValue = 1f;
     public OnValueChange onValueChange;
+    int mFinger = -1;
+
+    void Update() {
+        BoxCollider box = GetComponent<BoxCollider>();
+        Camera cam = Camera.allCameras.LastOrDefault(c => (c.cullingMask & (1 << gameObject.layer)) != 0);
+        if (box == null || !box.enabled || cam == null) return;
+        foreach (Touch t in Input.touches) {
+            // The finger's ray meets the slider's plane (local z = 0) at p, in the collider's units.
+            Ray ray = cam.ScreenPointToRay(t.position);
+            Vector3 o = transform.InverseTransformPoint(ray.origin), d = transform.InverseTransformPoint(ray.origin + ray.direction) - o;
+            if (d.z == 0f) continue;
+            Vector3 p = o - d * (o.z / d.z) - box.center;
+            if (t.phase == TouchPhase.Began && mFinger < 0 && Mathf.Abs(p.x) <= box.size.x / 2 && Mathf.Abs(p.y) <= box.size.y / 2) mFinger = t.fingerId;
+            if (t.fingerId != mFinger) continue;
+            sliderValue = p.x / box.size.x + 0.5f;
+            if (t.phase == TouchPhase.Ended || t.phase == TouchPhase.Canceled) mFinger = -1;
+        }
+    }
 
     public float sliderValue {
         get { return Stepped(rawValue); }

@@ -237,7 +237,8 @@ namespace UnityEngine {
         // (else the field's type) with those serialized field values, the rest blank (for a scriptable object
         // type: a blank asset with those values); an array has one
         // element per item; a string for an asset is the asset of that name, "." for a component the
-        // object's own one; a property named after another component class sets that component's fields.
+        // object's own one; a property named after another component class sets that component's fields;
+        // other values (vectors, curves) are read as they are, and a null property stays empty.
         static object Wired(JToken j, Type t, string name, GameObject owner, int depth, HashSet<Type> chain) {
             if (j is JArray) {
                 Type et = t.IsArray ? t.GetElementType() : t.GetGenericArguments()[0];
@@ -260,13 +261,14 @@ namespace UnityEngine {
                 }
                 return so;
             }
-            if (!(j is JObject) || owner == null) return j.ToObject(t);
+            if (!(j is JObject) || owner == null || !typeof(Object).IsAssignableFrom(t)) return j.ToObject(t); // values (vectors, curves) as they are
             GameObject child = NewChild(owner, j["name"] != null ? (string)j["name"] : name);
             Type type = j["script"] != null ? Engine.FindType((string)j["script"], t == typeof(GameObject) ? typeof(Component) : t) : t;
             if (type == typeof(GameObject)) return child;
             Component c = type == typeof(Transform) ? child.transform : child.AddComponent(type);
             Wire(c, (JObject)j, depth, chain);
             Fill(c, depth + 1, chain);
+            Wire(c, new JObject(((JObject)j).Properties().Where(p => p.Value.Type == JTokenType.Null)), depth, chain); // null stays empty
             return t == typeof(GameObject) ? child : (object)c;
         }
 

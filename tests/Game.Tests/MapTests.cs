@@ -104,14 +104,21 @@ public class MapTests {
             Assert.True(game.RunUntil(() => LoginManager.Instance.IsLoggedIn && FB.IsLoggedIn), game.Log);
             game.Do("click MapUI_portrait(Clone)/_SettingsButton");
             Assert.True(game.RunUntil(() => SettingsUI.IsUIWindowOpen()), game.Log);
-            SettingsUI.Instance._MusicSlider.sliderValue = 0.25f;
-            Assert.Equal(0.25f, SoundManager.Instance.GetMusicVolume());
+            // A drag along each slider's collider, seen through the window camera, sets it from where the finger is.
+            Func<UISlider, float, Vector3> at = (s, f) => { Bounds b = s.GetComponent<BoxCollider>().bounds; return WindowStackController.Instance._FocusedCamera.WorldToScreenPoint(new Vector3(Mathf.Lerp(b.min.x, b.max.x, f), b.center.y, b.center.z)); };
+            foreach (var (slider, to) in new[] { (SettingsUI.Instance._MusicSlider, 0.25f), (SettingsUI.Instance._FXSlider, 0.6f) }) {
+                Vector3 a = at(slider, 0.9f), b = at(slider, to);
+                game.Do(FormattableString.Invariant($"drag {a.x} {a.y} {b.x} {b.y}"));
+            }
+            Assert.Equal(0.25f, SoundManager.Instance.GetMusicVolume(), 3);
+            Assert.Equal(0.6f, SoundManager.Instance.GetSoundVolume(), 3);
             game.Do("click SettingsUI/_LogOutButton");
             Assert.True(game.RunUntil(() => !LoginManager.Instance.IsLoggedIn && !FB.IsLoggedIn), game.Log);
             // The same button logs in again: the window closes, then the Facebook login follows.
             game.Do("click SettingsUI/_LogOutButton");
             Assert.True(game.RunUntil(() => !SettingsUI.IsUIWindowOpen() && LoginManager.Instance.IsLoggedIn && FB.IsLoggedIn), game.Log);
-            Assert.Equal(0.25f, PlayerPrefs.GetFloat("SoundManager_Music_Volume", -1f));
+            Assert.Equal(0.25f, PlayerPrefs.GetFloat("SoundManager_Music_Volume", -1f), 3);
+            Assert.Equal(0.6f, PlayerPrefs.GetFloat("SoundManager_SFX_Volume", -1f), 3);
         }
     }
 
