@@ -98,19 +98,27 @@ public class MapTests {
     }
 
     [Fact]
-    public void MapSettingsChangeTheVolumeAndSignOut() {
+    public void MapSettingsChangeTheVolumeSignOutAndInAgain() {
         using (var game = Map(("001", 1))) {
             LoginManager.Instance.PerformFacebookLogin();
             Assert.True(game.RunUntil(() => LoginManager.Instance.IsLoggedIn && FB.IsLoggedIn), game.Log);
             game.Do("click MapUI_portrait(Clone)/_SettingsButton");
             Assert.True(game.RunUntil(() => SettingsUI.IsUIWindowOpen()), game.Log);
-            SettingsUI.Instance._MusicSlider.sliderValue = 0.25f;
-            Assert.Equal(0.25f, SoundManager.Instance.GetMusicVolume());
+            // A drag along each slider's collider, seen through the window camera, sets it from where the finger is.
+            Func<UISlider, float, Vector3> at = (s, f) => { Bounds b = s.GetComponent<BoxCollider>().bounds; return WindowStackController.Instance._FocusedCamera.WorldToScreenPoint(new Vector3(Mathf.Lerp(b.min.x, b.max.x, f), b.center.y, b.center.z)); };
+            foreach (var (slider, to) in new[] { (SettingsUI.Instance._MusicSlider, 0.25f), (SettingsUI.Instance._FXSlider, 0.6f) }) {
+                Vector3 a = at(slider, 0.9f), b = at(slider, to);
+                game.Do(FormattableString.Invariant($"drag {a.x} {a.y} {b.x} {b.y}"));
+            }
+            Assert.Equal(0.25f, SoundManager.Instance.GetMusicVolume(), 3);
+            Assert.Equal(0.6f, SoundManager.Instance.GetSoundVolume(), 3);
             game.Do("click SettingsUI/_LogOutButton");
             Assert.True(game.RunUntil(() => !LoginManager.Instance.IsLoggedIn && !FB.IsLoggedIn), game.Log);
-            game.Do("click SettingsUI/_CloseButton");
-            Assert.True(game.RunUntil(() => !SettingsUI.IsUIWindowOpen()), game.Log);
-            Assert.Equal(0.25f, PlayerPrefs.GetFloat("SoundManager_Music_Volume", -1f));
+            // The same button logs in again: the window closes, then the Facebook login follows.
+            game.Do("click SettingsUI/_LogOutButton");
+            Assert.True(game.RunUntil(() => !SettingsUI.IsUIWindowOpen() && LoginManager.Instance.IsLoggedIn && FB.IsLoggedIn), game.Log);
+            Assert.Equal(0.25f, PlayerPrefs.GetFloat("SoundManager_Music_Volume", -1f), 3);
+            Assert.Equal(0.6f, PlayerPrefs.GetFloat("SoundManager_SFX_Volume", -1f), 3);
         }
     }
 
@@ -168,6 +176,14 @@ public class MapTests {
             Assert.Null(MapProgressController.Instance.IslandToUnlock);
             Assert.True(game.RunUntil(() => WorldMap.Instance.CanBeInteractedWith, 20), game.Log);
             Assert.NotNull(PlayerHost.FindObject("WorldMap/Area2/MapTokenCluster/Slot0/MainPlayerMapToken"));
+        }
+    }
+
+    [Fact]
+    public void BackKeyOnTheAreaMapBeforeAnyLevelPopupOffersToQuit() {
+        using (var game = Map()) {
+            game.Do("key Escape");
+            Assert.True(LeaveGamePopUp.IsUIWindowOpen() && LeaveGamePopUp.Instance._exitGameRoot.activeSelf, game.Log);
         }
     }
 }
