@@ -12,6 +12,30 @@ public class LevelJobTests {
     static Match3Controller M3 { get { return Match3Controller.Instance; } }
     static Game Model { get { return M3.ModelInterface.GetClonedGameState(); } }
 
+    // Drags the possible match that ranks highest until the level ends.
+    static void PlayToTheEnd(GameSession game, Func<PossibleMatchInfo, int> rank) {
+        for (int moves = 0; moves < 60 && !M3.ModelInterface.IsGameEnding; moves++) {
+            int turns = (int)M3.ModelInterface.LevelTurnsRemaining;
+            Assert.True(game.RunUntil(() => GameTouchManager.Instance.IsHandlingTouches && !M3.IsAnimatingBoard || M3.ModelInterface.IsGameEnding, 20), game.Log);
+            if (M3.ModelInterface.IsGameEnding) break;
+            PossibleMatchInfo m = Model.Board.PossibleMatches.OrderByDescending(rank).First();
+            Vector2 a = ScreenOf(m.MoveableGem.Position), b = ScreenOf(m.MoveableGem.Position + BoardUtils.GetOffsetFromDirection(m.Direction));
+            game.Do(FormattableString.Invariant($"drag {a.x} {a.y} {b.x} {b.y}"));
+            game.RunUntil(() => M3.ModelInterface.LevelTurnsRemaining < turns || M3.ModelInterface.IsGameEnding, 10);
+        }
+    }
+
+    [Fact]
+    public void AHomeLevelWonByGuidingTheMoshlingHomeShowsTheResults() {
+        using (GameSession game = StartLevel("006")) {
+            PlayToTheEnd(game, m => {
+                GemUtils.GetGemTypeColorFromBitmask(((HomeLevelModeInfo)Model.Players[0].LevelMode.GetLevelModeInfo()).CurrentTarget, out GemType type, out GemColor colour);
+                return m.AllGems[0].Color == colour ? 1 : 0;
+            });
+            Assert.True(game.RunUntil(() => UIWindow<LevelResultsUI>.IsUIWindowOpen(), 30), game.Log);
+        }
+    }
+
     [Fact]
     public void AFirstWinPostsTheLevelsStoryToTheSignedInPlayersTimeline() {
         using (GameSession game = BootPortrait()) {
