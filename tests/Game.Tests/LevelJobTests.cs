@@ -37,6 +37,19 @@ public class LevelJobTests {
     }
 
     [Fact]
+    public void ADigLevelLostCountsTheRowsDownToTheMoshlingAndDiggingToItWins() {
+        using (GameSession game = StartLevel("003")) {
+            game.Do("LoseGame");
+            Assert.True(game.RunUntil(() => UIWindow<GameFailedSmallPopup>.IsUIWindowOpen(), 30), game.Log);
+            Assert.Equal("Only 7 rows to go!", GameFailedSmallPopup.Instance._ProgressMessageLabel.text);
+        }
+        using (GameSession game = StartLevel("003")) {
+            PlayToTheEnd(game, m => m.AllGems.Max(g => g.Position.y));
+            Assert.True(game.RunUntil(() => UIWindow<LevelResultsUI>.IsUIWindowOpen(), 30), game.Log);
+        }
+    }
+
+    [Fact]
     public void AFirstWinPostsTheLevelsStoryToTheSignedInPlayersTimeline() {
         using (GameSession game = BootPortrait()) {
             ServerTests.Login(game);
