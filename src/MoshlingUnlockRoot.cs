@@ -4,8 +4,8 @@ using UnityEngine;
 
 /// <summary>
 /// The screen that shows a rescued moshling after a level. ShowForMoshling loads it if needed,
-/// shows it for that moshling and then calls onShown; StartRescueAnim plays the rescue and hides
-/// the screen again, then reports.
+/// shows it for that moshling and then calls onShown; StartRescueAnim plays the rescue, hides
+/// the screen again and gives the treehouse behind it its close button back, then reports.
 /// </summary>
 public class MoshlingUnlockRoot : DependableSingleton<MoshlingUnlockRoot>
 {
@@ -67,6 +67,7 @@ public class MoshlingUnlockRoot : DependableSingleton<MoshlingUnlockRoot>
 			yield return new WaitForSeconds(RESCUE_TIME);
 		}
 		gameObject.SetActive(false);
+		MoshlingCollectionRoot.Instance._MoshlingTreehouseUI.EnableContinueButton();
 		if (onComplete != null)
 		{
 			onComplete();

@@ -130,6 +130,24 @@ public class LevelJobTests {
     }
 
     [Fact]
+    public void ARescueEndsInTheTreehouseWhoseCloseButtonLeadsBackToTheMap() {
+        using (GameSession game = BootPortrait()) {
+            foreach (string id in new[] { "001", "002" }) PlayerData.Instance.LevelScores[id] = 1000;
+            game.PlayLevel("003"); // rescues Jeepers, the last of set 1
+            game.Do("WinGame");
+            Assert.True(game.RunUntil(() => UIWindow<LevelResultsUI>.IsUIWindowOpen(), 30), game.Log);
+            game.Do("click _ContinueButton");
+            game.Do("click _ContinueButton");
+            GameObject close = MoshlingCollectionRoot.Instance._MoshlingTreehouseUI._CloseButton_Portrait;
+            Assert.True(game.RunUntil(() => MoshlingUnlockRoot.Instance != null && MoshlingUnlockRoot.Instance.gameObject.activeSelf, 30), game.Log);
+            Assert.False(close.activeInHierarchy);
+            Assert.True(game.RunUntil(() => !MoshlingUnlockRoot.Instance.gameObject.activeSelf && close.activeInHierarchy, 10), game.Log);
+            game.Do("click _MoshlingTreehouseUI/_CloseButton_Portrait");
+            Assert.True(game.RunUntil(() => Application.loadedLevelName == "Area1", 30), game.Log);
+        }
+    }
+
+    [Fact]
     public void AnIdleBoardPulsesAPossibleMatchUntilAMoveIsMade() {
         using (GameSession game = StartLevel("001")) {
             Assert.All(M3.GameView.BoardView.GemViews, g => Assert.True(g.scale < 1.05f));
