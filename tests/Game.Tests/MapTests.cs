@@ -135,6 +135,23 @@ public class MapTests {
     }
 
     [Fact]
+    public void TreehouseUpAndDownMoveBetweenTheAreasTwoCollectionSets() {
+        // Level 002 rescues Pip of set 2, level 003 Jeepers of set 1.
+        using (var game = Map(("001", 1), ("002", 1), ("003", 1))) {
+            MoshlingTreehouseUI treehouse = MoshlingCollectionRoot.Instance._MoshlingTreehouseUI;
+            Func<string> shown = () => treehouse.GetCurrentMoshlingCollectionSet()?.GetComponentsInChildren<UILabel>().FirstOrDefault(l => l.name == "_MoshlingNameLabel")?.text;
+            game.Do("click MapUI_portrait(Clone)/_MoshlingCollectionButton");
+            Assert.True(game.RunUntil(() => shown() == "Jeepers" && treehouse._UpButton_Portrait.activeInHierarchy), game.Log);
+            Assert.False(treehouse._DownButton_Portrait.activeInHierarchy);
+            game.Do("click _MoshlingTreehouseUI/_UpButton_Portrait");
+            Assert.True(game.RunUntil(() => shown() == "Pip" && treehouse._DownButton_Portrait.activeInHierarchy), game.Log);
+            Assert.False(treehouse._UpButton_Portrait.activeInHierarchy);
+            game.Do("click _MoshlingTreehouseUI/_DownButton_Portrait");
+            Assert.True(game.RunUntil(() => shown() == "Jeepers"), game.Log);
+        }
+    }
+
+    [Fact]
     public void WorldMapOpensTheNextIslandOnceTheFirstAreaIsDone() {
         using (var game = new GameSession()) {
             game.Start();
