@@ -10,6 +10,7 @@ using CommonTypes;
  */
 
 [ScenePrefab]
+[Dependency(typeof(BoostManager))] // a finished tutorial commits its boosts, also on the world map
 public class TutorialView : UIWindow<TutorialView> 
 {
 	/// <summary>

@@ -109,8 +109,9 @@ public sealed class GameSession : IDisposable {
         return game;
     }
 
-    /// <summary>LoadLevel, then frames until the board is built and takes input, nothing animating.</summary>
+    /// <summary>LoadLevel with the level's tutorials seen (TutorialTests run them), then frames until the board is built and takes input, nothing animating.</summary>
     public void PlayLevel(string id) {
+        foreach (TutorialData.TutorialDataTrigger trigger in TutorialData.TriggerValues) TutorialManager.Instance.SetTutorialComplete(id, trigger);
         LoadLevel(id);
         Match3Controller m3 = null;
         Assert.True(RunUntil(() => (m3 = Match3Controller.Instance) != null && m3.GameView != null && m3.GameView.BoardView.GetGemViewAtGridPosition(new CommonTypes.Vector2Int(0, 0)) != null

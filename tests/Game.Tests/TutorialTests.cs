@@ -6,8 +6,9 @@ using UnityEngine;
 using Xunit;
 using static GameSession;
 
-// The shipped tutorial (Config-src/Tutorials/Level002Swap.json): after the intro of level 002, a
-// text stage ended by a tap, then a swap stage ended by making the shown swap.
+// The shipped tutorials (Config-src/Tutorials), one per trigger the game fires: after the intro of
+// level 002 a text stage ended by a tap, then a swap stage ended by making the shown swap; the
+// others as the tests below run them.
 public class TutorialTests {
     const TutorialData.TutorialDataTrigger After = TutorialData.TutorialDataTrigger.AFTER_LEVEL_INTRO;
     static Match3Controller M3 { get { return Match3Controller.Instance; } }
@@ -86,6 +87,63 @@ public class TutorialTests {
             tutorials.GameProgressOccurredOnLevel("002");
             Assert.True(tutorials.HasTutorialBeenCompleted("002", TutorialData.TutorialDataTrigger.NONE));
             Assert.Null(tutorials.GetUnseenTutorial("002", After));
+        }
+    }
+
+    // Frames until the stage shows, then a second for it to fade in and take input.
+    static void AwaitStage(GameSession game, TutorialStageData.TutorialStageType type, Func<bool> also = null) {
+        Assert.True(game.RunUntil(() => StageShown(type) && (also == null || also()), 40), game.Log);
+        game.RunUntil(() => false, 1);
+    }
+
+    [Fact]
+    public void TheWorldMapTutorialPointsAtTheUnlockedIslandWhichOpensIt() {
+        using (var game = new GameSession()) {
+            Boot(game);
+            foreach (string level in new[] { "001", "002", "003", "004", "Gate1" }) PlayerData.Instance.RegisterNewScore(new Stage(level, 1000, 3), true);
+            MapProgressController.Instance.AreaCompleted("Area1");
+            SceneLoader.Instance.DownloadAndLoadScene("WorldMap_Portrait", true, () => { });
+            AwaitStage(game, TutorialStageData.TutorialStageType.POINT_AT_WORLD_MAP_ISLAND);
+            game.Do("click WorldMap/Area2");
+            Assert.True(game.RunUntil(() => Application.loadedLevelName == "Area2", 30), game.Log);
+            Assert.True(TutorialManager.Instance.HasTutorialBeenCompleted("WORLD_MAP", TutorialData.TutorialDataTrigger.WORLD_MAP_ISLAND_REACHED));
+        }
+    }
+
+    [Fact]
+    public void ThePreLevelTutorialGivesAnExtraMovesBoostToPickOnTheSelectionScreen() {
+        using (var game = new GameSession()) {
+            Boot(game);
+            LoadLevel("005");
+            AwaitStage(game, TutorialStageData.TutorialStageType.INGAME_BOOST_SELECT);
+            Assert.True(TutorialManager.Instance.IsBoostUnlocked(BoostType.EXTRA_TURNS));
+            game.Do("click TutorialView/Portrait Collider Helper"); // the tap-through over the boost button (portrait)
+            Assert.True(game.RunUntil(() => !UIWindow<TutorialView>.IsUIWindowOpen(), 10), game.Log);
+            Assert.True(TutorialManager.Instance.HasTutorialBeenCompleted("005", TutorialData.TutorialDataTrigger.OPEN_PRE_LEVEL_UI));
+            Assert.True(BoostSelectionUI.Instance._ExtraMovesButton.IsVisuallyActive);
+            int turns = (int)M3.ModelInterface.LevelTurnsRemaining;
+            game.Do("click BoostSelectionUI/_PlayButton");
+            Assert.True(game.RunUntil(() => GameTouchManager.Instance.IsHandlingTouches && (int)M3.ModelInterface.LevelTurnsRemaining == turns + new ExtraMovesSettings().TurnsToAward, 20), game.Log);
+        }
+    }
+
+    [Fact]
+    public void InGameTutorialsRunBeforeTheIntroAndOnReachingTheDigLevelsLastRows() {
+        using (var game = new GameSession()) {
+            Boot(game);
+            LoadLevel("004");
+            AwaitStage(game, TutorialStageData.TutorialStageType.TEXT);
+            game.Do("click TutorialView/_FullScreenTouchCollider");
+            Assert.True(game.RunUntil(() => !UIWindow<TutorialView>.IsUIWindowOpen() && M3.GameView.BoardView.GetGemViewAtGridPosition(new Vector2Int(0, 0)) != null, 30), game.Log);
+        }
+        using (var game = new GameSession()) {
+            Boot(game);
+            LoadLevel("003"); // all eight rows show at once: the dig level's last rows are reached at its start
+            AwaitStage(game, TutorialStageData.TutorialStageType.TEXT);
+            Assert.Equal("TUTORIAL_003_LAST_ROWS", View.CurrentTutorialStage.TextKey);
+            game.Do("click TutorialView/_FullScreenTouchCollider");
+            Assert.True(game.RunUntil(() => !UIWindow<TutorialView>.IsUIWindowOpen(), 10), game.Log);
+            Assert.True(TutorialManager.Instance.HasTutorialBeenCompleted("003", TutorialData.TutorialDataTrigger.DUG_TO_LAST_LEVEL));
         }
     }
 }
