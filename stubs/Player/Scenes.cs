@@ -44,9 +44,9 @@ namespace Player {
             Scene("DisabledSmokeTestRunner", R("DisabledSmokeTestRunner", "DisabledSmokeTestRunner")),
             Scene("BoostAnimationTest", R("BoostAnimationTest", "BoostAnimationTest")),
             Scene("GemAnimationTest", R("GemAnimationTest", "GemAnimationTest")),
-            Scene("DooberTest", R("DooberTest", "DooberTest")),
-            Scene("MoshlingCollection_Startup", R("MoshlingCollection_Startup", "MoshlingCollection_Startup"),
-                R("MoshlingCollectionRoot", "MoshlingCollectionRoot")),
+            Scene("DooberTest", R("WindowStackSetup", "WindowStackSetup"), R("DooberTest", "DooberTest")),
+            Scene("MoshlingCollection_Startup", R("SceneDependencies", "SceneDependencies"), R("WindowStackSetup", "WindowStackSetup"),
+                R("GameTouchManager", "GameTouchManager"), R("MoshlingCollection_Startup", "MoshlingCollection_Startup"), R("MoshlingCollectionRoot", "MoshlingCollectionRoot")),
         };
 
         // Area scenes ("Area1", "Area2", ...): the map area (named like the scene), its camera and UI.

@@ -239,6 +239,25 @@ public class QaTests {
     }
 
     [Fact]
+    public void TheCollectionUnlockAndDooberScenesRunAfterABoot() {
+        using (var game = new GameSession()) {
+            PlayerHost.SetScreenSize(720, 1280);
+            Boot(game);
+            // The unlock scene rescues Jeepers in the treehouse, whose close button then shows.
+            Application.LoadLevel("MoshlingCollection_Startup");
+            Assert.True(game.RunUntil(() => MoshlingUnlockRoot.Instance != null && MoshlingUnlockRoot.Instance.gameObject.activeSelf, 5), game.Log);
+            Assert.Equal("Jeepers", MoshlingUnlockRoot.Instance.Moshling.DisplayName);
+            Assert.True(game.RunUntil(() => MoshlingCollectionRoot.Instance._MoshlingTreehouseUI._CloseButton_Portrait.activeInHierarchy, 10), game.Log);
+            Assert.DoesNotContain("EXCEPTION", game.Log);
+            // A tap in the doober scene sends doobers over the window stack.
+            Application.LoadLevel("DooberTest");
+            game.RunUntil(() => false, 0.5f);
+            game.Do("touch 360 640");
+            Assert.True(game.RunUntil(() => WindowStackController.Instance._FocusedParent.GetComponentsInChildren<Doober>().Length > 0, 2), game.Log);
+        }
+    }
+
+    [Fact]
     public void TheEditorScenePlaysAHandedInLevelAndEndsItInPlace() {
         using (var game = new GameSession()) {
             PlayerHost.SetScreenSize(720, 1280);
