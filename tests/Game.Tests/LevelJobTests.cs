@@ -12,6 +12,43 @@ public class LevelJobTests {
     static Match3Controller M3 { get { return Match3Controller.Instance; } }
     static Game Model { get { return M3.ModelInterface.GetClonedGameState(); } }
 
+    // Drags the possible match that ranks highest until the level ends.
+    static void PlayToTheEnd(GameSession game, Func<PossibleMatchInfo, int> rank) {
+        for (int moves = 0; moves < 60 && !M3.ModelInterface.IsGameEnding; moves++) {
+            int turns = (int)M3.ModelInterface.LevelTurnsRemaining;
+            Assert.True(game.RunUntil(() => GameTouchManager.Instance.IsHandlingTouches && !M3.IsAnimatingBoard || M3.ModelInterface.IsGameEnding, 20), game.Log);
+            if (M3.ModelInterface.IsGameEnding) break;
+            PossibleMatchInfo m = Model.Board.PossibleMatches.OrderByDescending(rank).First();
+            Vector2 a = ScreenOf(m.MoveableGem.Position), b = ScreenOf(m.MoveableGem.Position + BoardUtils.GetOffsetFromDirection(m.Direction));
+            game.Do(FormattableString.Invariant($"drag {a.x} {a.y} {b.x} {b.y}"));
+            game.RunUntil(() => M3.ModelInterface.LevelTurnsRemaining < turns || M3.ModelInterface.IsGameEnding, 10);
+        }
+    }
+
+    [Fact]
+    public void AHomeLevelWonByGuidingTheMoshlingHomeShowsTheResults() {
+        using (GameSession game = StartLevel("006")) {
+            PlayToTheEnd(game, m => {
+                GemUtils.GetGemTypeColorFromBitmask(((HomeLevelModeInfo)Model.Players[0].LevelMode.GetLevelModeInfo()).CurrentTarget, out GemType type, out GemColor colour);
+                return m.AllGems[0].Color == colour ? 1 : 0;
+            });
+            Assert.True(game.RunUntil(() => UIWindow<LevelResultsUI>.IsUIWindowOpen(), 30), game.Log);
+        }
+    }
+
+    [Fact]
+    public void ADigLevelLostCountsTheRowsDownToTheMoshlingAndDiggingToItWins() {
+        using (GameSession game = StartLevel("003")) {
+            game.Do("LoseGame");
+            Assert.True(game.RunUntil(() => UIWindow<GameFailedSmallPopup>.IsUIWindowOpen(), 30), game.Log);
+            Assert.Equal("Only 7 rows to go!", GameFailedSmallPopup.Instance._ProgressMessageLabel.text);
+        }
+        using (GameSession game = StartLevel("003")) {
+            PlayToTheEnd(game, m => m.AllGems.Max(g => g.Position.y));
+            Assert.True(game.RunUntil(() => UIWindow<LevelResultsUI>.IsUIWindowOpen(), 30), game.Log);
+        }
+    }
+
     [Fact]
     public void AFirstWinPostsTheLevelsStoryToTheSignedInPlayersTimeline() {
         using (GameSession game = BootPortrait()) {
@@ -89,6 +126,24 @@ public class LevelJobTests {
             } finally {
                 Cheats.AlwaysShowMoshlingReward = false;
             }
+        }
+    }
+
+    [Fact]
+    public void ARescueEndsInTheTreehouseWhoseCloseButtonLeadsBackToTheMap() {
+        using (GameSession game = BootPortrait()) {
+            foreach (string id in new[] { "001", "002" }) PlayerData.Instance.LevelScores[id] = 1000;
+            game.PlayLevel("003"); // rescues Jeepers, the last of set 1
+            game.Do("WinGame");
+            Assert.True(game.RunUntil(() => UIWindow<LevelResultsUI>.IsUIWindowOpen(), 30), game.Log);
+            game.Do("click _ContinueButton");
+            game.Do("click _ContinueButton");
+            GameObject close = MoshlingCollectionRoot.Instance._MoshlingTreehouseUI._CloseButton_Portrait;
+            Assert.True(game.RunUntil(() => MoshlingUnlockRoot.Instance != null && MoshlingUnlockRoot.Instance.gameObject.activeSelf, 30), game.Log);
+            Assert.False(close.activeInHierarchy);
+            Assert.True(game.RunUntil(() => !MoshlingUnlockRoot.Instance.gameObject.activeSelf && close.activeInHierarchy, 10), game.Log);
+            game.Do("click _MoshlingTreehouseUI/_CloseButton_Portrait");
+            Assert.True(game.RunUntil(() => Application.loadedLevelName == "Area1", 30), game.Log);
         }
     }
 
