@@ -681,6 +681,7 @@ public class MapArea : SingletonBehaviour<MapArea>
 		
 		// _aboutToPlayUnlockSequence blocks interaction during this delay.
 		yield return new WaitForSeconds(0.5f);
+		_aboutToPlayUnlockSequence = false;
 		
 		_hasPlayedInitialUnlockSequence = true;
 
@@ -704,8 +705,6 @@ public class MapArea : SingletonBehaviour<MapArea>
 			// Saves the nodes just marked as seen.
 			SingletonBehaviour<SaveManager>.Instance.Commit();
 		}
-		
-		_aboutToPlayUnlockSequence = false;
 	}
 
 	/// <summary>
