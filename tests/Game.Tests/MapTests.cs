@@ -197,10 +197,12 @@ public class MapTests {
     }
 
     [Fact]
-    public void BackKeyOnTheAreaMapBeforeAnyLevelPopupOffersToQuit() {
+    public void BackKeyOnTheAreaMapClosesTheLevelPopupItOpensOnArrivalAndOffersToQuit() {
         using (var game = Map()) {
+            // From the menu the map opens its furthest level's popup (D1).
+            Assert.True(MapLevelPortraitPopup.IsUIWindowOpen() && MapLevelPortraitPopup.Instance.CurrentLevel == "001", game.Log);
             game.Do("key Escape");
-            Assert.True(LeaveGamePopUp.IsUIWindowOpen() && LeaveGamePopUp.Instance._exitGameRoot.activeSelf, game.Log);
+            Assert.True(!MapLevelPortraitPopup.IsUIWindowOpen() && LeaveGamePopUp.IsUIWindowOpen() && LeaveGamePopUp.Instance._exitGameRoot.activeSelf, game.Log);
         }
     }
 }
