@@ -608,8 +608,7 @@ public class Match3Controller : DependableSingleton<Match3Controller>
 
     void PlayerSelectedRetryAfterWin()
     {
-        // Set prizes are paid only on a retry after a win; other exits from the results screen do
-        // not call this.
+        // Set prizes are paid on a retry after a win, as on Continue.
         AwardCompletedSetIfNecessary();
         QuitGame( GameToMapExchangeData.ReasonForChange.won, AfterQuitFunctionality.SAME_LEVEL );
     }
@@ -663,6 +662,7 @@ public class Match3Controller : DependableSingleton<Match3Controller>
         else
             UIWindow<LevelResultsUI_old>.CloseUIWindow();
 
+        AwardCompletedSetIfNecessary();
         if ( SingletonBehaviour<ABTestData>.Instance.UseNewLevelResultsFlow)
             LaunchMoshlingCollectionIfSetCompletedOrQuit();
         else

@@ -134,10 +134,15 @@ public class LevelJobTests {
         using (GameSession game = BootPortrait()) {
             foreach (string id in new[] { "001", "002" }) PlayerData.Instance.LevelScores[id] = 1000;
             game.PlayLevel("003"); // rescues Jeepers, the last of set 1
+            Bank bank = PlayerData.Instance.Bank;
+            int soft = bank.SoftCurrency.Amount, hard = bank.HardCurrency.Amount;
             game.Do("WinGame");
             Assert.True(game.RunUntil(() => UIWindow<LevelResultsUI>.IsUIWindowOpen(), 30), game.Log);
             game.Do("click _ContinueButton");
             game.Do("click _ContinueButton");
+            // Continue pays the completed set's prizes too (H2), as Retry does.
+            MoshlingGroup group = MoshlingLoader.LoadMoshlingGroup("1");
+            Assert.Equal((soft + group.CollectSoftPrize, hard + group.CollectHardPrize), (bank.SoftCurrency.Amount, bank.HardCurrency.Amount));
             GameObject close = MoshlingCollectionRoot.Instance._MoshlingTreehouseUI._CloseButton_Portrait;
             Assert.True(game.RunUntil(() => MoshlingUnlockRoot.Instance != null && MoshlingUnlockRoot.Instance.gameObject.activeSelf, 30), game.Log);
             Assert.False(close.activeInHierarchy);
