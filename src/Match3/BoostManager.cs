@@ -444,7 +444,7 @@ namespace Match3
 
 			public override object GetSerializableData()
 			{
-				return _dictionary;
+				return _dictionary.ToDictionary(kvp => kvp.Key.ToString(), kvp => kvp.Value.GetSerializableData());
 			}
 
 			public override bool Equals(Saveable other)
@@ -529,8 +529,7 @@ namespace Match3
 
 				Type type = System.Reflection.Assembly.GetExecutingAssembly().GetType(typeString);
 
-				// The unboxed value must be a boxed int, or the cast throws.
-				int count = (int)asDict["count"];
+				int count = Convert.ToInt32(asDict["count"]);
 
 				Init(type, count);
 			}

@@ -141,6 +141,27 @@ public class DataTests {
     }
 
     [Fact]
+    public void BoostsBoughtInOneRunAreThereInTheNext() {
+        GameSession game = Boot();
+        string dataPath = game.DataPath;
+        try {
+            Match3.BoostManager.Load();
+            Assert.True(game.RunUntil(() => Match3.BoostManager.IsReady, 5), game.Log);
+            Match3.BoostManager.Instance.AwardBoost(Match3.BoostType.HAMMER, Match3.BoostManager.BoostSource.sales, 2);
+        } finally {
+            End(game);
+        }
+        game = Boot(dataPath);
+        try {
+            Match3.BoostManager.Load();
+            Assert.True(game.RunUntil(() => Match3.BoostManager.IsReady, 5), game.Log);
+            Assert.Equal(2, Match3.BoostManager.Instance.GetCountForBoost(typeof(Match3.HammerBoost)));
+        } finally {
+            End(game);
+        }
+    }
+
+    [Fact]
     public void PlayerStateSavedInOneRunIsThereInTheNext() {
         GameSession game = Boot();
         string dataPath = game.DataPath;
