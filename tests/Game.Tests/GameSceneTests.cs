@@ -125,6 +125,24 @@ public class GameSceneTests {
     }
 
     [Fact]
+    public void AShieldTakenIntoTheBossLevelDeflectsTheBossAndPlayGoesOn() {
+        using (GameSession game = StartLevel("008")) {
+            TutorialManager.Instance.BoostUnlocked(BoostType.PERSISTENT_SHIELD);
+            BoostManager.Instance.AwardBoost(typeof(PersistentShieldBoost), BoostManager.BoostSource.game, 1);
+            game.RunUntil(() => false, 0.5f);
+            game.Do("click InGameBoostHolder/_ShieldButton");
+            // The boss acts after every turn: its first shot hits the shield, then the board takes moves again.
+            for (int move = 0; move < 2; move++) {
+                Assert.True(game.RunUntil(() => GameTouchManager.Instance.IsHandlingTouches && !M3.IsAnimatingBoard, 20), game.Log);
+                PossibleMatchInfo m = Model.Board.PossibleMatches.First();
+                Vector2 a = ScreenOf(m.MoveableGem.Position), b = ScreenOf(Other(m));
+                game.Do(FormattableString.Invariant($"drag {a.x} {a.y} {b.x} {b.y}"));
+            }
+            Assert.True(game.RunUntil(() => UnityEngine.Object.FindObjectOfType<BossShieldAnimator>() != null && !M3.IsAnimatingBoard, 20), game.Log);
+        }
+    }
+
+    [Fact]
     public void AShuffleBoostRearrangesTheBoardAndTakesOneBoost() {
         using (GameSession game = StartLevel("001")) {
             TutorialManager.Instance.BoostUnlocked(BoostType.SHUFFLE);
