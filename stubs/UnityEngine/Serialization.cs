@@ -252,6 +252,7 @@ namespace UnityEngine {
             if (j.Type == JTokenType.String && (string)j == "." && typeof(Component).IsAssignableFrom(t) && owner != null) {
                 return owner.GetComponent(t) ?? owner.AddComponent(t); // a component on the object itself
             }
+            if (j.Type == JTokenType.String && t == typeof(AnimationClip)) return AnimationEvents.LoadClip((string)j); // a clip with its shipped length and events
             if (j.Type == JTokenType.String && typeof(Object).IsAssignableFrom(t)) return Resources.BlankAsset(t, (string)j); // an asset by name
             if (j is JObject && typeof(ScriptableObject).IsAssignableFrom(t)) { // an asset: blank, then the values given
                 object so = Blank(t, name, owner, depth, chain, 0);

@@ -162,4 +162,23 @@ public class LevelJobTests {
             Assert.False(game.RunUntil(() => M3.GameView.BoardView.GemViews.Any(g => g.scale > 1.05f), 4), game.Log);
         }
     }
+
+    [Fact]
+    public void AMoveThatLeavesNoMoveShowsTheOwlReshuffleAndPlayGoesOn() {
+        using (GameSession game = BootPortrait()) {
+            // Level 001 with a board of no line of three but one move, whose refill (seed 1) leaves no move.
+            LevelDescription level = (LevelDescription)LevelDescriptionUtils.ConstructCorrectLevelDescription("001");
+            level.GemData = Enumerable.Range(0, 64).Select(i => ((int)GemType.NORMAL << 4) | (i == 2 ? 4 : (i % 8 + 2 * (i / 8)) % 5 + 1)).ToArray();
+            level.RandomSeed = 1;
+            foreach (TutorialData.TutorialDataTrigger trigger in TutorialData.TriggerValues) TutorialManager.Instance.SetTutorialComplete("001", trigger);
+            MapProgressController.Instance.CurrentLevelID = "001";
+            SelfInstantiatingSingletonBehaviour<SceneLoader>.Instance.DownloadAndLoadScene("Game", new MenuToGameExchangeData(level), true, () => { });
+            Assert.True(game.RunUntil(() => M3 != null && M3.GameView != null && GameTouchManager.Instance.IsHandlingTouches && !M3.IsAnimatingBoard), game.Log);
+            PossibleMatchInfo m = Model.Board.PossibleMatches.Single();
+            Vector2 a = ScreenOf(m.MoveableGem.Position), b = ScreenOf(m.MoveableGem.Position + BoardUtils.GetOffsetFromDirection(m.Direction));
+            game.Do(FormattableString.Invariant($"drag {a.x} {a.y} {b.x} {b.y}"));
+            Assert.True(game.RunUntil(() => GameVisuals.Instance._GameHUD._ReshuffleMessageHUDUI._ReshuffleMessage.locaKey == "HUD_RESHUFFLE_MESSAGE", 10), game.Log);
+            Assert.True(game.RunUntil(() => GameTouchManager.Instance.IsHandlingTouches && !M3.IsAnimatingBoard && Model.Board.PossibleMatches.Any(), 20), game.Log);
+        }
+    }
 }
