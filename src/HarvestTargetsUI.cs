@@ -173,7 +173,11 @@ public class HarvestTargetsUI : MonoBehaviour
 	
 	private void EffectVisuallyComplete(HarvestTargetElement element, Dictionary<int,int> nextHarvestTargetTotals)
 	{
-		element.SetValue(nextHarvestTargetTotals[element.Bitmask]);
+		// Every gem flies to the first element, so each landing refreshes every target's count.
+		foreach (HarvestTargetElement target in _currentHarvestTargetElements)
+		{
+			target.SetValue(nextHarvestTargetTotals[target.Bitmask]);
+		}
 		
 		--_matchesToHandle;
 
