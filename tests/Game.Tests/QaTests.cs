@@ -189,20 +189,19 @@ public class QaTests {
             // The QA replay scene takes the pulled recording (its level hash matches this level data) into the game scene.
             Application.LoadLevel("QAReplayLauncher");
             Assert.True(game.RunUntil(() => Application.loadedLevelName == "Game" && Match3Controller.Instance != null && Match3Controller.Instance.ModelInterface != null), game.Log);
-            // The board is taken when the model's end of game reaches the main thread: the model thread has then
-            // played every recorded move, and the win's own board effects (GoBananas) are only asked for after it.
-            RecordedBoardState atEnd = null;
-            Match3Controller.Instance.ModelInterface.EventHub.ModelChangedEventDelegate += e => {
-                if (e is GameEndedEvent) atEnd = new RecordedBoardState(Match3Controller.Instance.ModelInterface.GetClonedGameState().Board.BoardState);
-            };
+            // The board is compared once the model's end of game reaches the main thread: the model thread has then
+            // played every recorded move, and the win's own board effects (GoBananas) wait for the view to reach the
+            // end. (Not inside the handler: it runs under the model's frame lock, which the model thread waits for.)
+            bool ended = false;
+            Match3Controller.Instance.ModelInterface.EventHub.ModelChangedEventDelegate += e => ended |= e is GameEndedEvent;
             var sent = (MenuToGameExchangeData)SelfInstantiatingSingletonBehaviour<SceneLoader>.Instance.LastLoadedSceneChangeData;
             Assert.True(sent.RecordingGameComponent.ShouldSimulateSwapTime);
             Assert.Equal(moves, sent.RecordingGameComponent.RecordedData.ActionDescriptions.Count);
             Assert.Equal("001", sent.LevelDescription.UniqueLevelName);
             // There the recorded moves play out on the board to the recorded end, to the same board
-            Assert.True(game.RunUntil(() => atEnd != null, 300), game.Log);
+            Assert.True(game.RunUntil(() => ended, 300), game.Log);
             Assert.Equal(moves, sent.RecordingGameComponent.CurrentTurn);
-            Assert.True(validator.ValidateBoardState(atEnd, 0));
+            Assert.True(validator.ValidateBoardState(new RecordedBoardState(Match3Controller.Instance.ModelInterface.GetClonedGameState().Board.BoardState), 0));
             // and the same result: this recording is a win, so the results window follows.
             Assert.NotNull(played.WinningPlayer);
             Assert.True(game.RunUntil(() => UIWindow<LevelResultsUI>.IsUIWindowOpen(), 60), game.Log);
