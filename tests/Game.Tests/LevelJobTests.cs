@@ -12,11 +12,14 @@ public class LevelJobTests {
     static Match3Controller M3 { get { return Match3Controller.Instance; } }
     static Game Model { get { return M3.ModelInterface.GetClonedGameState(); } }
 
+    static readonly System.Reflection.FieldInfo RowMove = typeof(GameVisuals).GetField("_rowMoveTween", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance);
+
     // Drags the possible match that ranks highest until the level ends.
     static void PlayToTheEnd(GameSession game, Func<PossibleMatchInfo, int> rank) {
         for (int moves = 0; moves < 60 && !M3.ModelInterface.IsGameEnding; moves++) {
             int turns = (int)M3.ModelInterface.LevelTurnsRemaining;
-            Assert.True(game.RunUntil(() => GameTouchManager.Instance.IsHandlingTouches && !M3.IsAnimatingBoard || M3.ModelInterface.IsGameEnding, 20), game.Log);
+            // A dig board scrolls to the rows dug to after the board's own animation: its cells are on screen once that ends.
+            Assert.True(game.RunUntil(() => GameTouchManager.Instance.IsHandlingTouches && !M3.IsAnimatingBoard && RowMove.GetValue(GameVisuals.Instance) == null || M3.ModelInterface.IsGameEnding, 20), game.Log);
             if (M3.ModelInterface.IsGameEnding) break;
             PossibleMatchInfo m = Model.Board.PossibleMatches.OrderByDescending(rank).First();
             Vector2 a = ScreenOf(m.MoveableGem.Position), b = ScreenOf(m.MoveableGem.Position + BoardUtils.GetOffsetFromDirection(m.Direction));
