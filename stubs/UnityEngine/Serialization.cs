@@ -256,10 +256,7 @@ namespace UnityEngine {
             if (j.Type == JTokenType.String && typeof(Object).IsAssignableFrom(t)) return Resources.BlankAsset(t, (string)j); // an asset by name
             if (j is JObject && typeof(ScriptableObject).IsAssignableFrom(t)) { // an asset: blank, then the values given
                 object so = Blank(t, name, owner, depth, chain, 0);
-                foreach (JProperty p in ((JObject)j).Properties()) {
-                    FieldInfo f = Serialized.Fields(t).First(x => x.Name == p.Name);
-                    f.SetValue(so, Wired(p.Value, f.FieldType, p.Name, owner, depth + 1, chain));
-                }
+                Wire(so, owner, (JObject)j, depth, chain);
                 return so;
             }
             if (!(j is JObject) || owner == null || !typeof(Object).IsAssignableFrom(t)) return j.ToObject(t); // values (vectors, curves) as they are
@@ -267,20 +264,20 @@ namespace UnityEngine {
             Type type = j["script"] != null ? Engine.FindType((string)j["script"], t == typeof(GameObject) ? typeof(Component) : t) : t;
             if (type == typeof(GameObject)) return child;
             Component c = type == typeof(Transform) ? child.transform : child.AddComponent(type);
-            Wire(c, (JObject)j, depth, chain);
+            Wire(c, child, (JObject)j, depth, chain);
             Fill(c, depth + 1, chain);
-            Wire(c, new JObject(((JObject)j).Properties().Where(p => p.Value.Type == JTokenType.Null)), depth, chain); // null stays empty
+            Wire(c, child, new JObject(((JObject)j).Properties().Where(p => p.Value.Type == JTokenType.Null)), depth, chain); // null stays empty
             return t == typeof(GameObject) ? child : (object)c;
         }
 
-        // The component's fields (auto-properties included) from the object's properties; a property named
-        // after another component class wires that component of the same object.
-        static void Wire(Component c, JObject values, int depth, HashSet<Type> chain) {
+        // The target's fields (auto-properties included) from the object's properties; a property named
+        // after another component class wires that component of the object go.
+        static void Wire(object target, GameObject go, JObject values, int depth, HashSet<Type> chain) {
             foreach (JProperty p in values.Properties()) {
-                FieldInfo f = Serialized.Fields(c.GetType()).FirstOrDefault(x => x.Name == p.Name || x.Name == "<" + p.Name + ">k__BackingField");
+                FieldInfo f = Serialized.Fields(target.GetType()).FirstOrDefault(x => x.Name == p.Name || x.Name == "<" + p.Name + ">k__BackingField");
                 Type other = f == null && p.Value is JObject ? Engine.FindType(p.Name, typeof(Component)) : null;
-                if (f != null) f.SetValue(c, Wired(p.Value, f.FieldType, p.Name, c.gameObject, depth + 1, chain));
-                else if (other != null) Wire(c.gameObject.GetComponent(other) ?? c.gameObject.AddComponent(other), (JObject)p.Value, depth, chain);
+                if (f != null) f.SetValue(target, Wired(p.Value, f.FieldType, p.Name, go, depth + 1, chain));
+                else if (other != null) Wire(go.GetComponent(other) ?? go.AddComponent(other), go, (JObject)p.Value, depth, chain);
             }
         }
 
