@@ -15,7 +15,7 @@ public class LevelJobTests {
     static readonly System.Reflection.FieldInfo RowMove = typeof(GameVisuals).GetField("_rowMoveTween", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance);
 
     // Drags the possible match that ranks highest until the level ends.
-    static void PlayToTheEnd(GameSession game, Func<PossibleMatchInfo, int> rank) {
+    internal static void PlayToTheEnd(GameSession game, Func<PossibleMatchInfo, int> rank) {
         for (int moves = 0; moves < 60 && !M3.ModelInterface.IsGameEnding; moves++) {
             int turns = (int)M3.ModelInterface.LevelTurnsRemaining;
             // A dig board scrolls to the rows dug to after the board's own animation: its cells are on screen once that ends.

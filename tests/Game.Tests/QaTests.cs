@@ -5,7 +5,6 @@ using Match3;
 using Recording;
 using System.Collections.Concurrent;
 using System.IO;
-using System.Linq;
 using System.Net.Sockets;
 using System.Text;
 using System.Threading;
@@ -207,13 +206,12 @@ public class QaTests {
             Assert.True(game.RunUntil(() => UIWindow<LevelResultsUI>.IsUIWindowOpen(), 60), game.Log);
         }
     }
-    // The board, score and turns left of the Game scene's model, once its results window is open.
-    static string Result(GameSession game) {
+    // The score and turns left of the Game scene's model once its results window is open, and its board as a recording holds it.
+    static string Result(GameSession game, out RecordedBoardState board) {
         Assert.True(game.RunUntil(() => UIWindow<LevelResultsUI>.IsUIWindowOpen(), 120), game.Log);
         Game g = Match3Controller.Instance.ModelInterface.GetClonedGameState();
-        var board = new StringBuilder();
-        foreach (Tile t in g.Board.BoardState) board.Append(t.Gem == null ? "-" : t.Gem.Type + "/" + t.Gem.Color).Append(' ');
-        return g.Players[0].ScoreController.TotalScore + " " + Match3Controller.Instance.ModelInterface.LevelTurnsRemaining + " " + board;
+        board = new RecordedBoardState(g.Board.BoardState);
+        return g.Players[0].ScoreController.TotalScore + " " + Match3Controller.Instance.ModelInterface.LevelTurnsRemaining;
     }
 
     [Fact]
@@ -223,16 +221,10 @@ public class QaTests {
             Assert.True(game.RunUntil(() => LoginManager.Instance.IsLoggedIn, 30), game.Log);
             game.PlayLevel("001");
             Match3Controller m3 = Match3Controller.Instance;
-            while (!m3.ModelInterface.IsGameEnding) {
-                Assert.True(game.RunUntil(() => GameTouchManager.Instance.IsHandlingTouches && !m3.IsAnimatingBoard, 20), game.Log);
-                List<PossibleMatchInfo> matches = m3.ModelInterface.GetClonedGameState().Board.PossibleMatches.ToList();
-                PossibleMatchInfo m = matches[matches.Count / 2];
-                Vector2 a = GameSession.ScreenOf(m.MoveableGem.Position), b = GameSession.ScreenOf(m.MoveableGem.Position + BoardUtils.GetOffsetFromDirection(m.Direction));
-                float turns = m3.ModelInterface.LevelTurnsRemaining;
-                game.Do(FormattableString.Invariant($"drag {a.x} {a.y} {b.x} {b.y}"));
-                Assert.True(game.RunUntil(() => m3.ModelInterface.LevelTurnsRemaining < turns || m3.ModelInterface.IsGameEnding, 20), game.Log);
-            }
-            string played = Result(game);
+            LevelJobTests.PlayToTheEnd(game, m => 0);
+            string played = Result(game, out RecordedBoardState board);
+            var expected = new RecordingData();
+            expected.ActionDescriptions.Add(new ActionDescription { RecordedBoardState = board });
             // The game uploaded the recording; QA pulls it to the replay's folder.
             string server = Path.Combine(game.DataPath, "server", "data.json");
             Assert.True(game.RunUntil(() => File.Exists(server) && File.ReadAllText(server).Contains("jsonBlob"), 20), game.Log);
@@ -244,7 +236,8 @@ public class QaTests {
             }
             Application.LoadLevel("QAReplayLauncher");
             Assert.True(game.RunUntil(() => Application.loadedLevelName == "Game" && Match3Controller.Instance != m3 && Match3Controller.Instance != null), game.Log);
-            Assert.Equal(played, Result(game));
+            Assert.Equal(played, Result(game, out RecordedBoardState replayed));
+            Assert.True(new BoardStateValidator(expected).ValidateBoardState(replayed, 0));
         }
     }
 
