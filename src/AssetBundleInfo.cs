@@ -160,7 +160,13 @@ public class AssetBundleInfo {
 
 		//if it wasn't in the bundle, check the dependencies
 		foreach(AssetBundleInfo dependency in _dependecies) {
-			T dependentAsset = dependency.Load<T>(filename);
+			T dependentAsset = null;
+			try {
+				dependentAsset = dependency.Load<T>(filename);
+			}
+			catch (InvalidOperationException) {
+				// not in this dependency (or not loaded) - keep searching the others
+			}
 			if (dependentAsset != null) {
 				return dependentAsset;
 			}
@@ -205,12 +211,12 @@ public class AssetBundleInfo {
 		_references.Add(reference);
 		
 		//if this is the first reference to the bundle, load it 
-		if (_references.Count == 1 && AssetBundle == null) {
+		if (_references.Count == 1 && !IsDownloadedOrQueued) {
 			
 			//load the references to the dependencies
 			foreach(AssetBundleInfo dependency in _dependecies) {
 				Type dependencyType = Assembly.GetCallingAssembly().GetType(dependency.Name);
-				if (dependencyType == typeof(DependableSingleton<>)) {
+				if (DependableSingleton.SingletonBaseOf(dependencyType) != null) {
 					ScenePrefabAttribute[] sceneAttributes = (ScenePrefabAttribute[])dependencyType.GetCustomAttributes(typeof(ScenePrefabAttribute), true);
 					if (sceneAttributes.Length == 0) {
 						SelfInstantiatingSingletonBehaviour<AssetBundleManager>.Instance.DependableSingletonReferenced(dependency.Name);
@@ -302,7 +308,7 @@ public class AssetBundleInfo {
 	/// FailedToDownload. The same delegate is never queued twice.
 	/// </summary>
 	public void WhenReady(Action bundleReadyAction) {
-		if (IsDownloaded || FailedToDownload) {
+		if (IsReady || FailedToDownload) {
 			bundleReadyAction.Invoke();
 		}
 		else {
