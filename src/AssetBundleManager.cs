@@ -77,9 +77,9 @@ public class AssetBundleManager : SelfInstantiatingSingletonBehaviour<AssetBundl
 			var jsonBundleInfo = (Dictionary<string, object>)jsonBundle.Value;
 			
 			string name = (string)jsonBundleInfo["name"];
-			// MiniJSON produces long for integers, so this cast depends on the boxed type the
-			// parser returns.
-			int size = (int)jsonBundleInfo["size"];
+			// MiniJSON produces long for integers, so the value is converted rather than
+			// unboxed.
+			int size = Convert.ToInt32(jsonBundleInfo["size"]);
 			string bundleContentHash = (string)jsonBundleInfo["contentHash"];
 			string type = (string)jsonBundleInfo["type"];
 			
