@@ -255,7 +255,7 @@ public class AutomatedPlaybackComponent : IMatch3ControllerComponent
 
 	private void SaveIfBestPlayback()
 	{
-		if (_bestMatchAttempt == null)
+		if (_bestMatchAttempt == null || _bestMatchAttempt == _queuedMatchAttempts.Peek().Parent)
 		{
 			_bestMatchAttempt = _queuedMatchAttempts.Peek();
 			// The first finished attempt becomes the best by default, with a copy of the board it
@@ -302,10 +302,10 @@ public class AutomatedPlaybackComponent : IMatch3ControllerComponent
 		if (_queuedMatchAttempts.Count != 0)
 		{
 			InternalLog("Restoring to old Game");
-			// Restores the board saved by the attempt just finished, then repeats its swap instead
-			// of running the next one in the queue.
+			// Restores the board saved by the attempt just finished, then runs the next one in the
+			// queue.
 			RestoreToGame(matchAttempt.OriginalGame);
-			SetRunningMatchAttempt(matchAttempt);
+			SetRunningMatchAttempt(_queuedMatchAttempts.Peek());
 			return;
 		}
 		if (ModelChangedEventCallback != null)
