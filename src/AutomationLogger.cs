@@ -102,8 +102,8 @@ public static class AutomationLogger
         {
             throw new System.InvalidOperationException("Can't start a test without calling TestSuiteStarted first.");
         }
-        // _currentTestName is never cleared after a test, so later output is attributed to the
-        // last test that started.
+        // _currentTestName is cleared by TestFinished and TestIgnored, so later output is not
+        // attributed to a finished test.
         _currentTestName = testName;
         string testInformation = string.Format("##teamcity[testStarted name='{0}']",  EscapeLogMessageForTeamcity(testName));
         UnityEngine.Debug.Log(testInformation);
@@ -176,6 +176,7 @@ public static class AutomationLogger
         string message = string.Format("##teamcity[testFinished name='{0}' duration='{1}']", EscapeLogMessageForTeamcity(_currentTestName), _testStopwatch.ElapsedMilliseconds);
         UnityEngine.Debug.Log(message);
         _testStopwatch.Reset();
+        _currentTestName = null;
     }
 
     public static void TestIgnored(string message)
@@ -191,5 +192,6 @@ public static class AutomationLogger
         Debug.Log(string.Format("##teamcity[testIgnored name='{0}' message='{1}']", EscapeLogMessageForTeamcity(_currentTestName), EscapeLogMessageForTeamcity(message ?? string.Empty)));
         Debug.Log(string.Format("##teamcity[testFinished name='{0}' duration='{1}']", EscapeLogMessageForTeamcity(_currentTestName), _testStopwatch.ElapsedMilliseconds));
         _testStopwatch.Reset();
+        _currentTestName = null;
     }
 }
