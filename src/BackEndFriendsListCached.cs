@@ -160,8 +160,9 @@ public class FriendsListCachedMultiple : FriendsListCachedBase
     {
         // The flag is reset so that FilterFriends passes a list to the callback only once the None
         // list has been set again.
+        bool hasStoredList = HasFriendsForNone;
         HasFriendsForNone = false;
-        if (FriendsList != null)
+        if (hasStoredList)
         {
             // This copy must be taken before the Clear below. Filtering reads the copy and
             // replaces _friendsForNone.
@@ -193,7 +194,10 @@ public class FriendsListCachedMultiple : FriendsListCachedBase
                     CacheData(reason, BackEndFriendsListCached.FriendsListRequestReason.None, obj, callback);
                 };
 
-            // No failure callback is set on this path, so failureCallback never runs here.
+            request.FailureCallback = (ServiceReturnError error, SchizoWeb.Response response) =>
+                {
+                    failureCallback();
+                };
             SingletonBehaviour<BackendServices>.Instance.InstantBackendRequest(request);
         }
     }
@@ -247,18 +251,18 @@ public class FriendsListCachedMultiple : FriendsListCachedBase
         if (newReason == BackEndFriendsListCached.FriendsListRequestReason.None)
         {
             HasFriendsForNone = true;
-            // The stored None list is the filtered result for the first reason that triggers the
-            // fetch. A cached call for another reason filters this already filtered list again.
-            _friendsForNone = filteredFriends;
+            // The stored None list is the unfiltered result. Each call filters it again.
+            _friendsForNone = existingFriendList;
+            FriendsList.Clear();
         }
 
         if (HasFriendsForNone)
         {
             // Take and Except are both deferred. Both together add the whole list in its existing
             // order. Except also removes duplicate entries from the rest.
-            var subset = _friendsForNone.Take(4);
+            var subset = filteredFriends.Take(4);
             FriendsList.AddRange(subset);
-            FriendsList.AddRange(_friendsForNone.Except(subset));
+            FriendsList.AddRange(filteredFriends.Except(subset));
 
             callback(FriendsList);
         }
