@@ -211,7 +211,7 @@ public abstract class BaseServiceRequest {
         }
 
         // if these are still empty strings, we don't need authorization
-        if (BasicAuthorization.Key != string.Empty || BasicAuthorization.Value != string.Empty)
+        if (!string.IsNullOrEmpty(BasicAuthorization.Key) || !string.IsNullOrEmpty(BasicAuthorization.Value))
         {
             headers.Add("Authorization", "Basic " + Convert.ToBase64String(System.Text.Encoding.Default.GetBytes(BasicAuthorization.Key + ":" + BasicAuthorization.Value)));
         }
@@ -227,7 +227,6 @@ public abstract class BaseServiceRequest {
         if (SerializableDataObject != null && BinaryData != null)
         {
             GenerateMultipartRequest(_dataStream, headers);
-			throw new Exception("NOT MMPART");
         }
         else if (SerializableDataObject != null)
         {
@@ -316,6 +315,11 @@ public abstract class BaseServiceRequest {
         if (!Cookies.ContainsKey(key)) return;
         foreach (Cookie netCookie in Cookies[key]) {
             _cookieJar.Add(netCookie);
+        }
+        if (Cookies[key].Count > 0) {
+            string cookieHeader = string.Join("; ", Cookies[key].Select(c => c.Name + "=" + c.Value).ToArray());
+            // A Cookie header the caller added keeps its cookies first.
+            headers["Cookie"] = headers.ContainsKey("Cookie") ? headers["Cookie"] + "; " + cookieHeader : cookieHeader;
         }
     }
 
