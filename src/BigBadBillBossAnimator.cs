@@ -68,7 +68,12 @@ public class BigBadBillBossAnimator : MonoBehaviour
 	/// </summary>
 	public void AppearAndShootAtWithShieldDeflection(Vector2Int gemPosition, Action animCompleteAction, int shieldLives)
 	{
+		bool refused = (_willBeDeflected) && (_targetGemScreenPositions.Count == 1);
 		AppearAndShootAt(gemPosition,animCompleteAction);
+		if (refused)
+		{
+			return;
+		}
 		LoadShield(shieldLives);
 		_willBeDeflected = true;
 
