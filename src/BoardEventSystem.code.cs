@@ -58,6 +58,7 @@ public class BoardEventSystem
 	public event Action<ModelChangedEvent> ModelChangedEventViewed = (a) => { };
 	
 	bool _stopped;
+	ModelInterface _modelInterface;
 #endregion
 #region propery getter/setters
 	public bool HasActiveFrames
@@ -78,6 +79,7 @@ public class BoardEventSystem
 		_listenersWhoHaveProcessedEvents = new Dictionary<ModelChangedEvent, int>();
 		
 		modelInterface.EventHub.ModelChangedDelegate += ModelChangedDelegate;
+		_modelInterface = modelInterface;
 		
 		_boardEventListeners = new HashSet<BoardEventListener>();
 	}
@@ -88,9 +90,10 @@ public class BoardEventSystem
 		_currentViewFrame = null;
 		_frames.Clear();
 		
-		// Subscribes again without removing any earlier subscription, so calling this twice on the
-		// same interface delivers each frame twice.
+		// Removes the earlier subscription before subscribing to the given interface.
+		_modelInterface.EventHub.ModelChangedDelegate -= ModelChangedDelegate;
 		modelInterface.EventHub.ModelChangedDelegate += ModelChangedDelegate;
+		_modelInterface = modelInterface;
 		
 		_stopped=false;		
 	}
