@@ -130,15 +130,15 @@ public class BossActionsEndOfTurnMechanic : EndOfTurnMechanic
 
     private BossAction GetRandomPossibleAction()
     {
-        // A roll equal to a key selects that key's action, so how often each action wins depends
-        // on whether GetNextInt includes its upper bound.
+        // A roll equal to a key selects the next key's action, so each action wins in proportion
+        // to its weight, since GetNextInt excludes its upper bound.
         int weight = _rand.GetNextInt(0, _totalWeights);
         BossAction bossAction = _defaultBossAction;
-        // Keys must be scanned in ascending order so the first threshold at or above the roll
+        // Keys must be scanned in ascending order so the first threshold above the roll
         // wins.
         foreach (int possibleAction in _sortedKeys)
         {
-            if (weight <= possibleAction)
+            if (weight < possibleAction)
             {
                 bossAction = PossibleBossActions[possibleAction];
                 break;
