@@ -48,6 +48,7 @@ static class AdXManager {
     }
 
     public static void AppLaunched(bool firstLaunch) {
+        if (Application.platform != RuntimePlatform.Android) return;
         _appLaunched(firstLaunch);
     }
 
@@ -60,6 +61,7 @@ static class AdXManager {
     }
 
     public static void SendSaleEvent(float price, string currency) {
+        if (Application.platform != RuntimePlatform.Android) return;
         // Price is sent as text with two decimals, for example 0.99, under the fixed event name
         // "Sale".
         _sendSaleEvent("Sale", string.Format("{0:0.00}", price), currency);
@@ -69,6 +71,7 @@ static class AdXManager {
     /// Event data defaults to an empty string, so the bridge never receives null for it.
     /// </summary>
     public static void SendCustomEvent(string eventName, string eventData = "") {
+        if (Application.platform != RuntimePlatform.Android) return;
         _sendCustomEvent(eventName, eventData);
     }
 

@@ -425,8 +425,12 @@ public class DeviceManager : SelfInstantiatingSingleton<DeviceManager>, ISelfIns
 
 	private void SetAndroidBundleVersion()
 	{
-		// This calls an Android Java class on every platform; OnAwake reaches it right after the
+		// This calls an Android Java class on Android only; OnAwake reaches it right after the
 		// locale step.
+		if (Application.platform != RuntimePlatform.Android)
+		{
+			return;
+		}
 		var msgClass = new AndroidJavaClass("com.zensarex.OBBVideoPlayer.VideoPlayer");
 		int buildId = VersionNumber.Instance.VersionInfo.BuildID;
 		// Build IDs below 1 are raised to 1 before being sent.
