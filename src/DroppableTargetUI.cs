@@ -89,18 +89,20 @@ public class DroppableTargetUI : MonoBehaviour
         targetParent.SetActive(true);
 
         int index = 0;
+        int position = -1;
         foreach (int target in _targets)
         {
+            position++;
             if (target <= 0)
                 continue;
 
-            // Elements are filled in order using a running index, so the index is also used to
-            // look up the droppable type.
+            // Elements are filled in order using a running index, while the target's own position
+            // is used to look up the droppable type.
             DroppableTargetElement element = targetList[index];
             _targetElements.Add(element);
 
-            element.Setup(_targets[index], GemUtils.GemSpriteName(
-                DropModeGemSpawner.GetDroppableType(index),
+            element.Setup(target, GemUtils.GemSpriteName(
+                DropModeGemSpawner.GetDroppableType(position),
                 GemColor.NOT_APPLICABLE,
                 UnityEngine.Random.value));
             
@@ -113,8 +115,8 @@ public class DroppableTargetUI : MonoBehaviour
             _targetElements.Add(moshlingElement);
 
             // The moshling slot always counts as a target of one.
-            _targets[index] = 1;
-            moshlingElement.SetupForMoshling(_targets[index], moshling.AssetName);
+            int moshlingCount = 1;
+            moshlingElement.SetupForMoshling(moshlingCount, moshling.AssetName);
         }
 
         targetParent.SetActive(true);
@@ -136,30 +138,30 @@ public class DroppableTargetUI : MonoBehaviour
     public void DroppableRemainingChanged(DropLevelModeInfo dropLevelModeInfo)
     {
         int[] dropsAchieved = dropLevelModeInfo.ItemsDropped;
+        int moshlingDropped = 0;
         if(_hasMoshling)
         {
             var totalRemaining = dropsAchieved.Select((t, i) => dropLevelModeInfo.ItemTargets[i] - dropLevelModeInfo.ItemsDropped[i]).Sum();
 
             if (totalRemaining == 0)
             {
-                var newList = new List<int>();
-                for (var i = 0; i < _targetElements.Count - 1; i++)
-                {
-                    newList.Add(_targets[i]);
-                }
-                newList.Add(1);
-                dropsAchieved = newList.ToArray();
+                dropsAchieved = _targets;
+                moshlingDropped = 1;
             }
         }
 
-        for(int i = 0 ; i < _targetElements.Count ; i ++)
+        // Elements were filled in Setup for positive targets only, in order, then the moshling.
+        int index = 0;
+        for(int i = 0 ; i < _targets.Length && i < dropsAchieved.Length && index < _targetElements.Count ; i ++)
         {
-            // Skips elements without matching drop or target data.
-            if(i >= dropsAchieved.Length ||
-               i >= _targets.Length)
+            if(_targets[i] <= 0)
                continue;
 
-            _targetElements[i].UpdateValue(dropsAchieved[i], _targets[i]);
+            _targetElements[index].UpdateValue(dropsAchieved[i], _targets[i]);
+            index++;
         }
+
+        if(_hasMoshling && index < _targetElements.Count)
+            _targetElements[index].UpdateValue(moshlingDropped, 1);
     }
 }
