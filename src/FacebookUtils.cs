@@ -304,7 +304,7 @@ public static class FacebookUtils {
             var requestsDictionary = (Dictionary<string, object>)DebugDeserailize( result.Text );                                                                   
 
             if (requestsDictionary.ContainsKey( "data" )) {                
-                var dataList = requestsDictionary[ "data" ] as ArrayList;
+                var dataList = requestsDictionary[ "data" ] as IList;
                 if (dataList != null) {                
                     deleteAllTotal = dataList.Count;
                     foreach (IDictionary dictionary in dataList) {            
