@@ -297,6 +297,7 @@ public class GameVisuals : DependableSingleton<GameVisuals>
 		} else
 		{
 			 BoardEventSystem.ResetForModelInterface(modelInterface);
+			 BoardEventSystem.Register(_GameHUD);
 		}
 
 		_gameView = gameView;
