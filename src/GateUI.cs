@@ -100,9 +100,9 @@ public class GateUI : UIWindow<GateUI>
 		if (unlockedByStars)
 		{
 			_UnlockedByStarsLabel.SetActive(true);
-			// Handlers are added with +=, so each Setup of the same window instance adds another
-			// unlock handler and one click can unlock several times.
-			UIEventListener.Get(_UnlockButton).onClick += delegate
+			// Handlers are assigned with =, so each Setup of the same window instance replaces the
+			// unlock handler and one click unlocks once.
+			UIEventListener.Get(_UnlockButton).onClick = delegate
 			{
 				DoUnlock("stars");
 			};
@@ -110,7 +110,7 @@ public class GateUI : UIWindow<GateUI>
 		else
 		{
 			_UnlockedByKeysLabel.SetActive(true);
-			UIEventListener.Get(_UnlockButton).onClick += delegate
+			UIEventListener.Get(_UnlockButton).onClick = delegate
 			{
 				DoUnlock("tickets");
 			};
