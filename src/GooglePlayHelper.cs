@@ -25,14 +25,13 @@ public class GooglePlayHelper : SelfInstantiatingSingleton<GooglePlayHelper>, IS
     #region Login & Logout
     // Attempt a Google Play login
     public void Login( Action<bool> signinComplete ) {
-        // Stays true unless the Authenticate callback has already run, so an already authenticated
-        // user is reported as false.
+        // Stays true only when the user is already authenticated, which is then reported as true.
         bool showFail = true;
 
         // Authenticate and report the result of the Success/Failure Approval
         if (!Social.localUser.authenticated) {
-            // If this callback runs later than this method returns, signinComplete will have been
-            // called with false and then again with the real result.
+            // The callback alone reports the result, whenever it runs.
+            showFail = false;
             Social.localUser.Authenticate( ( bool success ) => {
                 showFail = false;
                 signinComplete( success );
@@ -40,7 +39,7 @@ public class GooglePlayHelper : SelfInstantiatingSingleton<GooglePlayHelper>, IS
         }
 
         if (showFail) {
-            signinComplete( false );
+            signinComplete( true );
         }
     }
 
