@@ -89,6 +89,7 @@ public class HammerBoostVisual : BoostVisual
 		}
 		
 		_hammerVisuallyComplete = false;
+		_gemExplosionVisuallyComplete = false;
 		
 		transform.localPosition = boardView.GetPixelPositionForGridPosition(position);
 		_gemUnderTheHammer = boardView.GetGemViewAtGridPosition(position);
@@ -126,6 +127,11 @@ public class HammerBoostVisual : BoostVisual
 					_gemUnderTheHammer.ReadyToDestroy = true;
 					CheckForComplete();
 				});
+			}
+			else
+			{
+				_gemExplosionVisuallyComplete = true;
+				CheckForComplete();
 			}
 		}
 		else if (Type == VisualType.ChangeGemType)
