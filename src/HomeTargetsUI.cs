@@ -153,9 +153,8 @@ public class HomeTargetsUI : MonoBehaviour
 			case GemColor.COLOR_4: pool = _orangeParticleEffects; break;
 			case GemColor.COLOR_5: pool = _redParticleEffects; break;
 			case GemColor.COLOR_6: pool = _purpleParticleEffects; break;
-			// Returning here leaves _movesToHandle and _updating raised, so queued updates wait
-			// until other particles land.
-			default: Debug.LogError("No effect found for match with colour " + colour); return;
+			// With no particle to fly, the move is treated as landed at once.
+			default: Debug.LogError("No effect found for match with colour " + colour); EffectVisuallyComplete(); return;
 		}
 		
 		particleEffect = pool.GetPooledObjectAndReParent(this.transform) as FlyingParticleEffect;
