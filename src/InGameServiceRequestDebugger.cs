@@ -258,8 +258,9 @@ public class InGameServiceRequestDebugger : DependableSingleton<InGameServiceReq
         // controls.
         GUI.color = Color.white;
 
-        // Same pattern as the cookie toggle: toggle on MouseDown, draw the details on the other
-        // events.
+        // Toggle on MouseDown, but draw the details from the state read before the toggle on
+        // every event, so later rows keep the rects computed in the layout pass.
+        bool wasExpanded = _expandedServiceRequests.Contains(requestId);
         if (Event.current.type == EventType.MouseDown) {
             var rect = GUILayoutUtility.GetLastRect();
             if (rect.Contains(Event.current.mousePosition)) {
@@ -269,10 +270,9 @@ public class InGameServiceRequestDebugger : DependableSingleton<InGameServiceReq
                     _expandedServiceRequests.Add(requestId);
                 }
             }
-        } else {
-            if (_expandedServiceRequests.Contains(requestId)) {
-                DrawServiceRequestDetails(requestId);
-            }
+        }
+        if (wasExpanded) {
+            DrawServiceRequestDetails(requestId);
         }
     }
 
