@@ -75,6 +75,11 @@ public class JellyFX : MonoBehaviour
                                                                      _gemInfo.Type, 
                                                                      _gemInfo.Color);
 
+            if (fxType == FXType.STREAK_ACTIVATION && _gemInfo.Type == GemType.VERTICAL_CLEARER)
+            {
+                particleSystem.transform.localEulerAngles = new Vector3(0,0,0);
+            }
+
             // Return happens before the dictionary entry is dropped, so a pooled object is never
             // both in the pool and held here.
             objectPool.ReturnToPool(particleSystem);
@@ -294,13 +299,13 @@ public class JellyFX : MonoBehaviour
     }
 
     /// <summary>
-    /// Resets after assigning, so anything still held is returned using the new gem type and
+    /// Resets before assigning, so anything still held is returned using the old gem type and
     /// colour.
     /// </summary>
     public void Setup(Match3.GemInfo gemInfo)
     {
-        this._gemInfo = gemInfo;
         Reset();
+        this._gemInfo = gemInfo;
     }
 
     /// <summary>
