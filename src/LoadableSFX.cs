@@ -11,6 +11,8 @@ public abstract class LoadableSFX<T> : DependableSingleton<T> where T : UnityEng
 	
 	public GroupComponent _SoundFXGroupToDynamicallyLoad;
 	
+	string _loadedTag;
+	
 	protected LoadableSFX() : base() { }
 	
 	protected override void Awake()
@@ -23,6 +25,11 @@ public abstract class LoadableSFX<T> : DependableSingleton<T> where T : UnityEng
 	
 	protected override void OnDestroy()
 	{
+		if (_loadedTag != null)
+		{
+			GetFabricManager.Instance().UnloadAsset(_loadedTag);
+			_loadedTag = null;
+		}
 		base.OnDestroy();
 	}
 	
@@ -32,6 +39,9 @@ public abstract class LoadableSFX<T> : DependableSingleton<T> where T : UnityEng
 		string loadingTag = "AUDIO_Master_SFX " + name;
 		// Loading is optional; with no group assigned, the loader does nothing.
 		if (_SoundFXGroupToDynamicallyLoad != null)
+		{
 			GetFabricManager.Instance().LoadAsset(_SoundFXGroupToDynamicallyLoad.gameObject, loadingTag);
+			_loadedTag = loadingTag;
+		}
 	}
 }

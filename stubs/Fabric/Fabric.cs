@@ -65,6 +65,10 @@ namespace Fabric {
         public void LoadAsset(GameObject asset, string tag) {
             Debug.Log("[Fabric stand-in] LoadAsset " + (asset != null ? asset.name : "null") + " tag " + tag);
         }
+
+        public void UnloadAsset(string tag) {
+            Debug.Log("[Fabric stand-in] UnloadAsset tag " + tag);
+        }
     }
 
     public static class GetFabricManager {
