@@ -82,12 +82,14 @@ public class LoginVisualFlow : DependableSingleton<LoginVisualFlow>
 
     void CancelLogin()
     {
-        // _isActive and _didOpenTouchCancelingOverlay are not reset here, so after a cancel the
-        // next login start does not reopen the overlay.
+        // _isActive and _didOpenTouchCancelingOverlay are reset here, so after a cancel the
+        // next login start can open the overlay again.
         if(_didOpenTouchCancelingOverlay && UIWindow<TouchCancelingOverlay>.IsUIWindowOpen())
         {
             UIWindow<TouchCancelingOverlay>.CloseUIWindow();
         }
+        _didOpenTouchCancelingOverlay = false;
+        _isActive = false;
     }
 
     private void PlayGame()
