@@ -121,6 +121,7 @@ public class MapArea : SingletonBehaviour<MapArea>
 	{
 		Match3.FriendStatusRefresh.RemoveFriendProgressUpdateListener(FriendsMapProgressUpdated);
 		SingletonBehaviour<LoginManager>.Instance.OnLoginSuccess -= OnLoginSuccess;
+		SingletonBehaviour<PlayerData>.Instance.OnScoresChanged -= UpdateMapStateNextFrame;
 		SingletonBehaviour<MapProgressController>.Instance.OnNewCurrentLevel -= UpdateMapStateNextFrame;
 		
 		if(SelfInstantiatingSingleton<DeviceManager>.Instance.Orientation == DeviceManager.OrientationType.PORTRAIT &&
