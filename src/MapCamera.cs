@@ -210,7 +210,7 @@ public class MapCamera : SingletonBehaviour<MapCamera>, GameSingleTouchableInter
 		{
 			destinationReached = true;
 		} 
-		else if (!CanMoveHorizontally && Mathf.Abs(targetToCamera.y) <= float.Epsilon) 
+		else if (!CanMoveHorizontally && Mathf.Abs(targetToCamera.y) < _TargetNearnessThreshold) 
 		{
 			// Walked all the target's Y distance already, stop this loop to prevent infinite looping.
 			destinationReached = true;
@@ -374,6 +374,7 @@ public class MapCamera : SingletonBehaviour<MapCamera>, GameSingleTouchableInter
 	public void HandleSingleTouchEnded(GameTouch touch)
 	{
 		if ((SingletonBehaviour<MapArea>.Instance != null && !SingletonBehaviour<MapArea>.Instance.CanBeInteractedWith)) {
+			_initialTouchPosition = null;
 			return;
 		}
 
@@ -484,7 +485,7 @@ public class MapCamera : SingletonBehaviour<MapCamera>, GameSingleTouchableInter
 			target.y += VerticalDistanceBelowBounds(target.y);
 			target.y -= VerticalDistanceAboveBounds(target.y);
 		} else {
-			// An axis that cannot move gets coordinate 0 in the target; MoveCamera drops movement
+			// A blocked vertical axis gets coordinate 0 in the target; MoveCamera drops movement
 			// on that axis anyway.
 			target.y = 0;
 		}
@@ -493,7 +494,7 @@ public class MapCamera : SingletonBehaviour<MapCamera>, GameSingleTouchableInter
 			target.x += HorizontalDistanceLeftOfBounds(target.x);
 			target.x -= HorizontalDistanceRightOfBounds(target.x);
 		} else {
-			target.x = 0;
+			target.x = transform.position.x;
 		}
 
 		if (instant)
