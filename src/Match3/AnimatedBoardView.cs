@@ -386,7 +386,7 @@ namespace Match3
 
             // The camera size can change after startup, and the board is re-centred whenever it
             // reports a refresh.
-            if (GameViewCamera.Instance.GetAndResetSizeHasBeenRefreshed())
+            if (GameViewCamera.Instance != null && GameViewCamera.Instance.GetAndResetSizeHasBeenRefreshed())
             {
                 CenterBoard();
             }
@@ -993,7 +993,7 @@ namespace Match3
             if (removed)
             {
                 // Fringes
-                if (gemInfo.GemTypeUp.IsDirt() && !gemInfo.Type.IsDirt())
+                if (gemInfo.GemTypeUp.IsDirt() && gemInfo.Type.IsDirt())
                 {
                     _modelToViewGemMapping[gemInfo.GemRefUp].SetHasSouthFringe();
                 }
@@ -1008,7 +1008,7 @@ namespace Match3
                     _modelToViewGemMapping[gemInfo.GemRefRight].SetHasWestFringe();
                 }
 
-                if (gemInfo.GemTypeLeft.IsDirt() && !gemInfo.Type.IsDirt())
+                if (gemInfo.GemTypeLeft.IsDirt() && gemInfo.Type.IsDirt())
                 {
                     _modelToViewGemMapping[gemInfo.GemRefLeft].SetHasEastFringe();
                 }
@@ -1337,7 +1337,7 @@ namespace Match3
             }
             else if (GameVisuals.Instance == null)
             {
-                ReshuffleMessageDisplayed(boardReshuffledEvent, completeCallback);
+                OnOwlDipAnimationComplete(boardReshuffledEvent, completeCallback);
             }
             else if (boardReshuffledEvent.AnimateReshuffle)
             {
@@ -1451,10 +1451,11 @@ namespace Match3
         protected override void ProcessShieldAppliedEvent(ApplyShieldBoostEvent boardChangedEvent,
             Action completeCallback)
         {
-            // Only one shield border object is kept. If it already exists, the event completes
-            // without building or showing another.
+            // Only one shield border object is kept. If it already exists, it is shown again and
+            // the event completes without building another.
             if (_shieldBorderParent != null)
             {
+                _shieldBorderParent.Show();
                 completeCallback();
                 return;
             }
