@@ -94,7 +94,7 @@ namespace Match3
                                                                      random);
             }
 
-            // Recolouring needs at least four gems. The fallback branch reads gems[0] to gems[2],
+            // Recolouring needs at least four gems. The fallback branch reads three coloured gems,
             // and a spare gem must remain for the shuffle.
             if (!matchWasForcedAndSet && gems.Count > 3 && potentialMatchPosition != null)
             {
@@ -132,6 +132,14 @@ namespace Match3
                 tilesWithGems.Remove(swap.Value.Tile);
                 gems.Remove(swap.Key);
                 gems.Remove(swap.Value);
+            }
+            // Recoloured gems left in the pool start from the tile they were created on.
+            foreach (Gem gem in gems)
+            {
+                if (!originalGemPositions.ContainsKey(gem))
+                {
+                    originalGemPositions[gem] = gem.Tile.Position;
+                }
             }
             int numIterationsLeft = NUMBER_OF_RESHUFFLE_ITERATIONS_BEFORE_FAILURE;
             // attempt a reshuffle until there are no matches
@@ -225,6 +233,10 @@ namespace Match3
                                                                          List<Tile> tilesWithGems)
         {
             PotentialMatchPosition matchPosition = null;
+            if (tilesWithGems.Count == 0)
+            {
+                return null;
+            }
 
             // The search starts at a random tile and wraps around, so every tile is tried at most
             // once and the chosen spot varies between reshuffles.
@@ -542,11 +554,20 @@ namespace Match3
             }
             else
             {
-                // recolour 2 gems to the colour of the first gem, giving 3 of that colour
-                Gem firstGem = gems[0];
+                // recolour 2 other coloured gems to the colour of the first coloured gem, giving 3 of that colour
+                Gem firstGem = gems.FirstOrDefault(gem => gem.Color != GemColor.NOT_APPLICABLE);
+                if (firstGem == null)
+                {
+                    return false;
+                }
                 endingColor = firstGem.Color;
-                Gem gemToReplace1 = gems[1];
-                Gem gemToReplace2 = gems[2];
+                List<Gem> otherGems = gems.Where(gem => gem != firstGem && gem.Color != GemColor.NOT_APPLICABLE).Take(2).ToList();
+                if (otherGems.Count < 2)
+                {
+                    return false;
+                }
+                Gem gemToReplace1 = otherGems[0];
+                Gem gemToReplace2 = otherGems[1];
                 ReplaceGemWithColour(gemToReplace1,
                                      endingColor,
                                      gemFactory,
