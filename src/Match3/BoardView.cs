@@ -286,9 +286,8 @@ namespace Match3
                         int x = (int)((gemView.position.x - leftMostTile.GetPosition().x) / Defines.TileWidth);
                         // This uses the _idleTransitionIndex field, not the index parameter.
                         int gemTileYIndexForEquation = GetYForX(x, _idleTransitionIndex, _idleTransitionType);
-                        // This y is not divided by the tile height, unlike x, so it is in pixels,
-                        // not rows.
-                        int yIndex = (int)(leftMostTile.GetPosition().y - gemView.position.y);
+                        // Like x, this y is divided by the tile height, so it is in rows.
+                        int yIndex = (int)((leftMostTile.GetPosition().y - gemView.position.y) / Defines.TileHeight);
 
                         if(gemTileYIndexForEquation == yIndex)
                         {
@@ -1026,9 +1025,10 @@ namespace Match3
 		{
 			GemView gemView = GetGemViewForGem( gemDamagedEvent.DamagedGemInfo.GemRef );
 
-            // No view means the callback is never called.
+            // No view means there is nothing to show, so the event completes at once.
             if (gemView == null)
             {
+                completeCallback();
                 return;
             }
 
