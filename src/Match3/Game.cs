@@ -205,12 +205,13 @@ namespace Match3
 			{
 				// A new boss mechanic is created rather than cloned, so any shield deflects set on
 				// this game are not carried over.
-				newGame._endOfTurnMechanics.Add(new BossActionsEndOfTurnMechanic( 
+				newGame._bossActionsEndOfTurnMechanic = new BossActionsEndOfTurnMechanic( 
 				                                  newGame.Board, 
 				                                  newGame._random, 
 				                                  newGame.LevelDescription, 
 				                                  newEventHub,
-				                                  (DefaultGemFactory)newGame._gemFactory));
+				                                  (DefaultGemFactory)newGame._gemFactory);
+				newGame._endOfTurnMechanics.Add(newGame._bossActionsEndOfTurnMechanic);
 			}
 
 			newGame._currentPlayerIndex = this._currentPlayerIndex;
