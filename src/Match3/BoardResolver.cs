@@ -475,6 +475,10 @@ namespace Match3 {
             // The special gem goes where the triggering gem was; earlier spawns are passed in so
             // two matches can avoid picking the same tile.
             Gem gemThatTriggeredMatch = match.GetGemToReplaceWithSpecialGem(_random, gemsMovedToMoveDirection, spawns);
+            // No gem can take a special gem, so the match spawns none.
+            if (gemThatTriggeredMatch == null) {
+                return null;
+            }
             // A match counts as coloured only if every gem in it has a colour; any colourless gem
             // makes it a non-colour match.
             if (match.GemsInMatch.All(gem => gem.Color != GemColor.NOT_APPLICABLE)) {

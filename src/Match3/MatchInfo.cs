@@ -60,8 +60,12 @@ namespace Match3
 				return movedGem;
 			}
 			Gem[] gemsInMatchArray = GemsInMatch.Where( x => !TileUtil.IsFrozen( x.Tile.Type ) && !spawns.Any( y => y.TargetTile == x.Tile ) ).ToArray();
-			// If every gem is frozen or already has a spawn, the array is empty and indexing it
-			// fails.
+			// If every gem is frozen or already has a spawn, there is no gem to choose and null
+			// is returned.
+			if( gemsInMatchArray.Length == 0 )
+			{
+				return null;
+			}
 			int luckyGem = random.GetNextInt( 0, gemsInMatchArray.Length );
 			return gemsInMatchArray[luckyGem];
 		}
