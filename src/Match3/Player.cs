@@ -34,14 +34,15 @@ namespace Match3
         /// </summary>
         public Player Clone(BoardState newBoardState, EventHub newEventHub, Game game)
         {
-            return new Player
+            var clone = new Player
             {
                 Game = game,
                 Index = Index,
                 _levelDescription = _levelDescription,
                 LevelMode = LevelMode.Clone(newBoardState, newEventHub),
-                ScoreController = ScoreController.Clone(this, newEventHub),
             };
+            clone.ScoreController = ScoreController.Clone(clone, newEventHub);
+            return clone;
         }
 
         private LevelMode CreateLevelMode(LevelDescription levelDescription, BoardState boardState, EventHub eventHub)
