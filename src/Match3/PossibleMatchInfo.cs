@@ -72,9 +72,8 @@ namespace Match3
             unchecked
             {
                 int result = MoveableGem != null ? MoveableGem.GetHashCode() : 0;
-                // AllGems hashes by list reference, so two equal instances holding separate lists
-                // can hash differently.
-                result = (result * 397) ^ (AllGems != null ? AllGems.GetHashCode() : 0);
+                // AllGems hashes by its elements in order, matching the ordered comparison in Equals.
+                result = (result * 397) ^ (AllGems != null ? AllGems.Aggregate(0, (h, g) => unchecked(h * 31 + (g != null ? g.GetHashCode() : 0))) : 0);
                 result = (result * 397) ^ Direction.GetHashCode();
                 result = (result * 397) ^ MatchLength;
                 return result;
