@@ -491,7 +491,8 @@ namespace Match3
                 _eventHub.EmitEvent(new GemWentThroughPortalEvent(gemAtPosition, tileAtPosition.Position, tileAtTargetPosition.Position, GemWentThroughPortalEvent.Cause.Swap));
             }
 
-            // The source tile keeps its reference to the moved gem; it is not cleared here.
+            // Placing the gem on the target tile also clears the source tile (the Tile.Gem setter
+            // detaches it).
             tileAtTargetPosition.Gem = gemAtPosition;
 
             var resolver = new BoardResolver(_boardState, _gemSpawner, _gemFactory, _eventHub, _random);
