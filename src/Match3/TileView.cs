@@ -727,6 +727,9 @@ public class TileView {
         }
         else if (required == false && _underlaySpriteGO != null)
         {
+            if (_tileFXs.ContainsKey(TileFXType.RIVER))
+                RemoveConveyorParticles(TileFXType.RIVER);
+
             UnityEngine.Object.Destroy(_underlaySpriteGO);
             _underlaySpriteGO = null;
             _underlayPlane = null;
