@@ -455,17 +455,17 @@ public class Match3Controller : DependableSingleton<Match3Controller>
     /// </summary>
     void LoseGameFlow( GameToMapExchangeData.ReasonForChange reasonForEnd )
     {
+        FireGameOverAnalyticAndPublishRecording( reasonForEnd );
+
         if ( _match3ControllerComponent as TouchableGameComponent != null )
         {
             UIWindow<TouchCancelingOverlay>.OpenUIWindow(SingletonBehaviour<WindowStackController>.Instance.GameWindowStack, delegate(object o) {}, delegate(object o) {}, delegate() {});
             (_match3ControllerComponent as TouchableGameComponent).Stop();
-            // The return to the map starts before the analytic is sent, and the analytic still
-            // reads _modelInterface, which is cleared in non-game modes by DestroyGameComponents
-            // inside ReturnToMapAfterLevel.
+            // The analytic is sent before the return to the map, because it reads _modelInterface,
+            // which is cleared in non-game modes by DestroyGameComponents inside
+            // ReturnToMapAfterLevel.
             ReturnToMapAfterLevel( reasonForEnd );
         }
-
-        FireGameOverAnalyticAndPublishRecording( reasonForEnd );
     }
 
 
@@ -985,9 +985,10 @@ public class Match3Controller : DependableSingleton<Match3Controller>
         PlayUUID = DateUtils.DateTimeToUnixTime( DateTime.Now );
         _humanPlayerScore = 0;
         _humanPlayerStars = 0;
-        // The stars from before are zeroed on retry and not reloaded from PlayerData, unlike in
-        // ShowGame.
+        // The stars from before are reloaded from PlayerData on retry, as in ShowGame.
         _previousHumanStars = 0;
+        if(SingletonBehaviour<PlayerData>.Instance.LevelStars.ContainsKey(LevelDescription.UniqueLevelName))
+            _previousHumanStars = SingletonBehaviour<PlayerData>.Instance.LevelStars[LevelDescription.UniqueLevelName];
 
 		_modelInterface.Dispose();
         _modelInterface = null;
