@@ -55,7 +55,7 @@ public class MessageInboxChestView : MonoBehaviour
 
 		UIEventListener.Get( _Button ).onClick += delegate ( GameObject go )
 		{
-			_messageInboxCategoryData.ButtonAction( _requestData );
+			_messageInboxCategoryData.ButtonAction( _messageInboxCategoryData.Entries.ToArray() );
 		};
 
 		transform.name = _messageInboxCategoryData.Priority;
