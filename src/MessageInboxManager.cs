@@ -170,8 +170,8 @@ public class MessageInboxManager : DependableSingleton<MessageInboxManager>, IRe
 	{
 		RemoveInboxSelectorDataByType(FacebookUtils.RequestType.PERFORM_LOGIN);
 		CreateInternalLoggedInMessages();
-		// The logged-in messages are built again after every sync completes, and again on each
-		// later login, since this handler is never removed.
+		// The logged-in messages are built again after every sync completes while logged in; this
+		// handler is removed again on logout.
 		SyncManager.Instance.SyncComplete += CreateInternalLoggedInMessages;
 
 		LoginManager.Instance.OnLoginStart -= Reset;
@@ -504,6 +504,7 @@ public class MessageInboxManager : DependableSingleton<MessageInboxManager>, IRe
 	private void UserLogout()
 	{
 		LoginManager.Instance.OnLogout -= UserLogout;
+		SyncManager.Instance.SyncComplete -= CreateInternalLoggedInMessages;
 		Initialise();
 	}
 
