@@ -91,7 +91,7 @@ public class MessageInboxMultipleEntriesView : MonoBehaviour
 		var sb = new StringBuilder();
 		int count = Mathf.Min( maxCollatedEntries, sortedDistinctEntries.Count );
 
-		bool acceptingAll = count == sortedDistinctEntries.Count;
+		bool acceptingAll = count == entriesByUser.Count;
 		// Same separator layout as the chest view: with every name shown, "and" goes before the
 		// last name; otherwise it follows the last shown name together with the count.
 		int lastSeperatorIndex = acceptingAll ? count - 2 : count - 1;
@@ -106,7 +106,7 @@ public class MessageInboxMultipleEntriesView : MonoBehaviour
 					sb.Append( SelfInstantiatingSingleton<LocalisationController>.Instance.GetStringForKey( "MAILBOX_LAST_NAME_SEPARATOR" ) );
 				else
 				{
-					int remainder = sortedDistinctEntries.Count - maxCollatedEntries;
+					int remainder = entriesByUser.Count - count;
 					string lastSeperator;
 					// Plural text for more than one hidden name, singular text for exactly one.
 					if( remainder > 1 )
