@@ -103,6 +103,7 @@ public class MoshlingCollectionSet : MonoBehaviour
 			// number.
 			_GroupCountRoot.SetActive(num2 > 0);
 			_GroupCountLabel.locaKey = "MOSHLING_COLLECTION_COLLECT_COUNT_MULTIPLE";
+			_GroupCountLabel.FormatFromLocaKey(num2);
 			UpdateBoostSprite();
 		}
 	}
