@@ -544,8 +544,8 @@ public class MoshlingTreehouseUI : MonoBehaviour, GameSingleTouchableInterface
 	{
 		if(_visibleMoshlingCollectionGroups != null && setIndex >= 0 && setIndex < _visibleMoshlingCollectionGroups.Count)
 		{
-			// This passes the group number at setIndex, not setIndex itself, as the page index.
-			SetVisibleCollectionSet(_visibleMoshlingCollectionGroups[setIndex]);
+			// setIndex is already a page index, so it is passed through as is.
+			SetVisibleCollectionSet(setIndex);
 		}
 	}
 
