@@ -348,18 +348,19 @@ public class MultiFriendSelector : UIWindow<MultiFriendSelector>
     private void ParseFacebookResponse(FBResult result, List<string> friends)
     {
 		Dictionary<string, object> data = (Dictionary<string, object>)MiniJSON.Json.Deserialize(result.Text);
+		bool requestSent = data.ContainsKey("request");
 
 		// Only a response that contains a request adds its recipients to the running total.
-		if(data.ContainsKey("request"))
+		if(requestSent)
     	{
 			System.Collections.IList indivReq = (System.Collections.IList) data["to"];
 			_totalFriendsSentTo += indivReq.Count;
 		}
 
-		// Another batch is sent only while friends remain and the total is a whole multiple of the
-		// select count, e.g. count 50, 50 sent with 20 left sends again; a short batch means
-		// something was not sent, so it stops and records the total.
-		if(friends.Count > 0 && _totalFriendsSentTo % MultiFriendSelectorManager.Instance.MultiFriendSelectorSelectCount == 0)
+		// Another batch is sent only after a sent request, while friends remain and the total is a
+		// whole multiple of the select count, e.g. count 50, 50 sent with 20 left sends again; a
+		// cancelled or short batch means something was not sent, so it stops and records the total.
+		if(requestSent && friends.Count > 0 && _totalFriendsSentTo % MultiFriendSelectorManager.Instance.MultiFriendSelectorSelectCount == 0)
 		{
 			_facebookSubmitAction(friends);
 		}
