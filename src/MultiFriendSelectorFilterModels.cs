@@ -68,7 +68,7 @@ public class NonPlayingFriendsFilterViewModel : IMultiFriendSelectorFriendModel
 	{
 		_model = model;
 		_model.FriendListChangedAction += UpdatedFriends;
-		_model.LoadingStateChanged += LoadingStateChanged;
+		_model.LoadingStateChanged += state => LoadingStateChanged(state);
 	}
 	
 	private void UpdatedFriends()
@@ -125,7 +125,7 @@ public class PlayersUserCanAskForKeysFilterViewModel : IMultiFriendSelectorFrien
 	{
 		_model = model;
 		_model.FriendListChangedAction += UpdatedFriends;
-		_model.LoadingStateChanged += LoadingStateChanged;
+		_model.LoadingStateChanged += state => LoadingStateChanged(state);
 	}
 
 	private void UpdatedFriends()
