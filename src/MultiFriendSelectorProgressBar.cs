@@ -37,9 +37,8 @@ public class MultiFriendSelectorProgressBar : MonoBehaviour
 
 		_ProgressBarLabel.text = string.Format(SelfInstantiatingSingleton<LocalisationController>.Instance.GetStringForKey("MFS_X_OUT_OF_X_FRIENDS"), _totalLockedInFriends, _totalFriends );
 		Debug.Log("OFLC " + _ProgressBarLabel.text);
-		// With zero friends this is 0/0, which gives NaN rather than throwing, so the bar target
-		// is not a number.
-		_progressBarFillAmount = (float) _totalLockedInFriends / _totalFriends;
+		// With zero friends the target is 0 rather than 0/0, so the bar target stays a number.
+		_progressBarFillAmount = _totalFriends > 0 ? (float) _totalLockedInFriends / _totalFriends : 0f;
 
 		if(_totalLockedInFriends > 0)
 		{
