@@ -99,6 +99,12 @@ public class NukeJellyAnimation : MonoBehaviour
 			foreach(GemRemovedEvent gemRemovedEvent in _specialGemHolder.ChildRemovedEvents)
 			{
 				GemView gemView = _boardView.GetGemViewForGem(gemRemovedEvent.RemovedGemInfo.GemRef);
+				if(gemView == null)
+				{
+					IncrementFinishCount();
+					_specialGemHolder.ChildFinishedCallbacks[gemRemovedEvent]();
+					continue;
+				}
 				// The trail color comes from the main piece, so every trail in one clear shares a
 				// color.
 				ParticleSystem particleSystemPrefab = GetParticleSystemForColor(_specialGemHolder.MainRemovedEvent.RemovedGemInfo.Color);

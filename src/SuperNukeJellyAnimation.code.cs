@@ -53,6 +53,11 @@ public class SuperNukeJellyAnimation : MonoBehaviour
 				GemView gemView = _boardView.GetGemViewForGem(gemRemovedEvent.RemovedGemInfo.GemRef);
 				GemRemovedEvent gemRemovedEventStoreForCallback = gemRemovedEvent;
 				_explosionFinished.Add(gemRemovedEventStoreForCallback, false);
+				if(gemView == null)
+				{
+					GemExplosionComplete(gemRemovedEventStoreForCallback);
+					continue;
+				}
 
                 CommonTypes.Vector2Int posDifference = new CommonTypes.Vector2Int(System.Math.Abs(mainGemView.GemInfo.Position.x - gemRemovedEvent.RemovedGemInfo.Position.x), System.Math.Abs(mainGemView.GemInfo.Position.y - gemRemovedEvent.RemovedGemInfo.Position.y));
                 // Uses the smaller of the two axis distances, so only diagonal steps add delay.
