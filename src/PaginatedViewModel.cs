@@ -36,7 +36,7 @@ public class PaginatedViewModel
         }
 
         _model.FriendListChangedAction += UpdatedFriends;
-        _model.LoadingStateChanged += LoadingStateChanged;
+        _model.LoadingStateChanged += state => LoadingStateChanged(state);
     }
 
     private void UpdatedFriends()
