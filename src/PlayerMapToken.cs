@@ -85,17 +85,18 @@ public class PlayerMapToken : MonoBehaviour
 		Vector3 deltaY = (Vector3)_targetPosition - this.transform.position;
 		
 		// Snaps to the target when this frame's step would overshoot it.
-		if (deltaY.magnitude < Time.deltaTime * _movementSpeed)
+		if (deltaY.magnitude <= Time.deltaTime * _movementSpeed)
 		{
 			IsMoving = false;
 			this.transform.position = (Vector3)_targetPosition;
 			
-			_arrivedAtTargetCallback();
-			// Reset before clearing the target so the callback runs only once per move.
+			System.Action arrivedCallback = _arrivedAtTargetCallback;
+			// Reset and clear the target before invoking so the callback runs only once per move.
 			_arrivedAtTargetCallback = () => {};
 			
 			_targetPosition = null;
 			
+			arrivedCallback();
 		}
 		else
 		{
