@@ -18,7 +18,7 @@ public class PlayingFriendsFilterViewModel : IMultiFriendSelectorFriendModel
 	{
 		_model = model;
 		_model.FriendListChangedAction += UpdatedFriends;
-		_model.LoadingStateChanged += LoadingStateChanged;
+		_model.LoadingStateChanged += state => LoadingStateChanged(state);
 	}
 
 	private void UpdatedFriends()
