@@ -18,7 +18,7 @@ public class PointAtTileTutorialView : TextTutorialView
 
 		// The hand prompt is shown only when exactly one tile is highlighted, so there is a single
 		// target to point at.
-		if (tutorialStage.HighlitTiles.Count == 1 && !tutorialStage.HideHandPrompt)
+		if (_highlightTiles.Count == 1 && !tutorialStage.HideHandPrompt)
 		{
 			if(tutorialStage.StageEndTrigger == TutorialStageData.TutorialStageEndTrigger.UI_ELEMENT_PRESSED  || 
 						 tutorialStage.StageEndTrigger == TutorialStageData.TutorialStageEndTrigger.SWAP ||
