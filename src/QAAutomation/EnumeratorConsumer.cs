@@ -224,8 +224,9 @@ namespace QAAutomation
             failureDetails = e.ToString();
             ///Output the test error string to teamcity.
             AutomationLogger.TestError(failureMessage);
-            // Run resets the queue and interrupt stack and starts a new loop; the rethrow then
-            // ends the old coroutine.
+            // The spent deadline is dropped; Run resets the queue and interrupt stack and starts
+            // a new loop; the rethrow then ends the old coroutine.
+            timeoutSet=false;
             Run();
         }
 
