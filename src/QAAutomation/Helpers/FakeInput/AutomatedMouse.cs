@@ -102,8 +102,8 @@ namespace QAAutomation.Helpers.FakeInput {
         public AutomatedTouch Clone(Vector2 oldPosition)
         {
             var clone = Clone();
-            // The delta is old position minus new, the opposite sign to Unity's own touch delta.
-            clone.deltaPosition = oldPosition - position;
+            // The delta is new position minus old, the same sign as Unity's own touch delta.
+            clone.deltaPosition = position - oldPosition;
             return clone;
         }
 
