@@ -47,8 +47,7 @@ namespace QAAutomation.Helpers.FakeInput
 			{
 			    if(fakeEvents == null || fakeEvents.enabled == false)
 				{
-					go.AddComponent<AutomatedTouchEvents>();
-					fakeEvents = go.GetComponent<AutomatedTouchEvents>();
+					fakeEvents = go.AddComponent<AutomatedTouchEvents>();
 				}
 			}
 
