@@ -218,11 +218,11 @@ namespace QAAutomation.Helpers
 		}
 
 		/// <summary>
-		/// Passes a string in the slot _clickOn(object[]) casts to GameObject.
+		/// Looks the button up by name and passes it in the slot _clickOn(object[]) casts to GameObject.
 		/// </summary>
 		public static object ClickOn(string buttonName, bool waitToDisappear = true, double timeOut = 1)
 		{
-			return DoNow(new EnumeratorConsumable(_clickOn), buttonName, waitToDisappear, timeOut);
+			return DoNow(new EnumeratorConsumable(_clickOn), GameObject.Find(buttonName), waitToDisappear, timeOut);
 		}
 
 		static IEnumerator waitToClickOn(object[] parameters)
