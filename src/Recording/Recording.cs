@@ -53,7 +53,11 @@ namespace Recording {
         /// </summary>
         public Recording Clone() {
             lock (_mutex) {
-                return new Recording(_recordedData);
+                Recording clone = new Recording(_recordedData);
+                clone.ShouldSaveBoardState = ShouldSaveBoardState;
+                clone.previousTime = previousTime;
+                clone.totalTime = totalTime;
+                return clone;
             }
         }
 
