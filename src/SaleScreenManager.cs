@@ -22,6 +22,10 @@ public class SaleScreenManager : SelfInstantiatingSingleton<SaleScreenManager>, 
 
 					// Inactive bundles sort after active ones; among active ones the bundle
 					// closest to expiry comes first.
+					if (!a.Active && !b.Active)
+					{
+						return 0;
+					}
 					if (!b.Active)
 					{
 						return -1;
