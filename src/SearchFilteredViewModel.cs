@@ -19,7 +19,7 @@ public class SearchFilteredViewModel : IMultiFriendSelectorFriendModel
 	{
 		_model = model;
 		_model.FriendListChangedAction += UpdatedFriends;
-		_model.LoadingStateChanged += LoadingStateChanged;
+		_model.LoadingStateChanged += state => LoadingStateChanged(state);
 
 		_searchBoxModel = searchBoxModel;
 		_searchBoxModel.SearchPatternChanged += UpdatedFriends;
