@@ -12,11 +12,16 @@ public class SuperMergeLevelEvaluator
             return compareTo;
         }
 
-        // SuperMergeMatchScore is checked first, but a lower score does not end the comparison, so
-        // more spawned gems can still make compareTo win.
+        // SuperMergeMatchScore is checked first; the number of spawned gems
+        // only decides between attempts with equal scores.
         if (compareTo.SuperMergeMatchScore > current.SuperMergeMatchScore)
         {
             return compareTo;
+        }
+
+        if (compareTo.SuperMergeMatchScore < current.SuperMergeMatchScore)
+        {
+            return current;
         }
 
         if (compareTo.NumberOfSuperMergeGemsSpawned > current.NumberOfSuperMergeGemsSpawned)
