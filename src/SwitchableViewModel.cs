@@ -24,17 +24,21 @@ public class SwitchableViewModel : IMultiFriendSelectorFriendModel
         LoadingStateChanged(loadingState);
     }
 
+    private void FriendListChange()
+    {
+        FriendListChangedAction();
+    }
+
     public void SetModel(IMultiFriendSelectorFriendModel model)
 	{
 	    if (_viewModel != null)
 	    {
-	        // Unsubscribes the current delegate value of the event; listeners added after it was
-	        // subscribed may not match what was stored.
-	        _viewModel.FriendListChangedAction -= FriendListChangedAction;
+	        // Unsubscribes the forwarding handler, so listeners added at any time are reached.
+	        _viewModel.FriendListChangedAction -= FriendListChange;
 	    }
 
 	    _viewModel = model;
-	    _viewModel.FriendListChangedAction += FriendListChangedAction;
+	    _viewModel.FriendListChangedAction += FriendListChange;
 	    // Raised straight away so views redraw for the newly chosen source.
 	    FriendListChangedAction();
 	}
