@@ -31,6 +31,7 @@ public class SyncManager : DependableSingleton<SyncManager>
     private bool _hasStarsAndScoresSyncCompleted = false;
     private bool _hasPermissionsDataCompleted = false;
     private bool _hasRewardsSyncCompleted = false;
+    private int _syncGeneration = 0;
     private Dictionary<string, Stage> _stagesToUpdateOnBackend;
 
     private float _currentSyncProgress = 0f;
@@ -68,6 +69,8 @@ public class SyncManager : DependableSingleton<SyncManager>
             return;
         }
 
+        ResetSyncStatus();
+        _syncGeneration++;
         CurrentSyncStatus = SyncStatus.SYNC_ACTIVE;
         _currentSyncProgress = 0f;
 
@@ -122,10 +125,9 @@ public class SyncManager : DependableSingleton<SyncManager>
                 if(permEntry.Contains("publish_actions"))
                 {
                     long actionPermission = (long)permEntry["publish_actions"];
-                    // Assumes every entry that has "publish_actions" also has "publish_stream" as
-                    // a boxed long. If it is missing, the indexer throws; if it is another type,
-                    // the cast throws.
-                    long streamPermission = (long)permEntry["publish_stream"];
+                    // A missing "publish_stream" counts as not granted. If it is present but of
+                    // another type, the cast throws.
+                    long streamPermission = permEntry.Contains("publish_stream") ? (long)permEntry["publish_stream"] : 0;
 
                     // The flag is only ever set to true here and never cleared. A revoked
                     // permission leaves the earlier grant in place.
@@ -253,9 +255,16 @@ public class SyncManager : DependableSingleton<SyncManager>
 
         // The support-team grants and delayed purchases change the saved bank, so they wait for
         // the first load. They are not part of the completion check.
+        int generation = _syncGeneration;
         SingletonBehaviour<SaveManager>.Instance.WaitForFirstLoad(delegate
         {
-            BackendSyncUtils.SyncCommunityTool(CommunityToolSyncCompleteCallback, HandleSyncFailed);
+            BackendSyncUtils.SyncCommunityTool(CommunityToolSyncCompleteCallback, delegate
+            {
+                if(generation == _syncGeneration && CurrentSyncStatus == SyncStatus.SYNC_ACTIVE)
+                {
+                    HandleSyncFailed();
+                }
+            });
 
             DelayedPurchaseManager.SyncDelayedPurchases();
         });
@@ -333,16 +342,18 @@ public class SyncManager : DependableSingleton<SyncManager>
             }
             else
             {
-                // clientStage is a fresh copy made by ConvertLocalDataToStages, so raising its
-                // Score and Stars here leaves PlayerData unchanged.
+                // clientStage is a fresh copy made by ConvertLocalDataToStages, so the raised
+                // Score and Stars are also written to PlayerData.
                 if(backendStage.Score > clientStage.Score)
                 {
                     clientStage.Score = backendStage.Score;
+                    SingletonBehaviour<PlayerData>.Instance.LevelScores[key] = backendStage.Score;
                 }
 
                 if(backendStage.Stars > clientStage.Stars)
                 {
                     clientStage.Stars = backendStage.Stars;
+                    SingletonBehaviour<PlayerData>.Instance.LevelStars[key] = backendStage.Stars;
                 }
             }
         }
