@@ -227,9 +227,10 @@ public class TargetBoxHUDUI : MonoBehaviour {
 		_DigUI.gameObject.SetActive(false);
 		_HarvestTargetsUI.gameObject.SetActive(false);
 		_HomeTargetsUI.gameObject.SetActive(true);
-		// This repeats the earlier clear-display line. The merge display is not touched here, so
-		// it stays as the previous Setup left it.
+		// This repeats the earlier clear-display line. The merge display is switched off here as
+		// well, so it does not stay visible from the previous Setup.
 		_ClearUI.gameObject.SetActive (false);
+		_MergeUI.gameObject.SetActive(false);
 		
 		_HomeTargetsUI.Setup(homeLevelModeInfo);
 		// Runs after the home display's Setup, so the smash label wins whenever a blocking gem is
