@@ -129,11 +129,11 @@ public abstract class TutorialStageView
                 TutorialStageData.FloatingOverride direction = TutorialStageData.FloatingOverride.INVALID_OVERRIDE;
                 if (targetLeft == true)
                 {
-                    // The comparison uses a screen-pixel y against half of CAMERA_HEIGHT, so the
-                    // split only falls at mid-screen when the screen height matches CAMERA_HEIGHT.
+                    // The comparison uses a screen-pixel y against half of Screen.height, so the
+                    // split falls at mid-screen.
                     // An anchor in the upper half puts the text below it, and a lower one puts it
                     // above.
-                    if (uiScreenPos.y > Match3.Defines.CAMERA_HEIGHT * 0.5f)    // Pointing down
+                    if (uiScreenPos.y > Screen.height * 0.5f)    // Pointing down
                         direction = TutorialStageData.FloatingOverride.DOWN;
                     else
                         direction = TutorialStageData.FloatingOverride.UP;
