@@ -346,6 +346,11 @@ public class TutorialView : UIWindow<TutorialView>
 	private void TransitionInTutorialStage(int stageIndex, bool fadeTextPanel, bool fadeBackground )
 	{
 		SetupTutorialStage(stageIndex);
+		// A stage that failed to initialise has already moved on to the next stage or the finish.
+		if (_tutorialStageIndex != stageIndex)
+		{
+			return;
+		}
 		_TutorialTextPanel.gameObject.SetActive(fadeTextPanel);
 		_ContentPanel.gameObject.SetActive(true);
 		_bgGO.gameObject.SetActive(true);
