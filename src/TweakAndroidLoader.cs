@@ -94,7 +94,7 @@ public class TweakAndroidLoader : TweakDataLoader
 		yield return request;
 
 		// Any request error ends the load, leaving ABData empty and StateKey unchanged.
-		if (request.error != null || request.error == string.Empty)
+		if (!string.IsNullOrEmpty(request.error))
 		{
 			yield break;
 		}

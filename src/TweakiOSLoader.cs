@@ -76,7 +76,7 @@ public class TweakiOSLoader : TweakDataLoader
 
         // Fail to open file
         // No data is required.
-        if (request.error != null || request.error == String.Empty)
+        if (!String.IsNullOrEmpty(request.error))
         {
             yield break;
         }
