@@ -28,7 +28,8 @@ public class TweakService
             var existingParsed = MiniJSON.Json.Deserialize(existingData);
             var existingMap = existingParsed as Dictionary<string, object>;
             // If the key is absent, TryGetValue sets existingState to null.
-            existingMap.TryGetValue("stateKey", out existingState);          
+            if (existingMap != null)
+                existingMap.TryGetValue("stateKey", out existingState);          
         }
 
 
