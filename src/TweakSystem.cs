@@ -246,10 +246,10 @@ public class TweakSystem
         // We iterate through base classes too to find exposed tweaks in base class definitions.
         while (currentType != null)
         {
-            // Entries are looked up by the type's ToString, which includes the namespace for
-            // namespaced types. The walk stops at the first level with no dictionary entry, so
+            // Entries are looked up by the type's short Name, matching how the maps are keyed.
+            // The walk stops at the first level with no dictionary entry, so
             // base-class values below a missing level are never applied.
-            string typeName = currentType.ToString();
+            string typeName = currentType.Name;
 
             objectMap.TryGetValue(typeName, out currentObjectMap);
             Dictionary<string, object> currentObject = currentObjectMap as Dictionary<string, object>;
