@@ -192,6 +192,6 @@ public abstract class UIWindowStack : IWindowStack
             i++;
         }
 
-        Debug.Log(sb.ToString());        
+        UnityEngine.Debug.Log(sb.ToString());        
     }
 }
