@@ -67,9 +67,9 @@ static class URLUtils
 		foreach (string pair in arrVariables)
 		{
 			string[] keyValue = pair.Split(new char[] { '=' });
-			// A pair with no '=' has one element and indexing [1] throws; a repeated key keeps its
+			// A pair with no '=' has one element and maps to an empty value; a repeated key keeps its
 			// last value.
-			returnDict[keyValue[0]] = keyValue[1];
+			returnDict[keyValue[0]] = keyValue.Length > 1 ? keyValue[1] : string.Empty;
 		}
 
 		return returnDict;
