@@ -19,7 +19,7 @@ public class UserAgentUtils : SingletonBehaviour<UserAgentUtils>
             return;
         }
 
-        _onObtainedCallback = onObtainedCallback;
+        _onObtainedCallback += onObtainedCallback;
         // The page is expected to answer by sending a message to this object's method named here.
         Application.ExternalCall("Unity_GetSessionInfo", gameObject.name, "OnSessionInfoObtained");
     }
