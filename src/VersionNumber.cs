@@ -10,10 +10,10 @@ class VersionNumber : SelfInstantiatingSingletonBehaviour<VersionNumber>
     {
         get
         {
-            // Before Start runs, VersionInfo is still null and this throws even though an instance
+            // Before Start runs, VersionInfo is still null and "Unknown" is returned even though an instance
             // exists.
             var verStr = "Unknown";
-            if (VersionNumber.Instance != null)
+            if (VersionNumber.Instance != null && VersionNumber.Instance.VersionInfo != null)
             {
                 verStr = VersionNumber.Instance.VersionInfo.Version;
             }
