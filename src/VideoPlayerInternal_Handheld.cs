@@ -12,6 +12,7 @@ public class VideoPlayerInternal_Handheld : VideoPlayerInternal
 
     public override void HandleVideoComplete()
     {
+        _videoState = VideoState.COMPLETE;
         _stopwatch.Stop();
         // Elapsed time is read inside the callback, after the stopwatch has stopped, so a late
         // callback still reports the stopped value.
