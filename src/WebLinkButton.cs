@@ -9,6 +9,15 @@ public class WebLinkButton : MonoBehaviour {
     /// </summary>
     public static bool isLocked = false;
 
+    private bool ownsLock = false;
+
+    private void OnDisable() {
+        if (ownsLock) {
+            isLocked = false;
+            ownsLock = false;
+        }
+    }
+
     private void Awake() {
         UIEventListener.Get(gameObject).onClick += OpenURL;
     }
@@ -18,6 +27,7 @@ public class WebLinkButton : MonoBehaviour {
             return;
 
         isLocked = true;
+        ownsLock = true;
         StartCoroutine(Unlock());
 
         URLUtils.OpenURL(_LinkURL);
@@ -27,5 +37,6 @@ public class WebLinkButton : MonoBehaviour {
         // The wait ignores the time scale, so the button also unlocks while the game is paused.
         yield return StartCoroutine(DefferredCallbackManager.Instance.TimescaleIndependentWaitForSeconds(1f));
         isLocked = false;
+        ownsLock = false;
     }
 }
