@@ -44,6 +44,8 @@ public class SignInJobTests {
             game.Do("click LoginSyncingUI/_CancelButton");
             Assert.True(game.RunUntil(() => shown("_FacebookButton"), 5), game.Log);
             Assert.False(LoginManager.Instance.IsLoggedIn || FB.IsLoggedIn);
+            game.Do("click _FacebookButton"); // the next log-in blocks touches again
+            Assert.True(game.RunUntil(() => TouchCancelingOverlay.IsUIWindowOpen(), 5), game.Log);
         }
     }
 }

@@ -82,7 +82,10 @@ public class SocialTests {
             var search = new SearchBoxModel();
             var found = new SearchFilteredViewModel(source, search);
             var pages = new PaginatedViewModel(found, 1);
+            var relayed = new List<LoadingState>(); // views subscribe after the chain is built
+            playing.LoadingStateChanged += relayed.Add; notPlaying.LoadingStateChanged += relayed.Add; pages.LoadingStateChanged += relayed.Add;
             source.Set(Friend(FriendOne, true), Friend(FriendTwo, false));
+            Assert.Equal(new[] { LoadingState.LOADING_COMPLETE, LoadingState.LOADING_COMPLETE, LoadingState.LOADING_COMPLETE }, relayed);
             Assert.Equal(new[] { "Friend One" }, playing.Friends.Select(f => f.Name));
             Assert.Equal(new[] { "Friend Two" }, notPlaying.Friends.Select(f => f.Name));
             Assert.Equal(new[] { "Friend One" }, pages.Friends.Select(f => f.Name));
