@@ -73,6 +73,19 @@ public class MapTests {
     }
 
     [Fact]
+    public void GateWindowOpenedAgainUnlocksOnce() {
+        using (var game = Map(("001", 3), ("002", 3), ("003", 2), ("004", 1))) {
+            Assert.True(game.RunUntil(() => GateUI.IsUIWindowOpen()), game.Log);
+            GateUI.CloseUIWindow();
+            game.RunUntil(() => !GateUI.IsUIWindowOpen());
+            game.Do("click Area1/Gate1");
+            Assert.True(game.RunUntil(() => GateUI.IsUIWindowOpen()), game.Log);
+            game.Do("click GateUI/_UnlockButton");
+            Assert.Single(game.Log.Split('\n'), l => l.Contains("design gate_unlocked"));
+        }
+    }
+
+    [Fact]
     public void GateBelowItsStarsOpensOnlyForDiamonds() {
         using (var game = Map(("001", 2), ("002", 2), ("003", 2), ("004", 2))) {
             Assert.True(game.RunUntil(() => GateUI.IsUIWindowOpen()), game.Log);
