@@ -136,6 +136,21 @@ public class MapTests {
     }
 
     [Fact]
+    public void ContactUsWorksAgainAfterTheSettingsWindowClosedRightAfterIt() {
+        using (var game = Map()) {
+            for (int opened = 1; opened <= 2; opened++) {
+                game.Do("click MapUI_portrait(Clone)/_SettingsButton");
+                Assert.True(game.RunUntil(() => SettingsUI.IsUIWindowOpen()), game.Log);
+                game.Do("click SettingsUI/_ContactUsButton");
+                game.Do("click SettingsUI/_CloseButton");
+                Assert.True(game.RunUntil(() => !SettingsUI.IsUIWindowOpen()), game.Log);
+                game.RunUntil(() => false, 1.5f);
+                Assert.Equal(opened, game.Log.Split("showWebView").Length - 1);
+            }
+        }
+    }
+
+    [Fact]
     public void TreehouseShowsTheCollectionAndAMoshlingsDetails() {
         // Level 003 rescues Jeepers.
         using (var game = Map(("001", 1), ("002", 1), ("003", 1))) {

@@ -192,6 +192,26 @@ public class ServerTests {
     }
 
     [Fact]
+    public void SyncRaisesALowerLocalScoreAndStarsToTheServers() {
+        using (var game = Boot(new GameSession())) {
+            Login(game);
+            PlayerData.Instance.RegisterNewScore(new Stage("001", 7300, 3), true);
+            bool drained = false;
+            BackendServices.Instance.CallbackOnceAllRequestsProcessed(() => drained = true);
+            Assert.True(game.RunUntil(() => drained && SyncManager.Instance.CurrentSyncStatus != SyncManager.SyncStatus.SYNC_ACTIVE, 20));
+            // As if the level was played worse on this device before signing in.
+            PlayerData.Instance.LevelScores["001"] = 100;
+            PlayerData.Instance.LevelStars["001"] = 1;
+            bool synced = false;
+            SyncManager.Instance.SyncComplete += () => synced = true;
+            SyncManager.Instance.PerformSync();
+            Assert.True(game.RunUntil(() => synced, 20), game.Log);
+            Assert.Equal(7300, PlayerData.Instance.LevelScores["001"]);
+            Assert.Equal(3, PlayerData.Instance.LevelStars["001"]);
+        }
+    }
+
+    [Fact]
     public void FriendsCachedOnDiskAreThereBeforeTheNextLogin() {
         string data;
         using (var game = Boot(new GameSession())) {
