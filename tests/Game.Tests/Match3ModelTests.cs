@@ -80,6 +80,12 @@ public class Match3ModelTests {
                 }
                 Assert.True(moves <= level.LimiterValue, id);
             }
+            // The boss level restored from a copy, as the automated playback does, still takes a shield.
+            Run boss = new Run(Shipped("008"), 7);
+            boss.Mi.RestoreGameState(boss.State);
+            boss.Mi.ActivateShield(1);
+            Assert.True(boss.PlayOneMove());
+            Assert.Contains(boss.Events, e => e is ShieldDeflectEvent);
         }
     }
 
@@ -185,6 +191,10 @@ public class Match3ModelTests {
             // The pattern board has no move: it is reshuffled until one exists.
             Assert.Contains(run.Events.OfType<BoardReshuffledEvent>(), e => e.ShuffleReason == BoardReshuffledEvent.ReasonForReshuffle.NO_VALID_MOVES);
             Assert.NotEmpty(run.State.Board.PossibleMatches);
+            // A board whose gems are all frozen has none to shuffle: the reshuffle reports failure.
+            LevelDescription iced = Board();
+            iced.LevelTileData = iced.LevelTileData.Select(t => t | (int)TileType.FROZEN).ToArray();
+            Assert.Contains(new Run(iced, 5).Events, e => e is BoardReshuffleFailedEvent);
             Gem before = run.GemAt(4, 4);
             run.Mi.UseHammerBoost(new Vector2Int(4, 4), 1);
             run.Mi.Update(0.1f);
