@@ -139,6 +139,13 @@ public class GameSceneTests {
                 game.Do(FormattableString.Invariant($"drag {a.x} {a.y} {b.x} {b.y}"));
             }
             Assert.True(game.RunUntil(() => UnityEngine.Object.FindObjectOfType<BossShieldAnimator>() != null && !M3.IsAnimatingBoard, 20), game.Log);
+            // The spent shield's border is hidden; a second shield shows it again.
+            Func<bool> borderShown = () => PlayerHost.AllObjects().Any(o => o.activeInHierarchy && o.name.StartsWith("BossShieldBorderParent"));
+            Assert.True(game.RunUntil(() => !borderShown() && GameTouchManager.Instance.IsHandlingTouches, 20), game.Log);
+            BoostManager.Instance.AwardBoost(typeof(PersistentShieldBoost), BoostManager.BoostSource.game, 1);
+            game.RunUntil(() => false, 0.5f);
+            game.Do("click InGameBoostHolder/_ShieldButton");
+            Assert.True(game.RunUntil(borderShown, 10), game.Log);
         }
     }
 
