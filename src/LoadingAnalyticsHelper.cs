@@ -48,7 +48,7 @@ public static class LoadingAnalyticsHelper
     // The end must match the last started scene, or the timing would be reported for the wrong
     // pair.
     if (loadedScene != LoadingAnalyticsHelper._toScene)
-      throw new InvalidOperationException(string.Format("Scene load Ended {0} doesn't match _toScene {1}", (object) loadedScene, (object) LoadingAnalyticsHelper._toScene));
+      throw new InvalidOperationException(string.Format("Scene load Ended {0} doesn't match _toScene {1}", loadedScene, LoadingAnalyticsHelper._toScene));
     double loadTime = DateUtils.DateTimeToUnixTime(DateTime.Now) - LoadingAnalyticsHelper._loadStartTime;
     SingletonBehaviour<AnalyticManager>.Instance.SendLoadEndEvent(LoadingAnalyticsHelper._fromScene, LoadingAnalyticsHelper._toScene, LoadingAnalyticsHelper._loadStartTime, loadTime);
     // Clearing _fromScene marks that no load is in progress, which allows the next start and stops

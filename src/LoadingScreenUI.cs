@@ -17,16 +17,16 @@ public class LoadingScreenUI : SimpleLoadingScreen
   {
     // Survives the scene switch it covers. The camera and panel stay off until Show picks a
     // background.
-    UnityEngine.Object.DontDestroyOnLoad((UnityEngine.Object) this.gameObject);
+    UnityEngine.Object.DontDestroyOnLoad(this.gameObject);
     this._LoadingCamera.enabled = false;
     this._RootUIPanel.enabled = false;
-    if ((UnityEngine.Object) this._FadeTexture != (UnityEngine.Object) null)
+    if (this._FadeTexture != null)
     {
       // Covers the whole camera area and starts fully transparent.
       this._FadeTexture.transform.localScale = new Vector3((float) Defines.CAMERA_WIDTH, (float) Defines.CAMERA_HEIGHT, 1f);
       this._FadeTexture.alpha = 0.0f;
     }
-    if ((UnityEngine.Object) SingletonBehaviour<TopBarWindow>.Instance != (UnityEngine.Object) null)
+    if (SingletonBehaviour<TopBarWindow>.Instance != null)
       SingletonBehaviour<TopBarWindow>.Instance.Hide((Action) null);
     // Choosing the background needs scene-change data and asset bundles, so it waits for
     // dependencies.
@@ -51,7 +51,7 @@ public class LoadingScreenUI : SimpleLoadingScreen
       this.ShowFor(((MenuToGameExchangeData) instance.LastLoadedSceneChangeData).LevelDescription.LevelMode);
     else
       this.ShowDefault();
-    if (!((UnityEngine.Object) SingletonBehaviour<SoundManager>.Instance != (UnityEngine.Object) null))
+    if (SingletonBehaviour<SoundManager>.Instance == null)
       return;
     SingletonBehaviour<SoundManager>.Instance.SwitchPreset(SoundManager.Presets.LOADING);
   }
@@ -59,10 +59,10 @@ public class LoadingScreenUI : SimpleLoadingScreen
   private void OnDestroy()
   {
     // Detach the texture from the UI before unloading it so nothing still references it.
-    if (!((UnityEngine.Object) this._loadedTexture != (UnityEngine.Object) null))
+    if (this._loadedTexture == null)
       return;
     this._LoadingTexture.mainTexture = (Texture) null;
-    Resources.UnloadAsset((UnityEngine.Object) this._loadedTexture);
+    Resources.UnloadAsset(this._loadedTexture);
   }
 
   private void ShowDefault()
@@ -106,16 +106,16 @@ public class LoadingScreenUI : SimpleLoadingScreen
   private void Show(string background)
   {
     // The asset key is "LoadingUI:<path>", for example "LoadingUI:Textures/Loading/LoadingDig".
-    Texture texture = SelfInstantiatingSingletonBehaviour<AssetBundleManager>.Instance.LoadAsset<Texture>(string.Format("{0}:{1}", (object) "LoadingUI", (object) background));
+    Texture texture = SelfInstantiatingSingletonBehaviour<AssetBundleManager>.Instance.LoadAsset<Texture>(string.Format("{0}:{1}", "LoadingUI", background));
     this._loadedTexture = texture;
-    if ((UnityEngine.Object) this._LoadingTexture != (UnityEngine.Object) null)
+    if (this._LoadingTexture != null)
     {
       this._LoadingTexture.mainTexture = this._loadedTexture;
       this._LoadingTexture.enabled = true;
       this._LoadingTexture.transform.localScale = UIUtilities.GetAdjustedScaleForVisibleArea(this._loadedTexture, Defines.VisibleWidthOfLoadingTexture, Defines.VisibleHeightOfLoadingTexture);
     }
     // Camera and panel are enabled only after a texture is assigned.
-    if (!((UnityEngine.Object) this._LoadingCamera != (UnityEngine.Object) null))
+    if (this._LoadingCamera == null)
       return;
     this._LoadingCamera.enabled = true;
     this._RootUIPanel.enabled = true;

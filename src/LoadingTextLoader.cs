@@ -15,12 +15,12 @@ public class LoadingTextLoader
   public IEnumerator Process()
   {
     Dictionary<string, List<string>> loadingMessages = new Dictionary<string, List<string>>();
-    string configFile = string.Format("{0}/Config/LoadingText.txt", (object) this.ConfigPath());
-    Debug.LogFormat("Config Path : {0}", Debug.Color.cyan, new object[1]{ (object) configFile });
+    string configFile = string.Format("{0}/Config/LoadingText.txt", this.ConfigPath());
+    Debug.LogFormat("Config Path : {0}", Debug.Color.cyan, new object[1]{ configFile });
     WWW www = new WWW(configFile);
     // Suspends the coroutine until the read finishes. WWW can read streamingAssetsPath even where
     // it is not a plain folder.
-    yield return (object) www;
+    yield return www;
     string json = www.text;
     Dictionary<string, object> deserializedData = (Dictionary<string, object>) Json.Deserialize(json);
     using (Dictionary<string, object>.Enumerator enumerator = deserializedData.GetEnumerator())
