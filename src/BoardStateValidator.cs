@@ -136,15 +136,15 @@ public class BoardStateValidator
         return inputOutputGemStatesMatch;
     }
 
-    private bool MakeComparison(string fieldName, string parentObject, object obj1, object obj2)
+    private bool MakeComparison(string fieldName, string parentObject, object actual, object expected)
     {
         // Two nulls count as equal. A value that differs from null, on either side, fails. Values
         // are boxed, so value types compare with Equals rather than by reference.
-        if ((obj1 == null && obj2 != null) || (obj1 != null && !obj1.Equals(obj2)))
+        if ((actual == null && expected != null) || (actual != null && !actual.Equals(expected)))
         {
-            // obj2 is the expected value and obj1 is the actual value, which sets the order in the
+            // The expected value comes before the actual one, which sets the order in the
             // logged message.
-            AutomationLogger.LogAutomationError(string.Format("Expected {0} for {1} to be {2}, but it was {3}", fieldName, parentObject, obj2, obj1));
+            AutomationLogger.LogAutomationError(string.Format("Expected {0} for {1} to be {2}, but it was {3}", fieldName, parentObject, expected, actual));
             return false;
         }
         return true;

@@ -57,19 +57,19 @@ public class GateUI : UIWindow<GateUI>
 		_gateDescriptionNode = gateDescriptionNode;
 		_levelId = levelId;
 		int numberOfStars = SingletonBehaviour<PlayerData>.Instance.NumberOfStars;
-		int count = SocialGateInviteManager.GetUsersThatWeHaveAcceptedTicketsFrom().Count;
-		bool flag = numberOfStars >= gateDescriptionNode.StarsRequired;
-		bool flag2 = count >= gateDescriptionNode.KeysRequired;
-		if (flag2 || flag)
+		int numberOfTickets = SocialGateInviteManager.GetUsersThatWeHaveAcceptedTicketsFrom().Count;
+		bool enoughStars = numberOfStars >= gateDescriptionNode.StarsRequired;
+		bool enoughTickets = numberOfTickets >= gateDescriptionNode.KeysRequired;
+		if (enoughTickets || enoughStars)
 		{
-			ShowReadyToUnlockUI(flag);
+			ShowReadyToUnlockUI(enoughStars);
 		}
 		else
 		{
 			_LockedRoot.SetActive(true);
 			_UnlockedRoot.SetActive(false);
 			SetupStars(numberOfStars, gateDescriptionNode.StarsRequired);
-			SetupAskFriends(count, gateDescriptionNode.KeysRequired);
+			SetupAskFriends(numberOfTickets, gateDescriptionNode.KeysRequired);
 			SetupPurchaseUnlock(gateDescriptionNode.HardCurrencyRequired);
 		}
 		UIEventListener.Get(_CloseButton).onClick = delegate

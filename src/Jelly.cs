@@ -383,22 +383,21 @@ public class Jelly : MonoBehaviour
 			// original mesh UVs. Example: rect x 0.5..0.75, y 0..0.25, uvScale 0.5 gives size
 			// (0.125, 0.125) and offset (0.0625, 0.0625). Mesh UV 0 then maps to (0.5625, 0.0625),
 			// and UV 1 maps to (0.6875, 0.1875).
-			Vector2[] array = new Vector2[_uvs.Length];
+			Vector2[] croppedUvs = new Vector2[_uvs.Length];
 			// This converts the sprite's pixel rect to 0..1 texture coordinates of the material's
 			// texture.
 			Rect rect = NGUIMath.ConvertToTexCoords(sprite.outer, _meshRenderer.sharedMaterial.mainTexture.width, _meshRenderer.sharedMaterial.mainTexture.height);
-			int num = 0;
-			Vector2 vector = new Vector2(uvScale.x * rect.width, uvScale.y * rect.height);
-			Vector2 vector2 = new Vector2((rect.width - vector.x) * 0.5f, (rect.height - vector.y) * 0.5f);
+			int index = 0;
+			Vector2 croppedSize = new Vector2(uvScale.x * rect.width, uvScale.y * rect.height);
+			Vector2 cropOffset = new Vector2((rect.width - croppedSize.x) * 0.5f, (rect.height - croppedSize.y) * 0.5f);
 			// The source is always the UVs cached in Awake, so repeated calls never compound the
 			// crop.
-			Vector2[] uvs = _uvs;
-			foreach (Vector2 vector3 in uvs)
+			foreach (Vector2 uv in _uvs)
 			{
-				array[num] = new Vector2(vector3.x * vector.x + rect.xMin + vector2.x, vector3.y * vector.y + rect.yMin + vector2.y);
-				num++;
+				croppedUvs[index] = new Vector2(uv.x * croppedSize.x + rect.xMin + cropOffset.x, uv.y * croppedSize.y + rect.yMin + cropOffset.y);
+				index++;
 			}
-			_meshFilter.mesh.uv = array;
+			_meshFilter.mesh.uv = croppedUvs;
 			_meshRenderer.enabled = true;
 		}
 		else

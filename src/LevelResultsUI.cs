@@ -169,9 +169,9 @@ public class LevelResultsUI : UIWindow<LevelResultsUI>
 		SingletonBehaviour<SoundManager>.Instance.PlaySound(SoundManager.SoundType.RESCUED);
 		_StarsFlyInAnimation.Play("StarFlyOut");
 		_LevelTitle.locaKey = "5_LIVES_FOR_CONNECTING_TITLE";
-		string text = $"Textures/Moshlings/{moshlingReward.AssetName}";
-		string text2 = $"Moshling_{moshlingReward.AssetName}";
-		Texture mainTexture = SelfInstantiatingSingletonBehaviour<AssetBundleManager>.Instance.LoadAsset<Texture>($"{text2}:{text}");
+		string texturePath = $"Textures/Moshlings/{moshlingReward.AssetName}";
+		string bundleName = $"Moshling_{moshlingReward.AssetName}";
+		Texture mainTexture = SelfInstantiatingSingletonBehaviour<AssetBundleManager>.Instance.LoadAsset<Texture>($"{bundleName}:{texturePath}");
 		// A missing texture throws instead of showing an empty picture.
 		if (!(bool)mainTexture)
 		{

@@ -33,14 +33,12 @@ public class LoadingTextManager : SelfInstantiatingSingleton<LoadingTextManager>
     // Falls back to English for a missing or unknown code. Load must have completed first.
     if (string.IsNullOrEmpty(languageCode) || !this._localisedLoadingText.ContainsKey(languageCode))
       languageCode = "en";
-    int num1 = 0;
-    foreach (string str in this._localisedLoadingText[languageCode])
+    int tipIndex = 0;
+    foreach (string tip in this._localisedLoadingText[languageCode])
     {
-      int num2 = num1;
-      num1 = num2 + 1;
       // Keys are numbered from 00 with two digits, so the third tip becomes
       // LOADING_SCREEN_RANDOM_TEXT_02.
-      SelfInstantiatingSingleton<LocalisationController>.Instance.LocalisedStrings[string.Format("LOADING_SCREEN_RANDOM_TEXT_{0:00}", (object) num2)] = str;
+      SelfInstantiatingSingleton<LocalisationController>.Instance.LocalisedStrings[string.Format("LOADING_SCREEN_RANDOM_TEXT_{0:00}", tipIndex++)] = tip;
     }
   }
 }

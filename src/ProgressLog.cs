@@ -305,14 +305,14 @@ internal class ProgressLog : SelfInstantiatingSingletonBehaviour<ProgressLog>
             var label = progressTask.IsComplete ? taskDuration.ToString("0.00s") : (int)(progressTask.Progress * 100) + "%";
             var content = new GUIContent(label);
             var newRect = barPosition;
-            var len2 = _centredStyle.CalcSize(content).x;
-            var num4 = len2 - newRect.width;
+            var labelWidth = _centredStyle.CalcSize(content).x;
+            var overflow = labelWidth - newRect.width;
             // Widens the label rect equally on both sides so text stays centred over a bar
             // narrower than the text.
-            if (newRect.width < len2)
+            if (newRect.width < labelWidth)
             {
-                newRect.xMin -= num4 / 2f;
-                newRect.xMax += num4 / 2f;
+                newRect.xMin -= overflow / 2f;
+                newRect.xMax += overflow / 2f;
             }
             GUI.Label(newRect, content, _centredStyle);
         }

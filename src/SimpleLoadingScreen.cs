@@ -19,27 +19,27 @@ public class SimpleLoadingScreen : MonoBehaviour
     // A prefab without its tip count set counts the loaded tips, so the redraw below can end.
     if (this._numberOfRandomStrings == 0)
     {
-      while (SelfInstantiatingSingleton<LocalisationController>.Instance.LocalisedStrings.ContainsKey(string.Format("LOADING_SCREEN_RANDOM_TEXT_{0:00}", (object) this._numberOfRandomStrings)))
+      while (SelfInstantiatingSingleton<LocalisationController>.Instance.LocalisedStrings.ContainsKey(string.Format("LOADING_SCREEN_RANDOM_TEXT_{0:00}", this._numberOfRandomStrings)))
         ++this._numberOfRandomStrings;
     }
   }
 
   private void Update()
   {
-    if (!((UnityEngine.Object) this._LoadingBar != (UnityEngine.Object) null))
+    if (this._LoadingBar == null)
       return;
-    double num1 = DateUtils.DateTimeToUnixTime(DateTime.Now);
+    double now = DateUtils.DateTimeToUnixTime(DateTime.Now);
     // Sends a still-loading event at most once per configured interval, and only once tweak data
     // exists.
-    if (TweakSystem.Instance.HasData() && num1 - this._timeOfLastLoadEvent > SelfInstantiatingSingleton<AnalyticsConfig>.Instance.LoadingProgressMinTime)
+    if (TweakSystem.Instance.HasData() && now - this._timeOfLastLoadEvent > SelfInstantiatingSingleton<AnalyticsConfig>.Instance.LoadingProgressMinTime)
     {
-      this._timeOfLastLoadEvent = num1;
+      this._timeOfLastLoadEvent = now;
       LoadingAnalyticsHelper.StillLoading();
     }
     // Tips rotate only once key 01 exists, meaning at least two tips are loaded.
-    if (SelfInstantiatingSingleton<LocalisationController>.Instance.LocalisedStrings.ContainsKey("LOADING_SCREEN_RANDOM_TEXT_01") && num1 - this._timeLastRandomTextChanged > (double) this._randomTextDelay)
+    if (SelfInstantiatingSingleton<LocalisationController>.Instance.LocalisedStrings.ContainsKey("LOADING_SCREEN_RANDOM_TEXT_01") && now - this._timeLastRandomTextChanged > this._randomTextDelay)
       this.UpdateRandomText();
-    if ((UnityEngine.Object) SelfInstantiatingSingletonBehaviour<ProgressMonitor>.Instance != (UnityEngine.Object) null)
+    if (SelfInstantiatingSingletonBehaviour<ProgressMonitor>.Instance != null)
     {
       ProgressTaskCollection activeTaskCollection = SelfInstantiatingSingletonBehaviour<ProgressMonitor>.Instance.ActiveTaskCollection;
       // When no collection is active, or its name contains "LoadingScreen", the bar shows the
@@ -56,21 +56,21 @@ public class SimpleLoadingScreen : MonoBehaviour
   private void UpdateFillPercent(float newPercent)
   {
     // The bar never moves backwards, so lower values are ignored.
-    if ((double) newPercent <= (double) this._LoadingBar.FillPercent)
+    if (newPercent <= this._LoadingBar.FillPercent)
       return;
     this._LoadingBar.FillPercent = newPercent;
   }
 
   private void UpdateRandomText()
   {
-    int num = UnityEngine.Random.Range(0, this._numberOfRandomStrings);
+    int index = UnityEngine.Random.Range(0, this._numberOfRandomStrings);
     // Redraws until the index differs, so the same tip never shows twice in a row.
-    while (num == this._currentRandomStringIndex)
-      num = UnityEngine.Random.Range(0, this._numberOfRandomStrings);
+    while (index == this._currentRandomStringIndex)
+      index = UnityEngine.Random.Range(0, this._numberOfRandomStrings);
     this._RandomText.gameObject.SetActive(true);
     // Index 7 gives LOADING_SCREEN_RANDOM_TEXT_07, matching the keys LoadingTextManager writes.
-    this._RandomText.locaKey = string.Format("LOADING_SCREEN_RANDOM_TEXT_{0:00}", (object) num);
-    this._currentRandomStringIndex = num;
+    this._RandomText.locaKey = string.Format("LOADING_SCREEN_RANDOM_TEXT_{0:00}", index);
+    this._currentRandomStringIndex = index;
     this._timeLastRandomTextChanged = DateUtils.DateTimeToUnixTime(DateTime.Now);
   }
 }
