@@ -9,7 +9,7 @@ using UnityEngine;
 using ModeType = LevelDescription.LevelModeType;
 using Xunit;
 
-/// <summary>Tweak data, localisation, saving and player data (issue 6).</summary>
+/// <summary>Tweak data, localisation, saving and player data.</summary>
 public class DataTests {
     static readonly string Config = Path.Combine(Application.streamingAssetsPath, "Config");
 

@@ -4,7 +4,7 @@ using System.Linq;
 using UnityEngine;
 using Xunit;
 
-/// <summary>One test per job of the map HUD, camera and social views (issue 12: C5, D2, D5, D6, D7, D8, E2, J4, J6, J9).</summary>
+/// <summary>One test per job of the map HUD, camera and social views (C5, D2, D5, D6, D7, D8, E2, J4, J6, J9).</summary>
 public class MapSocialJobTests {
     const string FriendOne = "100000000000002", FriendTwo = "100000000000003";
 

@@ -4,7 +4,7 @@ using System.Linq;
 using UnityEngine;
 using Xunit;
 
-// The main menu (jobs B1-B5), scene changes (A12), the back key (A13), the framework (issue 4) and the window stack (issue 5).
+// The main menu (jobs B1-B5), scene changes (A12), the back key (A13), the framework and the window stack.
 public class MenuTests {
     const string Menu = "MainMenuUI_Root/_mainPanel/MainMenuUI_portrait(Clone)/";
 
@@ -86,7 +86,7 @@ public class MenuTests {
         }
     }
 
-    // A12 and issue 4: a scene change replaces the scene, keeps what is DontDestroyOnLoad, hands its data on.
+    // A12: a scene change replaces the scene, keeps what is DontDestroyOnLoad, hands its data on.
     [Fact]
     public void SceneChangeKeepsPersistentObjectsAndHandsItsDataOn() {
         using (GameSession game = Boot()) {
@@ -115,7 +115,7 @@ public class MenuTests {
         }
     }
 
-    // Issue 4: [Dependency] singletons are ready before the singleton that needs them is made.
+    // [Dependency] singletons are ready before the singleton that needs them is made.
     [Fact]
     public void DependenciesLoadBeforeTheirSingletonAndWhenReadyRunsOnce() {
         using (GameSession game = Boot()) {
@@ -144,7 +144,7 @@ public class MenuTests {
         }
     }
 
-    // Issue 4: Futures.When over success and failure, and the version check's future when the server is gone.
+    // Futures.When over success and failure, and the version check's future when the server is gone.
     [Fact]
     public void FuturesReportSuccessAndFailureToTheirWhenCallbacks() {
         Future<bool> a = new Future<bool>(), b = new Future<bool>();
@@ -189,7 +189,7 @@ public class MenuTests {
         public void Start() { IsWaitingToStart = false; _log.Add(Name); }
     }
 
-    // Issue 4: the progress monitor runs queued tasks one after another (parallel ones together) and reports progress.
+    // The progress monitor runs queued tasks one after another (parallel ones together) and reports progress.
     [Fact]
     public void ProgressTasksStartInOrderAndCompleteTheCollection() {
         using (GameSession game = Boot()) {
@@ -217,7 +217,7 @@ public class MenuTests {
         }
     }
 
-    // Issue 5: windows stack with focus and blur, a button reaches its handler, windows close with their
+    // Windows stack with focus and blur, a button reaches its handler, windows close with their
     // transition from the top only.
     [Fact]
     public void WindowsStackWithFocusAndBlurAndCloseFromTheTop() {
@@ -259,7 +259,7 @@ public class MenuTests {
         }
     }
 
-    // A13 and issue 5: on the menu the back key asks to quit; that popup swallows it and its buttons reach
+    // A13: on the menu the back key asks to quit; that popup swallows it and its buttons reach
     // their handlers; a modal window that handles the key closes on it, shown with its labels before.
     [Fact]
     public void BackKeyOpensTheQuitPopupOrClosesTheTopWindow() {

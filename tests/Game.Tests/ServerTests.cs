@@ -5,7 +5,7 @@ using System.Linq;
 using UnityEngine;
 using Xunit;
 
-/// <summary>Backend pipeline, login, version check, sync and save on the server stand-in (issue 7; jobs A8, A10, B5, J1-J2, N2-N5).</summary>
+/// <summary>Backend pipeline, login, version check, sync and save on the server stand-in (jobs A8, A10, B5, J1-J2, N2-N5).</summary>
 public class ServerTests {
     internal static GameSession Boot(GameSession game) {
         game.Start();

@@ -4,7 +4,7 @@ using System.Text.RegularExpressions;
 using UnityEngine;
 using Xunit;
 
-/// <summary>Shop, purchases, currencies, offer wall, push and analytics (issue 8), from the boot.</summary>
+/// <summary>Shop, purchases, currencies, offer wall, push and analytics, from the boot.</summary>
 public class ShopTests {
     static Currency Hard { get { return PlayerData.Instance.Bank.HardCurrency; } }
     static Currency Soft { get { return PlayerData.Instance.Bank.SoftCurrency; } }

@@ -2,7 +2,7 @@ using System;
 using UnityEngine;
 using Xunit;
 
-/// <summary>One test per job of issue 18: the inbox's sender names, the log-in window on the map, a kept Facebook session, a cancelled log-in.</summary>
+/// <summary>One test per job of the sign-in: the inbox's sender names, the log-in window on the map, a kept Facebook session, a cancelled log-in.</summary>
 public class SignInJobTests {
     [Fact]
     public void TwoGiftsFromTwoFriendsShowBothNamesInTheInbox() {

@@ -4,7 +4,7 @@ using System.Linq;
 using UnityEngine;
 using Xunit;
 
-/// <summary>Friends, gifts and the inbox, leaderboards and the friend selector (issue 7; jobs J4-J10, N4, E2's scores).</summary>
+/// <summary>Friends, gifts and the inbox, leaderboards and the friend selector (jobs J4-J10, N4, E2's scores).</summary>
 public class SocialTests {
     const string Me = "100000000000001", FriendOne = "100000000000002", FriendTwo = "100000000000003";
 
