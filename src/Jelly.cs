@@ -222,8 +222,8 @@ public class Jelly : MonoBehaviour
 	{
 		// A creep on a tile clearable with one or two lives is shrunk to the sludge scale. Every
 		// other case is reset to one, since the same piece is reused for new gems.
-		bool flag = gemInfo.Type == GemType.CREEP && ((tileType & TileType.CLEARABLE_WITH_ONE_LIFE) != 0 || (tileType & TileType.CLEARABLE_WITH_TWO_LIVES) != 0);
-		base.transform.localScale = ((!flag) ? Vector3.one : _SludgeOverGoopScale);
+		bool overGoop = gemInfo.Type == GemType.CREEP && ((tileType & TileType.CLEARABLE_WITH_ONE_LIFE) != 0 || (tileType & TileType.CLEARABLE_WITH_TWO_LIVES) != 0);
+		base.transform.localScale = ((!overGoop) ? Vector3.one : _SludgeOverGoopScale);
 	}
 
 	/// <summary>
@@ -431,26 +431,26 @@ public class Jelly : MonoBehaviour
 		{
 			return;
 		}
-		bool flag = false;
+		bool playIdle = false;
 		if (IsActionAnimationPlaying())
 		{
 			StopActionAnimation();
 			// The action's completion callback is deferred to the next UpdateExternal call, not
 			// run inside this switch.
 			_callbackCompleteNextFrame = true;
-			flag = true;
+			playIdle = true;
 		}
 		else if (IsIdleAnimationPlaying() && idleAnimationType != _idleAnimationType)
 		{
 			StopIdleAnimation();
-			flag = true;
+			playIdle = true;
 		}
-		if (flag)
+		if (playIdle)
 		{
 			// Gem types outside ShouldPlayIdleAnimation stop here and play nothing.
-			flag = ShouldPlayIdleAnimation();
+			playIdle = ShouldPlayIdleAnimation();
 		}
-		if (flag)
+		if (playIdle)
 		{
 			_idleAnimationType = idleAnimationType;
 			switch (_idleAnimationType)
@@ -552,82 +552,82 @@ public class Jelly : MonoBehaviour
 			return;
 		}
 		ResetRendererTransform();
-		string text = string.Empty;
+		string clipName = string.Empty;
 		switch (actionAnimation)
 		{
 		case ActionAnimationType.NONE:
 			break;
 		case ActionAnimationType.FALL_END:
-			text = "jelly_fallend";
+			clipName = "jelly_fallend";
 			break;
 		case ActionAnimationType.SHAKE:
-			text = "jelly_shake";
+			clipName = "jelly_shake";
 			break;
 		case ActionAnimationType.TREASURE:
-			text = "jelly_treasure";
+			clipName = "jelly_treasure";
 			break;
 		case ActionAnimationType.EXPLODE:
-			text = "jelly_explode";
+			clipName = "jelly_explode";
 			break;
 		case ActionAnimationType.TOUCH_DOWN:
-			text = "jelly_touch_down";
+			clipName = "jelly_touch_down";
 			break;
 		case ActionAnimationType.TOUCH_UP:
-			text = "jelly_touch_up";
+			clipName = "jelly_touch_up";
 			break;
 		case ActionAnimationType.CLEAR_LINE:
-			text = "jelly_clearline";
+			clipName = "jelly_clearline";
 			break;
 		case ActionAnimationType.SWAP_DOWN:
-			text = "jelly_swap_down";
+			clipName = "jelly_swap_down";
 			break;
 		case ActionAnimationType.SWAP_UP:
-			text = "jelly_swap_up";
+			clipName = "jelly_swap_up";
 			break;
 		case ActionAnimationType.SWAP_LEFT:
-			text = "jelly_swap_left";
+			clipName = "jelly_swap_left";
 			break;
 		case ActionAnimationType.SWAP_RIGHT:
-			text = "jelly_swap_right";
+			clipName = "jelly_swap_right";
 			break;
 		case ActionAnimationType.SPECIAL_GEM_FORM:
 			if (_gemInfo.Type == GemType.CREEP)
 			{
-				text = "jelly_creep_form";
+				clipName = "jelly_creep_form";
 			}
 			else if (_gemInfo.Type == GemType.LARGEST_SUPER_MERGE)
 			{
-				text = "jelly_chest_open";
+				clipName = "jelly_chest_open";
 			}
 			else if ((extraReason == PlayActionExtraReason.DESLUDGE && _gemInfo.Type == GemType.HOME_TARGET) || _gemInfo.Type == GemType.DIG_VICTORY)
 			{
-				text = "jelly_unsludge";
+				clipName = "jelly_unsludge";
 			}
 			else if ((extraReason == PlayActionExtraReason.DEGLUMP && _gemInfo.Type == GemType.HOME_TARGET) || _gemInfo.Type == GemType.DIG_VICTORY)
 			{
-				text = "jelly_unglump";
+				clipName = "jelly_unglump";
 			}
 			else
 			{
-				text = "jelly_special_gem_form";
+				clipName = "jelly_special_gem_form";
 			}
 			break;
 		case ActionAnimationType.BUBBLE_EXPLODE:
-			text = "jelly_bubble_activate";
+			clipName = "jelly_bubble_activate";
 			break;
 		case ActionAnimationType.FIREWORKS:
-			text = "banana_effect";
+			clipName = "banana_effect";
 			break;
 		case ActionAnimationType.ATTENTION_SHINE:
 			if (GemTypeCanShineForAttention(_gemInfo.Type))
 			{
-				text = "jelly_attention";
+				clipName = "jelly_attention";
 			}
 			break;
 		}
 		// Text stays empty for NONE, or for a shine on a gem type that cannot shine. The current
 		// animation then keeps playing, but the completion delegate below is still replaced.
-		if (text != string.Empty)
+		if (clipName != string.Empty)
 		{
 			if (IsActionAnimationPlaying())
 			{
@@ -642,7 +642,7 @@ public class Jelly : MonoBehaviour
 				StopIdleAnimation();
 			}
 			_actionAnimationType = actionAnimation;
-			_mainAnimation.Play(text);
+			_mainAnimation.Play(clipName);
 		}
 		if (animationVisuallyComplete == null)
 		{

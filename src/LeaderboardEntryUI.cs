@@ -55,8 +55,8 @@ public class LeaderboardEntryUI : MonoBehaviour
 		_facebookId = facebookID;
 		// Highlight uses the stored Facebook id, while the gift button and local background use
 		// isLocalPlayer.
-		bool flag = facebookID == SingletonBehaviour<PlayerData>.Instance.FacebookUserId;
-		if (flag)
+		bool isStoredPlayer = facebookID == SingletonBehaviour<PlayerData>.Instance.FacebookUserId;
+		if (isStoredPlayer)
 		{
 			if (_backgroundSprite != null)
 			{

@@ -28,17 +28,17 @@ public static class LoadingAnalyticsHelper
     // Only one load can be tracked at a time, and _fromScene is cleared only in SceneLoadEnd.
     if (LoadingAnalyticsHelper._fromScene != string.Empty)
       throw new InvalidOperationException("Scene " + nextScene + " is being loaded while " + LoadingAnalyticsHelper._fromScene + " is already loading. Report this on bug http://jira.tool.example/browse/MAT-3674");
-    bool flag = true;
+    bool restartTimer = true;
     // An empty current scene means the app is starting, and the start time from Setup is kept.
     if (string.IsNullOrEmpty(currentScene))
     {
       LoadingAnalyticsHelper._fromScene = "App Start";
-      flag = false;
+      restartTimer = false;
     }
     else
       LoadingAnalyticsHelper._fromScene = currentScene;
     LoadingAnalyticsHelper._toScene = nextScene;
-    if (flag)
+    if (restartTimer)
       LoadingAnalyticsHelper._loadStartTime = DateUtils.DateTimeToUnixTime(DateTime.Now);
     SingletonBehaviour<AnalyticManager>.Instance.SendLoadStartEvent(LoadingAnalyticsHelper._fromScene, LoadingAnalyticsHelper._toScene, LoadingAnalyticsHelper._loadStartTime);
   }

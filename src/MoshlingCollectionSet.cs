@@ -91,19 +91,19 @@ public class MoshlingCollectionSet : MonoBehaviour
 		set
 		{
 			_moshlingCountToShow = value;
-			int num = 1;
+			int setSize = 1;
 			if (_moshlingsInSet != null)
 			{
-				num = _moshlingsInSet.Count;
+				setSize = _moshlingsInSet.Count;
 			}
 			// Missing count is the set size minus the shown count. With no set it falls back to 1,
 			// so showing 0 still leaves the counter visible.
-			int num2 = num - _moshlingCountToShow;
+			int missingCount = setSize - _moshlingCountToShow;
 			// The counter is hidden once nothing is missing, and never shows a zero or negative
 			// number.
-			_GroupCountRoot.SetActive(num2 > 0);
+			_GroupCountRoot.SetActive(missingCount > 0);
 			_GroupCountLabel.locaKey = "MOSHLING_COLLECTION_COLLECT_COUNT_MULTIPLE";
-			_GroupCountLabel.FormatFromLocaKey(num2);
+			_GroupCountLabel.FormatFromLocaKey(missingCount);
 			UpdateBoostSprite();
 		}
 	}
@@ -202,13 +202,13 @@ public class MoshlingCollectionSet : MonoBehaviour
 	{
 		// The set counts as complete when the shown count reaches the set size. That makes the
 		// medallion white instead of grey and swaps the reward text for the group description.
-		bool flag = MoshlingCountToShow >= _moshlingsInSet.Count;
-		_MedallionTexture.color = ((!flag) ? Color.grey : Color.white);
+		bool setComplete = MoshlingCountToShow >= _moshlingsInSet.Count;
+		_MedallionTexture.color = ((!setComplete) ? Color.grey : Color.white);
 		// The reward label depends on which prizes are above zero: both, hard only, or neither,
 		// where the soft key is used even if the soft prize is zero.
 		if (MoshlingGroup.CollectSoftPrize > 0 && MoshlingGroup.CollectHardPrize > 0)
 		{
-			if (flag)
+			if (setComplete)
 			{
 				_GroupDescriptionLabel.enabled = true;
 				_GroupDescriptionLabel.locaKey = MoshlingGroup.GroupNameKey;
@@ -225,7 +225,7 @@ public class MoshlingCollectionSet : MonoBehaviour
 		}
 		else if (MoshlingGroup.CollectHardPrize > 0)
 		{
-			if (flag)
+			if (setComplete)
 			{
 				_GroupDescriptionLabel.enabled = true;
 				_GroupDescriptionLabel.locaKey = MoshlingGroup.GroupNameKey;
@@ -240,7 +240,7 @@ public class MoshlingCollectionSet : MonoBehaviour
 				_GroupDescriptionLabel.enabled = false;
 			}
 		}
-		else if (flag)
+		else if (setComplete)
 		{
 			_GroupDescriptionLabel.enabled = true;
 			_GroupDescriptionLabel.locaKey = MoshlingGroup.GroupNameKey;
@@ -324,12 +324,12 @@ public class MoshlingCollectionSet : MonoBehaviour
 			MoshlingGroup = MoshlingLoader.LoadMoshlingGroup(_collectionSet.ToString());
 			_moshlingCountOwned = 0;
 			_BG.mainTexture = GetBGTexture();
-			float num = 0f;
+			float shelfYOffset = 0f;
 			switch (SelfInstantiatingSingleton<DeviceManager>.Instance.Orientation)
 			{
 			case DeviceManager.OrientationType.PORTRAIT:
 				// In portrait the background is anchored at the top and the tile at the bottom of
-				// a 640 wide view. num shifts the shelves so a 960 high layout is centred, for
+				// a 640 wide view. shelfYOffset shifts the shelves so a 960 high layout is centred, for
 				// example a camera height of 1136 gives 568 - 480 = 88.
 				_BG.transform.localScale = new Vector3(640f, _BG.mainTexture.height, 1f);
 				_BG.pivot = UIWidget.Pivot.Top;
@@ -338,7 +338,7 @@ public class MoshlingCollectionSet : MonoBehaviour
 				_BGBitBottom.pivot = UIWidget.Pivot.Bottom;
 				_BGBitBottom.transform.localScale = new Vector3(640f, _BGBitBottom.mainTexture.height, 1f);
 				_BGBitBottom.transform.localPosition = new Vector3(0f, 0f - Match3.Defines.CAMERA_HEIGHT * 0.5f, -1f);
-				num = Match3.Defines.CAMERA_HEIGHT * 0.5f - 480f;
+				shelfYOffset = Match3.Defines.CAMERA_HEIGHT * 0.5f - 480f;
 				break;
 			default:
 				_BG.transform.localScale = new Vector3(Match3.Defines.CAMERA_WIDTH, Match3.Defines.CAMERA_HEIGHT, 1f);
@@ -356,22 +356,22 @@ public class MoshlingCollectionSet : MonoBehaviour
 				// Creatures are split across shelves as evenly as possible, with the remainder
 				// going one each to the first shelves. For example, 7 across 3 shelves gives 3, 2,
 				// 2.
-				int[] array = new int[Match3.Defines.MOSHLING_COLLECTION_NUM_SHELVES];
-				int num2 = _moshlingsInSet.Count / Match3.Defines.MOSHLING_COLLECTION_NUM_SHELVES;
-				int num3 = 1;
+				int[] moshlingsPerShelf = new int[Match3.Defines.MOSHLING_COLLECTION_NUM_SHELVES];
+				int evenShare = _moshlingsInSet.Count / Match3.Defines.MOSHLING_COLLECTION_NUM_SHELVES;
+				int nextExtra = 1;
 				for (int i = 0; i < Match3.Defines.MOSHLING_COLLECTION_NUM_SHELVES; i++)
 				{
-					array[i] = num2;
-					if (_moshlingsInSet.Count % Match3.Defines.MOSHLING_COLLECTION_NUM_SHELVES >= num3)
+					moshlingsPerShelf[i] = evenShare;
+					if (_moshlingsInSet.Count % Match3.Defines.MOSHLING_COLLECTION_NUM_SHELVES >= nextExtra)
 					{
-						array[i]++;
-						num3++;
+						moshlingsPerShelf[i]++;
+						nextExtra++;
 					}
 				}
 				_moshlingCollectionMoshlings = new List<MoshlingCollectionMoshling>();
-				int num4 = 0;
-				int num5 = 0;
-				int num6 = 0;
+				int moshlingIndex = 0;
+				int shelf = 0;
+				int column = 0;
 				foreach (Moshling item in _moshlingsInSet)
 				{
 					if (SingletonBehaviour<MapProgressController>.Instance.HasCompletedLevelContainingMoshling(item.AssetName))
@@ -387,32 +387,32 @@ public class MoshlingCollectionSet : MonoBehaviour
 						MoshlingTouched(moshlingGO, touched);
 					};
 					_moshlingCollectionMoshlings.Add(component);
-					float num7 = array[num5];
+					float columnCount = moshlingsPerShelf[shelf];
 					// A shelf holding a single creature is split into two columns. This places the
 					// creature at a quarter of the width rather than the centre.
-					if (array[num5] == 1)
+					if (moshlingsPerShelf[shelf] == 1)
 					{
-						num7 += 1f;
+						columnCount += 1f;
 					}
 					// In landscape the shelf and column come from the running index through
 					// Defines, which overrides the per-shelf counting below.
 					if (SelfInstantiatingSingleton<DeviceManager>.Instance.Orientation == DeviceManager.OrientationType.LANDSCAPE)
 					{
-						num6 = Match3.Defines.MOSHLING_COLLECTION_GET_SHELF_X_COL(num4);
-						num5 = Match3.Defines.MOSHLING_COLLECTION_GET_SHELF_INDEX(num4);
+						column = Match3.Defines.MOSHLING_COLLECTION_GET_SHELF_X_COL(moshlingIndex);
+						shelf = Match3.Defines.MOSHLING_COLLECTION_GET_SHELF_INDEX(moshlingIndex);
 					}
-					float num8 = Match3.Defines.CAMERA_WIDTH / num7;
-					float num9 = num + Match3.Defines.MOSHLING_COLLECTION_GET_SHELF_YPOS(num5);
-					// X is the centre of column num6 within CAMERA_WIDTH divided into num7 equal
+					float columnWidth = Match3.Defines.CAMERA_WIDTH / columnCount;
+					float y = shelfYOffset + Match3.Defines.MOSHLING_COLLECTION_GET_SHELF_YPOS(shelf);
+					// X is the centre of the column within CAMERA_WIDTH divided into columnCount equal
 					// cells.
-					Vector3 pos = new Vector3((float)(-Match3.Defines.CAMERA_WIDTH) * 0.5f + (float)num6 * num8 + 0.5f * num8, num9, gameObject.transform.localPosition.z);
+					Vector3 pos = new Vector3((float)(-Match3.Defines.CAMERA_WIDTH) * 0.5f + (float)column * columnWidth + 0.5f * columnWidth, y, gameObject.transform.localPosition.z);
 					component.SetPosition(pos.x, pos.y);
-					num4++;
-					num6++;
-					if (num6 >= array[num5])
+					moshlingIndex++;
+					column++;
+					if (column >= moshlingsPerShelf[shelf])
 					{
-						num6 = 0;
-						num5++;
+						column = 0;
+						shelf++;
 					}
 				}
 			}
@@ -496,12 +496,12 @@ public class MoshlingCollectionSet : MonoBehaviour
 
 	private void HandleTreehouseLoaded()
 	{
-		int num = 0;
+		int index = 0;
 		foreach (Moshling item in _moshlingsInSet)
 		{
-			MoshlingCollectionMoshling moshlingCollectionMoshling = _moshlingCollectionMoshlings[num];
+			MoshlingCollectionMoshling moshlingCollectionMoshling = _moshlingCollectionMoshlings[index];
 			moshlingCollectionMoshling.SetupForMoshling(item);
-			num++;
+			index++;
 		}
 		_initialised = true;
 		InitialisationComplete();
@@ -523,8 +523,8 @@ public class MoshlingCollectionSet : MonoBehaviour
 		{
 			// In landscape the background alternates between CollectionBG2 for even view indices
 			// and CollectionBG1 for odd ones.
-			int num = (_viewIndex + 1) % 2;
-			string assetName = $"Textures/MoshlingCollection/CollectionBG{num + 1}";
+			int backgroundIndex = (_viewIndex + 1) % 2;
+			string assetName = $"Textures/MoshlingCollection/CollectionBG{backgroundIndex + 1}";
 			BGTexture = SelfInstantiatingSingletonBehaviour<AssetBundleManager>.Instance.LoadAsset<Texture>(string.Format("{0}:{1}", "MoshlingBits", assetName));
 			return BGTexture;
 		}
