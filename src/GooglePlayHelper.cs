@@ -26,19 +26,18 @@ public class GooglePlayHelper : SelfInstantiatingSingleton<GooglePlayHelper>, IS
     // Attempt a Google Play login
     public void Login( Action<bool> signinComplete ) {
         // Stays true only when the user is already authenticated, which is then reported as true.
-        bool showFail = true;
+        bool alreadyAuthenticated = true;
 
         // Authenticate and report the result of the Success/Failure Approval
         if (!Social.localUser.authenticated) {
             // The callback alone reports the result, whenever it runs.
-            showFail = false;
+            alreadyAuthenticated = false;
             Social.localUser.Authenticate( ( bool success ) => {
-                showFail = false;
                 signinComplete( success );
             } );
         }
 
-        if (showFail) {
+        if (alreadyAuthenticated) {
             signinComplete( true );
         }
     }
