@@ -62,9 +62,9 @@ public class LeaderboardEntryUI : MonoBehaviour
 			{
 				_backgroundSprite.spriteName = "LeaderboardPanelYou";
 			}
-			foreach (UILabel item in _LabelsToRecolour)
+			foreach (UILabel label in _LabelsToRecolour)
 			{
-				item.color = _meFontColour;
+				label.color = _meFontColour;
 			}
 		}
 		else
@@ -73,9 +73,9 @@ public class LeaderboardEntryUI : MonoBehaviour
 			{
 				_backgroundSprite.spriteName = "LeaderboardEntryPanel";
 			}
-			foreach (UILabel item2 in _LabelsToRecolour)
+			foreach (UILabel label in _LabelsToRecolour)
 			{
-				item2.color = _notMeFontColour;
+				label.color = _notMeFontColour;
 			}
 		}
 		if (_GiftButton != null)
