@@ -115,8 +115,7 @@ public class DroppableTargetUI : MonoBehaviour
             _targetElements.Add(moshlingElement);
 
             // The moshling slot always counts as a target of one.
-            int moshlingCount = 1;
-            moshlingElement.SetupForMoshling(moshlingCount, moshling.AssetName);
+            moshlingElement.SetupForMoshling(1, moshling.AssetName);
         }
 
         targetParent.SetActive(true);
