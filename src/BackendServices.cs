@@ -455,8 +455,9 @@ public class BackendServices : DependableSingleton<BackendServices>
 
 		if (error == ServiceReturnError.Unauthorized)
 		{
-			// A 401 triggers re-registration with identity, and its outcome is ignored. The retry
-			// picks up any new token through SetIdentitySession.
+			// A 401 means the session token is no longer known, so identity registration runs again
+			// and its outcome is ignored. The retry picks up any new token through SetIdentitySession.
+			LoginManager.Instance.HasCompletedIdentityRegistration = false;
 			RegisterWithIdentity(() => { }, () => { }, () => { });
 		}
 

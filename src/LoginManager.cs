@@ -46,7 +46,7 @@ public class LoginManager : DependableSingleton<LoginManager>
 
 	public bool IsLoggedIn { get; private set; }
 
-	public bool HasCompletedIdentityRegistration { get; private set; }
+	public bool HasCompletedIdentityRegistration { get; set; }
 
 	/// <summary>
 	/// True from a failed login until the next one starts.

@@ -75,6 +75,14 @@ public class ServerTests {
             Match3.MapServerProgress.Instance.GetMapProgressOnServer(l => level = l);
             Assert.True(game.RunUntil(() => level != null, 10));
             Assert.Equal("007", level);
+
+            // A session the server no longer knows answers 401: the identity registers again and the retry is delivered.
+            PlayerData.Instance.IdentityGameSessionToken = "expired";
+            Match3.MapServerProgress.Instance.UpdateMapProgressOnServer("009");
+            drained = false;
+            BackendServices.Instance.CallbackOnceAllRequestsProcessed(() => drained = true);
+            Assert.True(game.RunUntil(() => drained, 60), game.Log);
+            Assert.NotEqual("expired", PlayerData.Instance.IdentityGameSessionToken);
         }
     }
 
