@@ -79,15 +79,15 @@ namespace Match3
 		}
 		
 		/// <summary>
-		/// The completion callback fires inside Activate, before the source is stored, so its
-		/// analytics report the default source.
+		/// The source is stored before the completion callback fires inside Activate, so its
+		/// analytics report it.
 		/// </summary>
 		public void Activate(ModelInterface modelInterface, BoostManager.BoostSource boostSource, System.Action<IInGameBoost, bool> completionCallback)
 		{
 			BoostIsApplied = true;
+			_boostSource = boostSource;
 			modelInterface.AwardExtraTurns(_settings.TurnsToAward);
 			completionCallback(this, true);
-			_boostSource = boostSource;
 		}
 		
 		public void Deactivate()

@@ -215,6 +215,10 @@ public class Match3ModelTests {
             run.Mi.AwardExtraTurns(5);
             run.Mi.Update(0.1f);
             Assert.Equal(turns + 5, run.Mi.LevelTurnsRemaining);
+            // The in-game extra moves boost hands its completion the source it was used from.
+            BoostManager.BoostSource source = BoostManager.BoostSource.game;
+            new InGameExtraMovesBoost().Activate(run.Mi, BoostManager.BoostSource.hint, (boost, used) => source = ((Boost)boost).GetBoostSource());
+            Assert.Equal(BoostManager.BoostSource.hint, source);
         }
     }
 
