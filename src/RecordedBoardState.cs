@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Linq;
 
 [Serializable]
 public class RecordedBoardState : IEquatable<RecordedBoardState>
@@ -87,7 +88,7 @@ public class RecordedBoardState : IEquatable<RecordedBoardState>
 	{
 		if (ReferenceEquals(null, other)) return false;
 		if (ReferenceEquals(this, other)) return true;
-		return Equals(other._boardPositionStates, _boardPositionStates) && Equals(other._gemStates, _gemStates) && Equals(other._tileStates, _tileStates);
+		return other._boardPositionStates.SequenceEqual(_boardPositionStates, new BoardPositionState()) && other._gemStates.SequenceEqual(_gemStates) && other._tileStates.SequenceEqual(_tileStates);
 	}
 
 	public override bool Equals(object obj)
@@ -101,12 +102,13 @@ public class RecordedBoardState : IEquatable<RecordedBoardState>
 
 	public override int GetHashCode()
 	{
-		// unchecked lets the multiply by 397 wrap instead of throwing in a checked build.
+		// unchecked lets the multiply by 397 wrap instead of throwing in a checked build. The counts
+		// are hashed, as states that Equals finds equal hold lists of the same lengths.
 		unchecked
 		{
-			int hashCode = (_boardPositionStates != null ? _boardPositionStates.GetHashCode() : 0);
-			hashCode = (hashCode * 397) ^ (_gemStates != null ? _gemStates.GetHashCode() : 0);
-			hashCode = (hashCode * 397) ^ (_tileStates != null ? _tileStates.GetHashCode() : 0);
+			int hashCode = (_boardPositionStates != null ? _boardPositionStates.Count : 0);
+			hashCode = (hashCode * 397) ^ (_gemStates != null ? _gemStates.Count : 0);
+			hashCode = (hashCode * 397) ^ (_tileStates != null ? _tileStates.Count : 0);
 			return hashCode;
 		}
 	}

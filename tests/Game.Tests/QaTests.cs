@@ -148,6 +148,7 @@ public class QaTests {
             var level = (LevelDescription)LevelDescriptionUtils.ConstructCorrectLevelDescription("001");
             var model = new ModelInterface(level, false, false, 4242);
             var start = new RecordedBoardState(model.GetClonedGameState().Board.BoardState);
+            Assert.True(start.Equals(start.Clone())); // same contents, other lists
             GameEndedEvent played = Play(model, null);
             Assert.NotNull(played);
             Recording.Recording recording = model.GetClonedGameRecording();
@@ -374,11 +375,12 @@ public class QaTests {
     public void IntroVideoPlaysFullScreenThenCallsBack() {
         using (var game = new GameSession()) {
             Boot(game);
-            bool complete = false;
-            VideoPlayer player = VideoPlayer.PlayIntroVideo(p => { }, p => complete = true);
+            bool complete = false, ready = false;
+            VideoPlayer player = VideoPlayer.PlayIntroVideo(p => ready = true, p => complete = true);
             Assert.False(player.VideoIsAboutToPlayOrFinished());
             // The video plugin hands the file to the device's movie player, which pauses the game until it ends.
             Assert.True(game.RunUntil(() => complete), game.Log);
+            Assert.True(ready); // the menu hides on it
             Assert.Contains("Handheld.PlayFullScreenMovie assets/Intro/Intro_Video.mp4 (CancelOnInput", game.Log);
             Assert.True(player.VideoIsAboutToPlayOrFinished());
         }
