@@ -320,9 +320,9 @@ public class TouchableGameComponent : IMatch3ControllerComponent, GameSingleTouc
         }
 
 		// The detector is dropped on release so a later move event cannot fire a drag for a
-		// finished touch.
+		// finished touch. A release on the selected gem keeps it selected for a two-tap swap.
 		_tileDragDetector = null;
-		if(_currentTouchDownGem != null)
+		if(_currentTouchDownGem != null && _currentTouchDownGem.ModelPosition != modelTilePos)
 		{
 			_currentTouchDownGem.TouchDown(false);
 			SingletonBehaviour<Match3Controller>.Instance.GameView.BoardView.DeselectTile();

@@ -54,20 +54,26 @@ public class GameSceneTests {
     }
 
     [Fact]
-    public void TwoTapsSwapOnlyWhileTheFirstFingerIsHeld() {
+    public void TwoTapsOnNeighboursSwapThemWhetherOrNotTheFirstFingerIsHeld() {
         using (GameSession game = StartLevel("001")) {
             PossibleMatchInfo m = Model.Board.PossibleMatches.First();
             Vector2 a = ScreenOf(m.MoveableGem.Position), b = ScreenOf(Other(m));
-            // Two taps one after the other: the release drops the selection, nothing swaps.
+            // Two taps one after the other: the first gem stays selected and the second tap swaps.
+            int turns = (int)M3.ModelInterface.LevelTurnsRemaining;
             game.Do(FormattableString.Invariant($"touch {a.x} {a.y}"));
             game.Do(FormattableString.Invariant($"touch {b.x} {b.y}"));
+            Assert.True(game.RunUntil(() => Score > 0, 20), game.Log);
+            Assert.Equal(turns - 1, (int)M3.ModelInterface.LevelTurnsRemaining);
             game.RunUntil(() => false, 2);
-            Assert.Equal(0, Score);
+            Assert.True(game.RunUntil(() => !M3.IsAnimatingBoard && GameTouchManager.Instance.IsHandlingTouches, 20), game.Log);
+            int score = Score;
+            m = Model.Board.PossibleMatches.First();
+            a = ScreenOf(m.MoveableGem.Position); b = ScreenOf(Other(m));
             // A second finger taps the neighbour while the first holds the gem: they swap.
             PlayerHost.TouchDown(0, a.x, a.y); game.Frame();
             PlayerHost.TouchDown(1, b.x, b.y); game.Frame();
             PlayerHost.TouchUp(1, b.x, b.y); PlayerHost.TouchUp(0, a.x, a.y); game.Frame();
-            Assert.True(game.RunUntil(() => Score > 0, 10), game.Log);
+            Assert.True(game.RunUntil(() => Score > score, 10), game.Log);
         }
     }
 
