@@ -206,12 +206,11 @@ public abstract class UIWindow<T> : DependableSingleton<T>, IStackableUIWindow w
         if(window == null)
             return;        
         
-		// Set before closing so a reopen during the out transition is ignored;
-		// TransitionOutComplete clears it.
-		window.IsClosing = true;
-		
         if (window.IsOpen())
         {
+			// Set before closing so a reopen during the out transition is ignored;
+			// TransitionOutComplete clears it.
+			window.IsClosing = true;
             window.UnLoad();	
         }
         else

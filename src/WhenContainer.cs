@@ -22,6 +22,8 @@ public class WhenContainer<T> where T : IFuture {
     private readonly List<T> _futures = new List<T>();
     private Action<List<T>> _callback;
     private WhenType _whenType;
+    // Set when an any-condition has run the callback, so later futures do not run it again.
+    private bool _anyFired;
 
     public WhenContainer(IEnumerable<T> futures)
     {
@@ -170,8 +172,7 @@ public class WhenContainer<T> where T : IFuture {
     }
 
     /// <summary>
-    /// Each future is checked on its own. Every future already complete triggers the callback, so
-    /// with several finished futures it runs several times during registration.
+    /// Each future is checked on its own; the first one found complete runs the callback, once.
     /// </summary>
     private void SetupAnyFutureComplete()
     {
@@ -179,9 +180,7 @@ public class WhenContainer<T> where T : IFuture {
                              {
                                  if (!CheckAnyFutureComplete(future))
                                  {
-                                     // Only futures not yet complete get a handler, so each future
-                                     // fires the callback at most once from its own change.
-                                     // Different futures can still fire it again.
+                                     // A future that did not run the callback here gets a handler.
                                      future.StateChanged += f => CheckAnyFutureComplete(f);
                                  }
                              });
@@ -193,8 +192,9 @@ public class WhenContainer<T> where T : IFuture {
     /// </summary>
     private bool CheckAnyFutureComplete(IFuture futureThatChangedState)
     {
-        if (futureThatChangedState.HasFailed || futureThatChangedState.HasSucceeded)
+        if (!_anyFired && (futureThatChangedState.HasFailed || futureThatChangedState.HasSucceeded))
         {
+            _anyFired = true;
             _callback(_futures);
             return true;
         }
@@ -215,8 +215,9 @@ public class WhenContainer<T> where T : IFuture {
 
     private bool CheckAnyFutureSuccesful(IFuture futureThatChangedState)
     {
-        if (futureThatChangedState.HasSucceeded)
+        if (!_anyFired && futureThatChangedState.HasSucceeded)
         {
+            _anyFired = true;
             _callback(_futures);
             return true;
         }
@@ -237,8 +238,9 @@ public class WhenContainer<T> where T : IFuture {
 
     private bool CheckAnyFutureFailed(IFuture futureThatChangedState)
     {
-        if (futureThatChangedState.HasFailed)
+        if (!_anyFired && futureThatChangedState.HasFailed)
         {
+            _anyFired = true;
             _callback(_futures);
             return true;
         }

@@ -163,6 +163,14 @@ public class MenuTests {
         Assert.True(value);
         Futures.When(c).AllSuccessful(f => calls.Add("late"));
         Assert.Equal("late", calls.Last());
+        // An any-condition runs once, whether its futures completed before registration or after.
+        Future<bool> d = new Future<bool>(), e = new Future<bool>(), g = new Future<bool>(), h = new Future<bool>();
+        d.Succeeded(true); e.Failed();
+        int any = 0;
+        Futures.When(d, e).AnyComplete(f => any++);
+        Futures.When(g, h).AnySuccesful(f => any++);
+        g.Succeeded(true); h.Succeeded(true);
+        Assert.Equal(2, any);
 
         using (GameSession game = Boot()) {
             game.Server.Dispose();
@@ -256,6 +264,11 @@ public class MenuTests {
             Assert.Equal(0, stacks.GameWindowStack.Count);
             Assert.False(stacks.GameWindowStack.IsBlurring);
             Assert.False(ClickCatcher.Instance.enabled);
+            // Closing it again throws, and it still opens afterwards.
+            Assert.Throws<Exception>(() => UIWindow<ConnectToFacebookUI>.CloseUIWindow());
+            ConnectToFacebookUI.Show(() => closed++);
+            game.Do("wait 1");
+            Assert.True(UIWindow<ConnectToFacebookUI>.IsUIWindowOpen());
         }
     }
 
