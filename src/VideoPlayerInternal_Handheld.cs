@@ -35,7 +35,7 @@ public class VideoPlayerInternal_Handheld : VideoPlayerInternal
         // Strips the extension so any source extension is replaced by ".mp4"; for "intro.mov" this
         // gives "intro", then "assets/intro.mp4".
         var file = videoPath.Substring(0, videoPath.Length - extension.Length);
-        _videoState = VideoState.PLAYING;     
+        SetVideoState(VideoState.PLAYING);
         // Start resumes rather than resets, so a second play adds to the time already counted
         // unless the stopwatch is reset elsewhere.
         _stopwatch.Start();
