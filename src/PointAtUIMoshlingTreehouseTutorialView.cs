@@ -7,6 +7,8 @@ using UnityEngine;
 public class PointAtUIMoshlingTreehouseTutorialView : PointAtUITutorialView
 {
 	private GameObject _pressTarget;
+	// The proxy collider made for this stage; Cleanup destroys it.
+	private GameObject _fingerObject;
 
 	public PointAtUIMoshlingTreehouseTutorialView(TutorialStageData tutorialStage) : base(tutorialStage)
 	{
@@ -53,6 +55,7 @@ public class PointAtUIMoshlingTreehouseTutorialView : PointAtUITutorialView
 		base.SetupViewForObjectAtPosition(targetObject, objectPos);
 
 		GameObject fingerObject = new GameObject("TutorialTrigger");
+		_fingerObject = fingerObject;
 		BoxCollider coll = fingerObject.AddComponent<BoxCollider>();
 		// The cast assumes the target's collider is a BoxCollider. Any other collider type throws
 		// here.
@@ -76,6 +79,12 @@ public class PointAtUIMoshlingTreehouseTutorialView : PointAtUITutorialView
 		forwardEvents.onClick = true;
 			
 		SingletonBehaviour<TutorialView>.Instance._FullScreenTouchCollider.enabled = true;
+	}
+
+	public override void Cleanup()
+	{
+		Object.Destroy(_fingerObject);
+		base.Cleanup();
 	}
 
 	/// <summary>
