@@ -37,8 +37,8 @@ public abstract class UIWindowStackEffect<T> : SingletonBehaviour<T> where T : C
         if(!Mathf.Approximately(_fadeLevel, _targetFadeLevel))
         {
             // The step is deltaTime/_fadeTime, so a full 0 to 1 fade takes _fadeTime seconds; a
-            // _fadeTime of 0 makes the step infinite and reaches the target at once.
-            _fadeLevel = Mathf.MoveTowards(_fadeLevel, _targetFadeLevel, deltaTime / _fadeTime );
+            // _fadeTime of 0 reaches the target at once, even on the first frame's zero delta.
+            _fadeLevel = Mathf.MoveTowards(_fadeLevel, _targetFadeLevel, _fadeTime > 0f ? deltaTime / _fadeTime : float.MaxValue);
             if(Mathf.Approximately(_fadeLevel, _targetFadeLevel) && _fadeCompleteHandler != null)
             {
                 // The handler is cleared before it is invoked, so it can start another fade with a
